@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Collections.Specialized;
+
+namespace Bible.Module.Common
+{
+    /// <summary>
+    /// Splits and joins comma-separated text with a configurable quote character and delimiter;
+    /// line numbers of rows that failed to parse are kept in lineErrors.
+    /// </summary>
+    class CsvOperation
+    {
+        char QuoteChar = '\"';
+        List<int> lineErrors = new List<int>();
+        /// <summary>
+        /// Removes the outer quotes and turns each doubled quote into one, e.g. "a""b" becomes a"b.
+        /// Empty or unquoted values come back unchanged. The last character is never read, so the
+        /// closing quote is assumed.
+        /// </summary>
+        private string extractQuotedStr(string value, char QuoteChar)
+        {
+            string result = "";
+            int counter = 0;
+
+            if ((value == "") || (value[0] != QuoteChar))
+            {
+                return value;
+            }
+            for (int i = 1; i < value.Length - 1; i++)
+            {
+                if (value[i] == QuoteChar)
+                {
+                    counter++;
+                    // Only the second quote of a pair is written out, so a single quote inside the
+                    // value is dropped.
+                    if (counter == 2)
+                    {
+                        result += QuoteChar;
+                        counter = 0;
+                    }
+                    else
+                    {
+                        continue;
+                    }
+                }
+                else
+                    result += value[i];
+            }
+
+            return result;
+        }
+
+        // Produces a string with quotes around it if it contains blanks or quote characters.
+        private string QuoteStr(string value, char QuoteChar)
+        {
+            // Only values with a blank or a quote are wrapped. A value holding the delimiter but
+            // no blank is written bare and would split on reading.
+            if (value.Contains(" ") || value.Contains(QuoteChar))
+            {
+                string tmp = QuoteChar.ToString();
+
+                //add quotes around the string
+                for (int i = 0; i < value.Length; i++)
+                {
+                    // Each quote is doubled, so he"s becomes "he""s".
+                    if (value[i] == QuoteChar)
+                    {
+                        tmp += QuoteChar.ToString();
+                    }
+                    tmp += value[i];
+                }
+                return tmp + QuoteChar;
+            }
+            return value;
+        }
+
+        /// <summary>
+        /// Splits one line into fields. While a quoted field is open (am_ende), delimiters are kept
+        /// as text. The field check uses the QuoteChar field, not the QuteChar parameter, so the
+        /// parameter has no effect.
+        /// </summary>
+        public StringCollection ParseQuotedStrings(string toPerse, char QuteChar, char Delimiter, int line)
+        {
+            StringCollection result = new StringCollection();
+            string tmp = "";
+            bool am_ende = false;
+
+            try
+            {
+                for (int i = 0; i < toPerse.Length; i++)
+                {
+                    //if no special characters,...
+                    if (toPerse[i] != QuoteChar && toPerse[i] != Delimiter)
+                    {
+                        //...just add the char and continue.
+                        tmp += toPerse[i];
+                    }
+                    else
+                    {
+                        //Found a Delimiter, so, it is no more in a quoted element
+                        if (toPerse[i] == Delimiter)
+                        {
+                            if (!am_ende)
+                            {
+                                string appendString = extractQuotedStr(tmp, QuoteChar);
+                                // Empty fields inside the line are dropped, so "a,,b" yields two
+                                // fields, not three. The last field is always added, even when it
+                                // is empty.
+                                if (!string.IsNullOrEmpty(appendString))
+                                {
+                                    result.Add(appendString);
+                                }
+                                tmp = "";
+                            }
+                            else
+                                tmp += toPerse[i];
+                        }
+                        else
+                            if ((toPerse[i] == QuoteChar && i != 0) && (toPerse[i - 1] == Delimiter))
+                            {
+                                //we found a quoted char, so we start collecting quoted chars
+                                am_ende = true;
+                                tmp += toPerse[i];
+                            }
+                            else
+                                if (toPerse[i] == QuoteChar && (i == toPerse.Length - 1))
+                                {
+                                    //end of line
+                                    tmp += toPerse[i];
+                                }
+                                else
+                                    if ((toPerse[i] == QuoteChar) && toPerse[i + 1] == Delimiter)
+                                    {
+                                        //we found the end of a quoted element
+                                        am_ende = false;
+                                        tmp += toPerse[i];
+                                    }
+                                    else
+                                        if (toPerse[i] == QuoteChar)
+                                        {
+                                            //Quoted Character - Quote in value
+                                            tmp += toPerse[i];
+                                        }
+                                        else
+                                            if (toPerse[i] == Delimiter)
+                                            {
+                                                //there is something after the ',"'
+                                                tmp += toPerse[i];
+                                            }
+                    }
+                }
+            }
+            catch
+            {
+                // Any exception stops the line. The field collected so far is still added below,
+                // so a faulty line gives a partial row.
+                lineErrors.Add(line);
+            }
+            //add the last tmp to result;
+            result.Add(extractQuotedStr(tmp, QuoteChar));
+            tmp = "";
+            return result;
+        }
+
+        public string[] fromCSV(string csvList, char QuoteChar, char Delimiter)
+        {
+            StringCollection strColl = new StringCollection();
+            // Errors are recorded under line 0 for a single string.
+            strColl = ParseQuotedStrings(csvList, QuoteChar, Delimiter, 0);
+
+            string[] result = new string[strColl.Count];
+            strColl.CopyTo(result, 0);
+
+            return result;
+        }
+
+
+        /// <summary>
+        /// Returns one collection per line. Lines are counted from 1 for error reporting, and
+        /// quoted fields cannot span lines.
+        /// </summary>
+        public List<StringCollection> fromCSV(System.IO.StreamReader CsvStream, char QuoteChar, char Delimiter)
+        {
+
+            String line;
+            int lineNo = 0;
+            List<StringCollection> result = new List<StringCollection>();
+            while ((line = CsvStream.ReadLine()) != null)
+            {
+                lineNo++;
+                result.Add(ParseQuotedStrings(line, QuoteChar, Delimiter, lineNo));
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Joins the values with the delimiter, with no trailing delimiter. An empty array gives an
+        /// empty string.
+        /// </summary>
+        public string toCSV(string[] textlines, char QuoteChar, char Delimiter)
+        {
+            string result = "";
+            foreach (string element in textlines)
+            {
+                result += QuoteStr(element, QuoteChar) + Delimiter.ToString();
+            }
+            if (result.Length > 0)
+            {
+                result = result.Remove(result.Length - 1);
+            }
+            return result;
+        }
+    }
+}

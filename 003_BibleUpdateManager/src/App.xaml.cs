@@ -1,0 +1,9 @@
+namespace Bible.UpdateManager {
+    
+    
+    /// <summary>
+    /// App
+    /// </summary>
+    public partial class App : System.Windows.Application {
+    }
+}
