@@ -1,6 +1,5 @@
 #region
 
-using Bible.Common.Utilities;
 
 #endregion
 
