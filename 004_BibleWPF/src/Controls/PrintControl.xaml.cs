@@ -5,6 +5,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using Bible.Module.Common.Plugin;
+using CommonCommands = Bible.Module.Common.Plugin.CommonCommands;
 using System.Printing;
 using System.Windows.Xps;
 using System.IO;
