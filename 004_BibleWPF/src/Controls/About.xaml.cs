@@ -14,6 +14,11 @@ namespace BibleWPF.Controls
         public About()
         {
             InitializeComponent();
+
+            textBlock1.Text = BibleWPF.Properties.Resources.AppAboutSoftwareName;
+            textBlock2.Text = string.Format(BibleWPF.Properties.Resources.AppAboutVersionText, BibleWPF.Properties.Resources.AppAboutSoftwareVersion);
+            textBlock3.Text = BibleWPF.Properties.Resources.AppAboutSoftwareCopyrightShortText;
+            textBlock4.Text = BibleWPF.Properties.Resources.AboutHelpInformationText;
         }
 
         public string ConfigurationTitle

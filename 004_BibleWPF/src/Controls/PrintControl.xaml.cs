@@ -38,6 +38,7 @@ namespace BibleWPF.Controls
         {
             InitializeComponent();
 
+            textBlock1.Text = Properties.Resources.PrintButtonHeader;
             this.PrintPreview = new Button();
 
             // The page count is recomputed asynchronously, so the viewer is repositioned in the
