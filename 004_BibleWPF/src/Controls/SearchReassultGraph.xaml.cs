@@ -35,9 +35,10 @@ namespace BibleWPF.Controls {
                 foreach (SearchResultSeriesItem item in SearchResultSeries)
                 {
                     // Results are grouped by GroupName, so each group becomes one point on the
-                    // independent axis.
+                    // independent axis, with its number of results as the value.
                     var seriesSource = item.SearchResults
-                        .GroupBy(g => g.GroupName);
+                        .GroupBy(g => g.GroupName)
+                        .Select(g => new { g.Key, Count = g.Count() });
 
                     DataPointSingleSeriesWithAxes series = null;
                     // The checked radio button picks the series type for every phrase.
