@@ -275,6 +275,8 @@ namespace BibleWPF
 			pane.Owner.WindowClosing(control);
 			_panes.Remove(control);
 			pane.Area.Items.Remove(pane.Tab);
+			// The owner may have no command left for the closed control.
+			UpdateCommonCommands();
 		}
 
 		/// <summary>
