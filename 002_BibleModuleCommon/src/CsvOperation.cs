@@ -9,7 +9,7 @@ namespace Bible.Module.Common
     /// Splits and joins comma-separated text with a configurable quote character and delimiter;
     /// line numbers of rows that failed to parse are kept in lineErrors.
     /// </summary>
-    class CsvOperation
+    public class CsvOperation
     {
         char QuoteChar = '\"';
         List<int> lineErrors = new List<int>();
@@ -117,7 +117,7 @@ namespace Bible.Module.Common
                                 tmp += toPerse[i];
                         }
                         else
-                            if ((toPerse[i] == QuoteChar && i != 0) && (toPerse[i - 1] == Delimiter))
+                            if (toPerse[i] == QuoteChar && (i == 0 || toPerse[i - 1] == Delimiter))
                             {
                                 //we found a quoted char, so we start collecting quoted chars
                                 am_ende = true;
@@ -161,6 +161,15 @@ namespace Bible.Module.Common
             result.Add(extractQuotedStr(tmp, QuoteChar));
             tmp = "";
             return result;
+        }
+
+        /// <summary>
+        /// Splits a search phrase into its words, a quoted part being one item:
+        /// love "my God" gives love and my God.
+        /// </summary>
+        public static string[] ParseString(string text)
+        {
+            return new CsvOperation().fromCSV(text, '"', ' ');
         }
 
         public string[] fromCSV(string csvList, char QuoteChar, char Delimiter)
