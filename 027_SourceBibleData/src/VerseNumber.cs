@@ -43,7 +43,7 @@ namespace Source.BibleData {
             _verse = null;
         }
 
-        public VerseNumber(int? book, int? chapter, int? verse) {
+        public VerseNumber(int? book, int? chapter, int? verse = null) {
             _book = book == 0 ? null : book;
             _chapter = chapter == 0 ? null : chapter;
             _verse = verse == 0 ? null : verse;

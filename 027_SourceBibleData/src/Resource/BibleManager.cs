@@ -12,6 +12,7 @@ namespace Source.BibleData.Resource
   using System.Transactions;
   using Bible.Data.Common;
   using Bible.Common.Data;
+  using Bible.Module.Common;
   using Source.BibleData.Properties;
 
   /// <summary>Class for accessing and manipulating Bible text database.</summary>
