@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Bible.Common;
 using Source.BibleData.Resource;
 
@@ -165,11 +166,10 @@ namespace Source.BibleData {
             var printableVerseNumber = string.Empty;
 
             if (books != null) {
-                // Books are numbered from 1 while the list is indexed from 0, so book 1 reads
-                // books[0]. The lifted comparison is false when the book is null, which leaves the
-                // result empty.
-                if (_book.HasValue && books.Count >= _book) {
-                    var book = books[(_book.Value - 1)];
+                // The book is found by its number, as a Bible may lack books. With no book, or
+                // one the list lacks, the result stays empty.
+                if (_book.HasValue) {
+                    var book = books.FirstOrDefault(b => b.Code != null && b.Code.Book == _book);
 
                     if (book != null) {
                         printableVerseNumber =
@@ -200,12 +200,13 @@ namespace Source.BibleData {
         public string ToString(Collection<BibleBook> books, bool shortName, string chapterVerseSeparator) {
             var printableVerseNumber = string.Empty;
 
-            // A null book makes this comparison false, so the result is empty.
-            if (books != null && books.Count >= _book) {
+            // With no book, or one the list lacks, the result is empty.
+            var book = books == null || !_book.HasValue ? null : books.FirstOrDefault(b => b.Code != null && b.Code.Book == _book);
+            if (book != null) {
                 printableVerseNumber =
                     shortName
-                        ? books[(_book.Value - 1)].ShortName
-                        : books[(_book.Value - 1)].FullName;
+                        ? book.ShortName
+                        : book.FullName;
 
                 if (_chapter.HasValue) {
                     printableVerseNumber += " " + _chapter;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Bible.Common;
 
 namespace Source.BibleData
@@ -93,12 +94,14 @@ namespace Source.BibleData
         return VerseFrom.ToString(books, shortName, chapterVerseSeparator);
       } else {
         string translationString = string.Empty;
-        // Book numbers are one-based, so book 1 is books[0].
-        if (books != null && books.Count >= VerseFrom.Book) {
+        // Books are found by their numbers, as a Bible may lack books.
+        BibleBook fromBook = books == null ? null : books.FirstOrDefault(b => b.Code != null && b.Code.Book == VerseFrom.Book);
+        BibleBook toBook = books == null ? null : books.FirstOrDefault(b => b.Code != null && b.Code.Book == VerseTo.Book);
+        if (fromBook != null) {
           if (shortName) {
-            translationString = books[VerseFrom.Book.Value - 1].ShortName;
+            translationString = fromBook.ShortName;
           } else {
-            translationString = books[VerseFrom.Book.Value - 1].FullName;
+            translationString = fromBook.FullName;
           }
           if (VerseFrom.Chapter.HasValue) {
             translationString += " " + VerseFrom.Chapter.ToString();
@@ -107,12 +110,12 @@ namespace Source.BibleData
             }
           }
           translationString += " - ";
-          if (books != null && books.Count >= VerseTo.Book) {
+          if (toBook != null) {
             if (VerseFrom.Book != VerseTo.Book) {
               if (shortName) {
-                translationString += books[VerseTo.Book.Value - 1].ShortName;
+                translationString += toBook.ShortName;
               } else {
-                translationString += books[VerseTo.Book.Value - 1].FullName;
+                translationString += toBook.FullName;
               }
             }
             if (VerseTo.Chapter.HasValue) {

@@ -172,9 +172,12 @@ namespace Source.BibleData.Resource
       Collection<VerseText> verseRangeTexts = new Collection<VerseText>();
       string commandText = "";
       // The query takes one of three shapes, and the parameters added below must match the shape
-      // chosen here. Ranges that span chapters filter only by book and chapter in SQL, and the
-      // verse bounds are then applied row by row in the read loop.
-      if (textRange.VerseFrom.Chapter != textRange.VerseTo.Chapter)
+      // chosen here. Ranges that span chapters filter only by book and chapter in SQL (only by
+      // book when they span books or give no chapter), and the verse bounds are then applied row
+      // by row in the read loop.
+      bool acrossBooks = textRange.VerseFrom.Book != textRange.VerseTo.Book || !textRange.VerseFrom.Chapter.HasValue;
+      bool acrossChapters = acrossBooks || textRange.VerseFrom.Chapter != textRange.VerseTo.Chapter;
+      if (acrossChapters)
       {
           commandText = "SELECT VerseText, Book, Chapter, Verse, TextType, Sequence " +
               "FROM BibleVerse " +
@@ -207,14 +210,14 @@ namespace Source.BibleData.Resource
         {
           SqlCeCommand cmd = new SqlCeCommand(commandText, con);
           SqlCeDataManagerSupport.AddSqlParameter(cmd, "@BookFrom", textRange.VerseFrom.Book);
-          SqlCeDataManagerSupport.AddSqlParameter(cmd, "@ChapterFrom", textRange.VerseFrom.Chapter);
+          SqlCeDataManagerSupport.AddSqlParameter(cmd, "@ChapterFrom", acrossBooks ? 0 : textRange.VerseFrom.Chapter);
           SqlCeDataManagerSupport.AddSqlParameter(cmd, "@BookTo", textRange.VerseTo.Book);
-          SqlCeDataManagerSupport.AddSqlParameter(cmd, "@ChapterTo", textRange.VerseTo.Chapter);
+          SqlCeDataManagerSupport.AddSqlParameter(cmd, "@ChapterTo", acrossBooks ? int.MaxValue : textRange.VerseTo.Chapter);
 
           // @VerseFrom and @VerseTo are added only for the same-chapter shapes, and @VerseTo only
           // when the end verse is set, so the parameter set matches the placeholders in the chosen
           // command text.
-          if (textRange.VerseFrom.Chapter == textRange.VerseTo.Chapter)
+          if (!acrossChapters)
           {
               // A missing start verse falls back to 1, so a range given as a whole chapter starts
               // at its first verse.
@@ -240,7 +243,7 @@ namespace Source.BibleData.Resource
               // Rows arrive ordered by book, chapter, verse and sequence. Skipping rows before
               // VerseFrom and stopping at the first row after VerseTo therefore trims the
               // chapter-level result to the exact verse range.
-              if (textRange.VerseFrom.Chapter != textRange.VerseTo.Chapter)
+              if (acrossChapters)
               {
                   if (loc < textRange.VerseFrom)
                   {
@@ -393,6 +396,11 @@ namespace Source.BibleData.Resource
             // conditions appended next.
             sb.Length -= 4;    
           }
+          else
+          {
+            // No word to look for, so no verse is found.
+            return result;
+          }
 
           if (searchParameters.From != null)
           {
@@ -457,7 +465,7 @@ namespace Source.BibleData.Resource
         
         // The match is tested against the verse's whole text (v.Text), so a word may fall in any
         // text part of the verse.
-        ParallelQuery<VerseText> results = (from v in result where regEx.IsMatch(v.Text) select v).AsParallel();
+        ParallelQuery<VerseText> results = (from v in result where regEx.IsMatch(v.Text) select v).AsParallel().AsOrdered();
         Collection<VerseText> onlyFullRes = new Collection<VerseText>();
         foreach (VerseText v in results)
         {
