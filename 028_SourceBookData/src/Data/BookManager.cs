@@ -5,6 +5,7 @@ using System.IO;
 using System.Data;
 using Bible.Common.Data;
 using Bible.Data.Common;
+using Bible.Module.Common;
 using System.Data.SqlServerCe;
 using System.Transactions;
 using System.Text;
@@ -470,10 +471,11 @@ namespace Source.BookData.Data
                         }
                     }
 
-                    if (index > 0)
+                    if (index == 0)
                     {
-                        sqlWhere.Length = sqlWhere.Length - 4;
+                        continue; // no phrase to find
                     }
+                    sqlWhere.Length = sqlWhere.Length - 4;
 
                     sqlWhere.Append(") ");
                     sqlWhere.AppendFormat("AND CT.Type = {0} ORDER BY BC.SequenceNo ASC, CT.SequenceNo ASC",

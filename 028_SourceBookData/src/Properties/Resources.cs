@@ -13,7 +13,7 @@ namespace Source.BookData.Properties
 	{
 		#region String and Fixed Variables
 
-        static readonly ResourceManager ResManager = new ResourceManager("The Everyday Bible.Properties.Resources",
+        static readonly ResourceManager ResManager = new ResourceManager("Source.BookData.Properties.Resources",
             System.Reflection.Assembly.GetExecutingAssembly());
 
 		#endregion
