@@ -231,7 +231,7 @@ namespace Component.BookView.StandardView
 						_rtfBookView.Document.Blocks.Clear();
 
 						// The book header is added only for a valid location, and it is tagged as
-						// BookHeader so quote formatting skips it.
+						// ChapterHeader so quote formatting skips it.
 						if (_viewDisplayArgs.TheBookLocation != null && _viewDisplayArgs.TheBookLocation.IsValid())
 						{
 							Paragraph paragraphTitle = new Paragraph();
@@ -240,7 +240,7 @@ namespace Component.BookView.StandardView
 
 							Source.BookData.ChapterText chapterTextData = new Source.BookData.ChapterText();
 							chapterTextData.Text = String.Format("{0} - {1}", _viewDisplayArgs.TheBookLocation.GetBookInfo().Authors, _viewDisplayArgs.TheBookLocation.GetBookInfo().Title);
-							chapterTextData.Type = BookTextType.BookHeader;
+							chapterTextData.Type = BookTextType.ChapterHeader;
 							Run paragraphTitleRun = PrepareRun(chapterTextData.Text, DisplayConfiguration.ChapterHeaderFont);
 							paragraphTitleRun.Tag = chapterTextData;
 							paragraphTitle.Inlines.Add(paragraphTitleRun);
@@ -274,14 +274,14 @@ namespace Component.BookView.StandardView
 								case BookTextType.ChapterFooter:
 									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterFooterFont);
 									break;
-								case BookTextType.BookHeader:
+								case BookTextType.ChapterHeader:
 									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterHeaderFont);
 									break;
 								case BookTextType.ChapterTitle:
 									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterTitleFont);
 									paragraphText.Padding = new System.Windows.Thickness(0, 10, 0, 10);
 									break;
-								case BookTextType.AuxTitle:
+								case BookTextType.InfoText:
 									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterInfoTextFont);
 									break;
 								case Source.BookData.BookTextType.ParagraphTitleLevel1:
@@ -292,7 +292,7 @@ namespace Component.BookView.StandardView
 									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ParagraphTitleLevel2Font);
 									paragraphText.Padding = new System.Windows.Thickness(0, 7, 0, 5);
 									break;
-								case Source.BookData.BookTextType.Paragraph:
+								case Source.BookData.BookTextType.ParagraphText:
 								default:
 									// Only the paragraph at the requested location uses the
 									// selected font. A space is appended so adjacent paragraph
@@ -454,11 +454,11 @@ namespace Component.BookView.StandardView
 									case Source.BookData.BookTextType.ParagraphTitleLevel2:
 										if (DisplayConfiguration.QuoteFont.BacgroundColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.QuoteFont.BacgroundColour.Value));
 										break;
-									case BookTextType.AuxTitle:
+									case BookTextType.InfoText:
 										if (DisplayConfiguration.QuoteFont.BacgroundColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.QuoteFont.BacgroundColour.Value));
 										if (DisplayConfiguration.QuoteFont.FontWeightValue != null) textRange.ApplyPropertyValue(TextElement.FontWeightProperty, DisplayConfiguration.QuoteFont.FontWeightValue);
 										break;
-									case BookTextType.BookHeader:
+									case BookTextType.ChapterHeader:
 									case BookTextType.ChapterFooter:
 										break;
 									default:

@@ -185,7 +185,7 @@ namespace Component.BookView.Controls
                     case BookTextType.ChapterTitle:
                         p.Inlines.Add(PrepareRun(text.Value, _tempDisplayConfiguration.ChapterTitleFont));
                         break;
-                    case BookTextType.Info:
+                    case BookTextType.InfoText:
                         p.Inlines.Add(PrepareRun(text.Value, _tempDisplayConfiguration.ChapterInfoTextFont));
                         break;
                     case BookTextType.ParagraphTitleLevel1:
