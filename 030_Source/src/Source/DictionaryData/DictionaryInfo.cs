@@ -19,7 +19,7 @@ namespace Source.DictionaryData
     /// Shared by all callers and refilled only when null or empty; every change notification clears
     /// it, so the next FindAvailableDictionaries call rescans the folder.
     /// </summary>
-    private static Collection<DictionaryInfo> _availableDictionariesCache = null;
+    private static Collection<DictionaryInfo> _availableDictionariesCache = new Collection<DictionaryInfo>();
 
     /// <summary>
     /// Folder under the application root that holds all installed .dict files, searched
