@@ -56,7 +56,7 @@ namespace Source.CommentaryData
         #endregion
        
         #region static readonly
-        private static ObservableCollection<CommentaryInfo> AvailableCommentaries { get; set; }
+        private static ObservableCollection<CommentaryInfo> AvailableCommentaries { get; set; } = new ObservableCollection<CommentaryInfo>();
 
         #endregion
 
