@@ -39,15 +39,16 @@ namespace Bible.Tests
             MessengerInfoMessage.SendExceptionMessage("test", "nobody listens", null);
             MessengerSearchResults.SendSearchResults(this, new SearchResult(), 0, "x", null);
 
+            // Other tests may send at the same time; only this test's sender counts.
             List<string> received = new List<string>();
-            InfoMessageEventHandler first = (sender, e) => received.Add("1:" + e.Message + ":" + e.MessageType);
-            InfoMessageEventHandler second = (sender, e) => received.Add("2:" + e.Message);
+            InfoMessageEventHandler first = (sender, e) => { if ("messenger test".Equals(sender)) received.Add("1:" + e.Message + ":" + e.MessageType); };
+            InfoMessageEventHandler second = (sender, e) => { if ("messenger test".Equals(sender)) received.Add("2:" + e.Message); };
             MessengerInfoMessage.InfoMessage += first;
             MessengerInfoMessage.InfoMessage += second;
             try
             {
                 Assert.True(MessengerInfoMessage.CanHandleMessages);
-                MessengerInfoMessage.SendExceptionMessage("test", "failed", new System.Exception("disk full"));
+                MessengerInfoMessage.SendExceptionMessage("messenger test", "failed", new System.Exception("disk full"));
             }
             finally
             {
