@@ -119,7 +119,7 @@ namespace Bible.Controls
             for (TextRange match = finder.FindNext(regex); match != null; match = finder.FindNext(regex))
             {
                 OpenDocumentEventArgs openRequest = createOpenRequest(match.Text);
-                if (openRequest == null || match.Start.Paragraph != match.End.Paragraph)
+                if (openRequest == null)
                 {
                     continue;
                 }
