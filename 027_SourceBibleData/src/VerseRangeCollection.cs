@@ -13,18 +13,17 @@ namespace Source.BibleData
     }
 
     /// <summary>
-    /// Splits on '-' and ';' and pairs the pieces as from/to; "1;2" becomes one range 1-2, and an
-    /// odd count of pieces throws on the last index.
+    /// Reads the form that ToString writes: ranges split on ';', each a single verse or "from-to".
     /// </summary>
     public VerseRangeCollection(string ranges)
     {
-      string[] verses = ranges.Split(new char[] { '-', ';' });
-      if (verses.Length == 1) {
-        VerseNumber verse = new VerseNumber(verses[0]);
-        Add(new VerseRange(verse));
-      } else {
-        for (int i = 0; i < verses.Length; i += 2) {
-          Add(new VerseRange(verses[i], verses[i + 1]));
+      foreach (string range in ranges.Split(';')) {
+        string[] verses = range.Split('-');
+        if (verses.Length == 1) {
+          VerseNumber verse = new VerseNumber(verses[0]);
+          Add(new VerseRange(verse));
+        } else {
+          Add(new VerseRange(verses[0], verses[1]));
         }
       }
     }
