@@ -6,9 +6,7 @@ using System.Windows.Media.Imaging;
 
 using Bible.Common;
 using Bible.Common.Actions;
-using Bible.Common.Plugin;
 using Bible.Module.Common.Plugin;
-using Bible.Module.Common.Plugin.Button;
 using Bible.Module.Common.Plugin.Commands;
 using Component.Bookmarks.DockPanels;
 using Component.Bookmarks.Properties;
@@ -95,8 +93,8 @@ namespace Component.Bookmarks
 
 					tmpCommandToolItem.DynamicButtonDescription = new ToolButtonDefinition();
 					tmpCommandToolItem.DynamicButtonDescription.Width = 60;
-					tmpCommandToolItem.DynamicButtonDescription.ImagePosition = ButtonImagePosition.AboveText;
-					tmpCommandToolItem.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ContentAndImage;
+					tmpCommandToolItem.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Top;
+					tmpCommandToolItem.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
 					tmpCommandToolItem.DynamicButtonDescription.IsToggleable = true;
 					tmpCommandToolItem.DynamicButtonDescription.Header = Resources.ButtonHeader;
 					tmpCommandToolItem.ToolTipText = Resources.ButtonToolTip;
@@ -194,7 +192,10 @@ namespace Component.Bookmarks
 		/// </summary>
 		public override void PanelsVisibilityChange(Control control, string panelName, bool isVisible)
 		{
-			_panelsShowingButtons[0].IsChecked = isVisible;
+			if (BOOKMARKS_PANEL_NAME.Equals(panelName))
+			{
+				_panelsShowingButtons[0].IsChecked = isVisible;
+			}
 		}
 
 		#endregion Private Method
@@ -227,7 +228,7 @@ namespace Component.Bookmarks
 
 								// The document opens at the first verse of the first range, and
 								// all ranges are passed along.
-								MessengerOpenDocument.Open(Resources.ModuleName, new Source.BibleData.OpenBibleDocumentEventArgs(verseRanges[0].VerseFrom, Resources.ModuleName, DocumentType.TemporalDocument, title, ModuleImage, null, verseRanges, null));
+								MessengerOpenDocument.Open(Resources.ModuleName, new Source.BibleData.OpenBibleDocumentEventArgs(verseRanges[0].VerseFrom, Resources.ModuleName, DocumentType.Bible, title, ModuleImage, null, verseRanges, null));
 							}
 						}
 						break;
@@ -240,9 +241,8 @@ namespace Component.Bookmarks
 
 							MessengerInfoMessage.SendMessage(this, string.Format(Resources.OpenBookmarkMessage, readableLocation), MessageType.Positive);
 
-							// Book locations open as permanent documents and are positioned at the
-							// saved paragraph. Bible locations open as temporal documents.
-							MessengerOpenDocument.Open(Resources.ModuleName, new Source.BookData.OpenBookDocumentEventArgs(bookLocation, Resources.ModuleName, DocumentType.PermanentDocument, readableLocation, ModuleImage, null, null, bookLocation.ParagraphNumber));
+							// Book locations open in the book view, positioned at the saved paragraph.
+							MessengerOpenDocument.Open(Resources.ModuleName, new Source.BookData.OpenBookDocumentEventArgs(bookLocation, Resources.ModuleName, DocumentType.Book, readableLocation, ModuleImage, null, null, bookLocation.ParagraphNumber));
 						}
 						break;
 

@@ -80,7 +80,7 @@ namespace Component.DocumentHistory
 						{
 							Width = 50,
 							ImagePosition = ButtonImagePosition.Top,
-							PartVisibility = ButtonPartVisibility.All,
+							PartVisibility = ButtonPartVisibility.ImageAndText,
 							IsToggleable = true,
 							Header = Resources.TabButtonHistory,
 							UniqueName = DOC_HISTORY_PANEL_NAME,
@@ -156,11 +156,10 @@ namespace Component.DocumentHistory
 				{
 					retVal += String.Format(", {0}:{1}", Resources.ChapterText, verse.Chapter);
 				}
-				if (verse.Book.HasValue)
+				if (verse.Verse.HasValue)
 				{
-					retVal += String.Format(", {0}:{1}", Resources.VerseText, verse.Book);
+					retVal += String.Format(", {0}:{1}", Resources.VerseText, verse.Verse);
 				}
-				retVal = verse.ToString();
 			}
 			return retVal;
 		}
@@ -189,12 +188,12 @@ namespace Component.DocumentHistory
 				img.EndInit();
 				
 				DockPanelShowHide(this, new PanelCreationEventArgs(
-					panelControl: _historyPanel,
-					shouldVisible: makeVisible,
-					tabName: Resources.TabName,
-					tabImage: img,
-					allow: AllowDockType.Document,
-					panelName: DOC_HISTORY_PANEL_NAME));
+					control: _historyPanel,
+					makeVisible: makeVisible,
+					header: Resources.TabName,
+					image: img,
+					initialDockPosition: AllowDockType.Center,
+					uniqueName: DOC_HISTORY_PANEL_NAME));
 			}
 		}
 
@@ -263,7 +262,7 @@ namespace Component.DocumentHistory
 							{
 								switch (oa.Type)
 								{
-									case DocumentType.BibleReference:
+									case DocumentType.Bible:
 
 										_historyItems.Add(new HistoryItem(oa, PrepareBibleTitle(oa), oa.Type));
 										break;

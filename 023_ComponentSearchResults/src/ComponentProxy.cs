@@ -88,10 +88,7 @@ namespace Component.SearchResults
       Configuration config = new Configuration();
       if (SettingsBucket.DataBucket.ContainsKey("SearchResultPanelCount"))
       {
-        if (_searchResultPanel != null) // Only update values if user have opened the panel
-        {
-          config.PanelCount = (int)SettingsBucket.DataBucket["SearchResultPanelCount"];
-        }
+        config.PanelCount = (int)SettingsBucket.DataBucket["SearchResultPanelCount"];
       }
       config.ShowGroups = true;
       // The return value is ignored; WriteConfiguration reports its own failures through
@@ -155,7 +152,7 @@ namespace Component.SearchResults
         img.Source = CommonFunctions.GetImage(Resources.Search_Folder16);
         img.Stretch = System.Windows.Media.Stretch.None;
         img.EndInit();
-        DockPanelShowHide(this, new PanelCreationEventArgs(_searchResultPanel, makeVisible, Resources.TabName, img, AllowDockType.LeftRightBottom, DOCK_PANEL_NAME));
+        DockPanelShowHide(this, new PanelCreationEventArgs(_searchResultPanel, makeVisible, Resources.TabName, img, AllowDockType.Left | AllowDockType.Right | AllowDockType.Bottom, DOCK_PANEL_NAME));
       }
     }
 
@@ -265,7 +262,7 @@ namespace Component.SearchResults
           cti.DynamicButtonDescription = new ToolButtonDefinition();
           cti.DynamicButtonDescription.Width = 60;
           cti.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Left;
-          cti.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.BothLargeAndSmall;
+          cti.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
           cti.DynamicButtonDescription.IsToggleable = true;
           cti.DynamicButtonDescription.Header = Resources.ButtonName;
           cti.ToolTipText = Resources.ButtonNameToolTip;
@@ -312,8 +309,7 @@ namespace Component.SearchResults
         retVal.DesiredHeight = 200;
         retVal.DesiredWidth = 285;
         retVal.HelpImage = null;
-        // Matches the per-user settings folder the configuration file is kept in.
-        retVal.ConfigurationFor = ConfigurationForType.User;
+        retVal.ConfigurationFor = ConfigurationForType.SearchGroup;
         retVal.ConfigurationPages = configs;
 
         return retVal;

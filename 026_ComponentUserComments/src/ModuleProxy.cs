@@ -90,8 +90,7 @@ namespace Component.UserComments
                     CommandToolItem one = new CommandToolItem {
                         DynamicButtonDescription = new ToolButtonDefinition {
                             Width = 50,
-                            ImagePosition = ButtonImagePosition.TextOnly,
-                            PartVisibility = ButtonPartVisibility.ShowInMenuAndToolBar,
+                            PartVisibility = ButtonPartVisibility.TextOnly,
                             IsToggleable = true,
                             Header = Properties.Resources.ButtonHeader,
                             UniqueName = USERCOMMENTS_PANEL_NAME,
@@ -132,7 +131,10 @@ namespace Component.UserComments
         /// </summary>
         public void Closing()
         {
-            //No need to do anything
+            // The comment still shown is stored, as a change of document would.
+            if (null != _userCommentsPanel) {
+                _userCommentsPanel.SaveCurrentComment();
+            }
         }
 
         /// <summary>
@@ -241,7 +243,7 @@ namespace Component.UserComments
                 image.Stretch = System.Windows.Media.Stretch.None;
                 image.EndInit();
                 //Inform the main app of what we want displayed and it will be the one that determines where and how our view is displayed.
-                DockPanelShowHide(this, new PanelCreationEventArgs(_userCommentsPanel, makeVisible, Properties.Resources.TabName, image, AllowDockType.All, USERCOMMENTS_PANEL_NAME));
+                DockPanelShowHide(this, new PanelCreationEventArgs(_userCommentsPanel, makeVisible, Properties.Resources.TabName, image, AllowDockType.Left | AllowDockType.Right | AllowDockType.Top | AllowDockType.Bottom | AllowDockType.Center, USERCOMMENTS_PANEL_NAME));
             }
         }
 
@@ -325,7 +327,7 @@ namespace Component.UserComments
         private ExecuteCommandResponse SaveCallbackFunction()
         {
             //Get the document to save.
-            return new ExecuteCommandResponse(true, _userCommentsPanel.CommentWindow, ContentType.FlowDocument, Properties.Resources.DefaultFileName + ".rtf");
+            return new ExecuteCommandResponse(true, _userCommentsPanel.CommentWindow, ContentType.RtfControl, Properties.Resources.DefaultFileName + ".rtf");
         }
 
         /// <summary>
@@ -335,7 +337,7 @@ namespace Component.UserComments
         private ExecuteCommandResponse PrintCallbackFunction()
         {
             //Get the document to print
-            return new ExecuteCommandResponse(true, _userCommentsPanel.CommentWindow, ContentType.FlowDocument, _userCommentsPanel.CommentWindow.FileName);
+            return new ExecuteCommandResponse(true, _userCommentsPanel.CommentWindow, ContentType.RtfControl, _userCommentsPanel.CommentWindow.FileName);
         }
 
         /// <summary>

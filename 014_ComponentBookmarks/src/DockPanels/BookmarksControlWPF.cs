@@ -101,7 +101,7 @@ namespace Component.Bookmarks.DockPanels
             // never pass this filter, so those branches are reached only if this list grows.
             if (e.CommandTypeToExtend == CommandToExtendType.ContextMenu
                 && e.Document != null
-                && (e.DocumentType == DocumentType.Verse
+                && (e.DocumentType == DocumentType.Bible
                     || e.DocumentType == DocumentType.Text
                     || e.DocumentType == DocumentType.BibleLocation
                     || e.DocumentType == DocumentType.Image
@@ -180,7 +180,7 @@ namespace Component.Bookmarks.DockPanels
 
             switch (_documentToBeBookmarked.DocumentType)
             {
-                case DocumentType.Verse:
+                case DocumentType.Bible:
                 case DocumentType.BibleLocation:
                 case DocumentType.VerseRange:
                     // Only verse-shaped documents set Location and Type; other objects under these

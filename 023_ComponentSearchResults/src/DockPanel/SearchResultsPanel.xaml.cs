@@ -237,7 +237,8 @@ namespace Component.SearchResults.DockPanel
 
     private void openMenuItem_Click(object sender, RoutedEventArgs e)
     {
-      OpenSelectedItem(sender);
+      // The menu belongs to the list of the shown tab.
+      OpenSelectedItem(_tabResults.SelectedContent);
     }
 
     private void newSearchResult_ContextMenuOpening(object sender, ContextMenuEventArgs e)

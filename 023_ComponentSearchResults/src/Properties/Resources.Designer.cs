@@ -93,7 +93,7 @@ namespace Component.SearchResults.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Found {1} results for: {0}.
+        ///   Looks up a localized string similar to Error displaying search results for: {0}: {1}.
         /// </summary>
         public static string DebugMessageErrorDisplayingSearchResults {
             get {

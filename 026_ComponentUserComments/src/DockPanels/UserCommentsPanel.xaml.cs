@@ -68,11 +68,12 @@ namespace Component.UserComments.DockPanels
             }));
         }
 
-        private void SaveCurrentComment() {
+        internal void SaveCurrentComment() {
             if (null != DocumentToShowCommentFor) {
                 UserComment comment = new UserComment();
                 comment.FormattedText = rtfComment.GetRtf();
-                comment.Text = rtfComment.GetText();
+                // An emptied editor still holds an empty paragraph; its text is then blank.
+                comment.Text = rtfComment.GetText().Trim();
                 if (DocumentToShowCommentFor is Source.BibleData.VerseNumber) {
                     comment.Type = CommentType.BibleComment;
                     Source.BibleData.VerseNumber docVerse = DocumentToShowCommentFor as Source.BibleData.VerseNumber;
@@ -100,8 +101,9 @@ namespace Component.UserComments.DockPanels
                 //Ask the database for comments of the document
                 txtCommentLocation.Text = docName;
                 //Need to look up comments for the document from the database.
-                if (DocumentType.Bible == docType) {
-                    Source.BibleData.VerseNumber verseNumber = document as Source.BibleData.VerseNumber;
+                // A verse is looked up as SaveCurrentComment stores it, whatever type it came with.
+                Source.BibleData.VerseNumber verseNumber = document as Source.BibleData.VerseNumber;
+                if (null != verseNumber) {
                     //Is it a verse
                     if (verseNumber.IsVerse()) {
                         // The key is the first six characters of the verse string. It has to match
