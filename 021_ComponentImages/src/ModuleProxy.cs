@@ -257,7 +257,7 @@ namespace Component.Images
                         makeVisible,
                         Resources.TabName,
                         tabImage,
-                        AllowDockType.BottomLeftRightBottom,
+                        AllowDockType.Bottom | AllowDockType.Left | AllowDockType.Right,
                         IMAGE_MANAGER_PANEL_NAME));
             }
     }

@@ -2,13 +2,15 @@ using Bible.Common;
 using Bible.Common.Actions;
 using Bible.Controls;
 using Bible.Module.Common.Plugin;
+using Bible.Module.Common.Plugin.Commands;
 using Bible.Module.Common.Plugin.CommonCommands;
-using Bible.Module.Common.Plugin.Resources;
 using Component.TextEditor.Properties;
+using Microsoft.Win32;
 using Source.BibleData;
 using Source.BookData;
 using System;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,7 +19,7 @@ using System.Windows.Media.Imaging;
 
 namespace Component.TextEditor
 {
-    public class ModuleProxy : BaseDockPanelProxy, IPluginModule, ISupportedCommonCommands
+    public class ModuleProxy : BaseDockPanelProxy, IPluginModule, ISupportedCommonCommands, IToolCommands
     {
 	    const string EDITOR_PANEL_NAME = "editorContainer";
 	    const string EDITOR_BUTTON_NEW_VIEW = "buttonNewView";
@@ -25,6 +27,8 @@ namespace Component.TextEditor
         Collection<Bible.Module.Common.Plugin.Commands.CommandStrip> _toolStrips;
         Collection<SupportedCommand> _commonCommands;
         BibleRichTextBox _currentEditor;
+        // Every open editor, so that none is closed with its text unsaved.
+        Collection<BibleRichTextBox> _editors = new Collection<BibleRichTextBox>();
 
         ExtendCommandEventArgs _documentToBeEdited = null;
 
@@ -120,12 +124,23 @@ namespace Component.TextEditor
 
         public void Closing()
         {
-            this.SaveDocumentChanges();
+            foreach (BibleRichTextBox editor in _editors)
+            {
+                _currentEditor = editor;
+                this.SaveDocumentChanges();
+            }
         }
 
+        /// <summary>
+        /// The host closes one of the editors. Text moved to an editor afterwards goes to the last
+        /// opened editor still open, or to a new one.
+        /// </summary>
         public override void WindowClosing(Control window)
         {
+            _currentEditor = (BibleRichTextBox)window;
+            _editors.Remove(_currentEditor);
             SaveDocumentChanges();
+            _currentEditor = _editors.LastOrDefault();
         }
 
         public override void RequestShowPanels()
@@ -150,6 +165,7 @@ namespace Component.TextEditor
                 // for it, so that a caller such as menuItem_Click can append straight away.
                 _currentEditor = new BibleRichTextBox();
                 _currentEditor.Name = "_internalTextEditor";
+                _editors.Add(_currentEditor);
                 DockPanelShowHide(this, new PanelCreationEventArgs(_currentEditor, makeVisible, Resources.TabName, tabImage, AllowDockType.Bottom, EDITOR_PANEL_NAME, true));
             }
         }
@@ -167,26 +183,65 @@ namespace Component.TextEditor
             }
         }
 
+        /// <summary>
+        /// One strip on the Home tab, with the button that opens a new editor.
+        /// </summary>
         private void CreateToolStrips()
         {
             _toolStrips = new System.Collections.ObjectModel.Collection<Bible.Module.Common.Plugin.Commands.CommandStrip>();
+
+            CommandToolItem newEditorItem = new CommandToolItem()
+            {
+                DynamicButtonDescription = new ToolButtonDefinition()
+                {
+                    Width = 50,
+                    ImagePosition = ButtonImagePosition.Top,
+                    PartVisibility = ButtonPartVisibility.ImageAndText,
+                    Header = Resources.TabName,
+                    UniqueName = EDITOR_BUTTON_NEW_VIEW,
+                    Image = new Image { Source = CommonFunctions.GetImage(Resources.Edit16) },
+                    LargeImage = new Image { Source = CommonFunctions.GetImage(Resources.Edit32) },
+                    Click = DocumentNewView_Click
+                },
+                ToolTipText = Resources.ModuleDescription
+            };
+            _toolStrips.Add(new CommandStrip()
+            {
+                Header = Resources.ModuleName,
+                ToolGroupType = ToolGroupType.Home,
+                ToolGroups = new Collection<ToolGroup>()
+                {
+                    new ToolGroup() { Name = Resources.ModuleName, ToolItems = new Collection<CommandToolItem>() { newEditorItem } }
+                }
+            });
         }
 
         /// <summary>
-        /// Closing and WindowClosing both end up here. Only the response object is built and then
-        /// discarded, so the host does not get back a save request through this path.
+        /// Closing and WindowClosing both end up here. When the current editor holds text, the
+        /// user is asked whether to save it, and chooses the RTF file to save it to.
         /// </summary>
         private void SaveDocumentChanges()
         {
-            SaveCallbackFunction();
+            ExecuteCommandResponse response = SaveCallbackFunction();
+            BibleRichTextBox editor = (BibleRichTextBox)response.Content;
+            if (editor.GetText().Trim().Length > 0
+                && MessageBox.Show(Resources.SaveChangesQuestion, Resources.ModuleName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
+                SaveFileDialog dialog = new SaveFileDialog { FileName = response.Name, DefaultExt = ".rtf", Filter = "Rich text (*.rtf)|*.rtf" };
+                if (dialog.ShowDialog() == true)
+                {
+                    File.WriteAllText(dialog.FileName, editor.GetRtf());
+                    editor.FileName = dialog.FileName;
+                }
+            }
         }
 
         private void MessengerExtendCommand_Results(string senderName, ExtendCommandEventArgs e)
         {
-            // A menu entry is offered only for a focused document that has a non-null Document and
-            // is one of these six types. Any other request is ignored, so the editor adds nothing
-            // to that menu.
-            if (e.CommandTypeToExtend == CommandToExtendType.FocusedDocument && e.Document != null
+            // A menu entry is offered only for a context menu whose Document is not null and is one
+            // of these six types. Any other request is ignored, so the editor adds nothing to that
+            // menu.
+            if (e.CommandTypeToExtend == CommandToExtendType.ContextMenu && e.Document != null
                 && (e.DocumentType == DocumentType.Bible || e.DocumentType == DocumentType.Book
                     || e.DocumentType == DocumentType.DocumentCollection || e.DocumentType == DocumentType.EntityItem
                     || e.DocumentType == DocumentType.TopicItem || e.DocumentType == DocumentType.WAVLink))
@@ -419,7 +474,7 @@ namespace Component.TextEditor
                     _commonCommands.Add(printCommand);
 
                     SupportedCommand createDocumentCommand = new SupportedCommand();
-                    createDocumentCommand.SupportedCommandType = CommandType.CreateDocument;
+                    createDocumentCommand.SupportedCommandType = CommandType.NewDocument;
                     createDocumentCommand.QueryEnableCommmand = new SupportedCommand.EnableCommandDelegate(this.QueryEnableCommmand);
                     createDocumentCommand.ExecuteCommand = new SupportedCommand.ExecuteCommandDelegate(this.CreateDocumentCallbackFunction);
                     _commonCommands.Add(createDocumentCommand);
@@ -435,14 +490,14 @@ namespace Component.TextEditor
         /// </summary>
         private ExecuteCommandResponse SaveCallbackFunction()
         {
-            return new ExecuteCommandResponse(true, _currentEditor, ContentType.Object, Resources.DefaultFileName + ".rtf");
+            return new ExecuteCommandResponse(true, _currentEditor, ContentType.RtfControl, Resources.DefaultFileName + ".rtf");
         }
 
         private ExecuteCommandResponse PrintCallbackFunction()
         {
             // This reads FileName from the current editor, so it relies on the enable check having
             // confirmed that an editor exists.
-            return new ExecuteCommandResponse(true, _currentEditor, ContentType.Object, _currentEditor.FileName);
+            return new ExecuteCommandResponse(true, _currentEditor, ContentType.RtfControl, _currentEditor.FileName);
         }
 
         /// <summary>
@@ -456,7 +511,7 @@ namespace Component.TextEditor
         }
 
         /// <summary>
-        /// Without an editor every command is disabled, including CreateDocument. Save, SaveAs and
+        /// Without an editor every command is disabled, including NewDocument. Save, SaveAs and
         /// Print also require the editor to be enabled.
         /// </summary>
         private bool QueryEnableCommmand(CommandType type)
@@ -468,10 +523,9 @@ namespace Component.TextEditor
                     case CommandType.Save:
                     case CommandType.SaveAs:
                     case CommandType.Print:
-                    case CommandType.Properties:
                         return _currentEditor != null && _currentEditor.IsEnabled;
 
-                    case CommandType.CreateDocument:
+                    case CommandType.NewDocument:
                         return true;
 
                     default:

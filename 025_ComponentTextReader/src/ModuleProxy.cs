@@ -175,12 +175,14 @@ namespace Component.TextReader
             // instead of queuing behind it.
             _synthesizer.SpeakAsyncCancelAll();
 
-            switch (language.ToUpper())
+            // The first enabled voice of the document's language speaks, as the menu offered it.
+            foreach (var item in _systemSpeachVoices)
             {
-                case "PL":
+                if (item.Enabled && item.VoiceInfo.Culture.Name.StartsWith(language, StringComparison.OrdinalIgnoreCase))
+                {
+                    _synthesizer.SelectVoice(item.VoiceInfo.Name);
                     break;
-                case "EN":
-                    break;
+                }
             }
             _synthesizer.SpeakAsync(textToAdd);
         }
@@ -240,7 +242,7 @@ namespace Component.TextReader
                 var commands = new System.Collections.ObjectModel.Collection<object>();
                 if (isVoice)
                 {
-                    if (e.CommandTypeToExtend == CommandToExtendType.ToolBarAndContextMenu && e.Document != null)
+                    if (e.CommandTypeToExtend == CommandToExtendType.ContextMenu && e.Document != null)
                     {
                         if ((e.Document is VerseNumber || e.Document is VerseRange || e.Document is VerseRangeCollection)
                             && e.DocumentSource is BibleInfo || e.Document is string)

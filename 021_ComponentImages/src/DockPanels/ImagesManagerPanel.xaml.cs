@@ -146,8 +146,9 @@ namespace Component.Images.DockPanels
                 }
                 else
                 {
-                    // Manual process.
-                    IEnumerable<string> files = Directory.EnumerateFiles(directoryPath);
+                    // Manual process. The list is read whole before the renaming, so that renamed
+                    // files are not met again.
+                    IEnumerable<string> files = Directory.GetFiles(directoryPath);
                     Group parentFolder = null;
                     // Only process if there is existing files
                     if (files.Count() > 0)
@@ -289,10 +290,13 @@ namespace Component.Images.DockPanels
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Deferred at Background priority so the panel renders before the scan. The scan still
-            // runs on the UI thread.
+            // runs on the UI thread, once: the panel is loaded again each time its tab is shown.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {
-                ReadFiles();
+                if (!_isLoaded)
+                {
+                    ReadFiles();
+                }
             }));
         }
 
@@ -317,7 +321,7 @@ namespace Component.Images.DockPanels
                     if (MessengerInfoMessage.CanHandleMessages)
                     {
                         MessengerInfoMessage.SendMessage(
-                        Resources.ModuleName, string.Format("{0} {1} {2}", Resources.OpenText, item.ItemType.ToString(), item.Name),
+                        Properties.Resources.ModuleName, string.Format("{0} {1} {2}", Properties.Resources.OpenText, item.ItemType.ToString(), item.Name),
                         MessageType.Debug);
                     }
                     switch (item.ItemType)
@@ -326,26 +330,26 @@ namespace Component.Images.DockPanels
                         // and Folder does nothing.
                         case ItemType.Map:
                             MessengerOpenDocument.Open(
-                                Resources.ModuleName,
+                                Properties.Resources.ModuleName,
                                 new OpenImageDocumentEventArgs(
                                     item.FileLocation,
-                                    Resources.ModuleName,
+                                    Properties.Resources.ModuleName,
                                     DocumentType.Viewer,
                                     item.Name,
-                                    CommonFunctions.GetImage(Resources.ImagesManager16),
+                                    CommonFunctions.GetImage(Properties.Resources.ImagesManager16),
                                     item.Description,
                                     null));
                             break;
                         case ItemType.Drawing:
                         case ItemType.Picture:
                             MessengerOpenDocument.Open(
-                             Resources.ModuleName,
+                             Properties.Resources.ModuleName,
                              new OpenImageDocumentEventArgs(
                                  item.FileLocation,
-                                 Resources.ModuleName,
+                                 Properties.Resources.ModuleName,
                                  DocumentType.Video,
                                  item.Name,
-                                 CommonFunctions.GetImage(Resources.ImagesManager16),
+                                 CommonFunctions.GetImage(Properties.Resources.ImagesManager16),
                                  item.Description,
                                  null));
                             break;
