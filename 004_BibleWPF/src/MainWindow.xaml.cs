@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using Bible.Common;
 using Bible.Common.Actions;
 using Bible.Common.Data;
@@ -67,6 +68,7 @@ namespace BibleWPF
 			// Messages are shown from the start, since the loader and the plug-ins send some while
 			// they load.
 			MessengerInfoMessage.InfoMessage += MessengerInfoMessage_InfoMessage;
+			MessengerOpenDocument.OpenDocument += MessengerOpenDocument_OpenDocument;
 			SettingsBucket.DataBucket["ChapterVerseSeparator"] = ":";
 			Closing += MainWindow_Closing;
 		}
@@ -287,13 +289,14 @@ namespace BibleWPF
 		{
 			// Selections inside the panes bubble up to here as well; only the area's own count.
 			TabItem tab = ((TabControl)sender).SelectedItem as TabItem;
-			if (e.OriginalSource != sender || tab == null)
+			// Image tabs belong to no plug-in.
+			Pane pane;
+			if (e.OriginalSource != sender || tab == null || !_panes.TryGetValue((Control)tab.Content, out pane))
 			{
 				return;
 			}
 
 			Control control = (Control)tab.Content;
-			Pane pane = _panes[control];
 			_activeOwner = pane.Owner;
 			pane.Owner.ActiveContentChange(control, pane.UniqueName, true, pane.Area == _documents);
 			object document = pane.Owner.CurrentDocument;
@@ -303,6 +306,25 @@ namespace BibleWPF
 			}
 
 			UpdateCommonCommands();
+		}
+
+		/// <summary>
+		/// An image that a plug-in opens (a map as Viewer, a picture or drawing as Video; its file
+		/// relative to the program's folder) is shown in a document tab that the user can close.
+		/// </summary>
+		private void MessengerOpenDocument_OpenDocument(object sender, OpenDocumentEventArgs oa)
+		{
+			if ((oa.Type == DocumentType.Viewer || oa.Type == DocumentType.Video) && oa.Document is string)
+			{
+				string file = Path.Combine(CommonFunctions.GetApplicationRootFolder(), ((string)oa.Document).TrimStart('\\', '/'));
+				Image image = new Image { Source = new BitmapImage(new Uri(file)), Stretch = Stretch.None };
+				TabItem tab = new TabItem { Content = new ScrollViewer { Content = image, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto } };
+				Button close = new Button { Content = "x", Padding = new Thickness(3, 0, 3, 0) };
+				close.Click += (closeSender, closeArgs) => _documents.Items.Remove(tab);
+				tab.Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { new TextBlock { Text = oa.Name, Margin = new Thickness(4, 0, 4, 0) }, close } };
+				_documents.Items.Add(tab);
+				tab.IsSelected = true;
+			}
 		}
 
 		#endregion
