@@ -108,7 +108,7 @@ namespace Component.ResourceUpdates
                         {
                             Width = 60,
                             ImagePosition = ButtonImagePosition.Top,
-                            PartVisibility = ButtonPartVisibility.IconAndDescription,
+                            PartVisibility = ButtonPartVisibility.ImageAndText,
                             IsToggleable = true,
                             Header = Component.ResourceUpdates.Properties.Resources.ButtonHeader,
                             UniqueName = RES_UPDATE_PANEL_NAME,
@@ -279,7 +279,7 @@ namespace Component.ResourceUpdates
                                                                      makeVisible,
                                                                      Component.ResourceUpdates.Properties.Resources.TabNameResourceUpdates,
                                                                      image,
-                                                                     AllowDockType.Float,
+                                                                     AllowDockType.Center,
                                                                      RES_UPDATE_PANEL_NAME));
             }
         }
@@ -326,7 +326,11 @@ namespace Component.ResourceUpdates
                 if (ResourceUpdateConfiguration != null && ResourceUpdateConfiguration.InstalledUpdates != null)
                 {
                     var thresholdDate = DateTime.Now.AddMonths(-1);
-                    var removedItems = ResourceUpdateConfiguration.InstalledUpdates.Where(u => u.UpdatedDate > thresholdDate);
+                    var removedItems = ResourceUpdateConfiguration.InstalledUpdates.Where(u => u.UpdatedDate < thresholdDate).ToList();
+                    foreach (var removedItem in removedItems)
+                    {
+                        ResourceUpdateConfiguration.InstalledUpdates.Remove(removedItem);
+                    }
                 }
             }
             catch
