@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using System.Collections.ObjectModel;
 using Bible.Common;
 using Source.BibleData;
@@ -16,12 +17,13 @@ namespace Component.BibleTools.Import
         public event ImportStepEventHandler ImportStep;
         public void ProcessFile(string filePath)
         {
+            BibleInfo bible = null;
             try
             {
                 string text = File.ReadAllText(filePath);
                 string fileName = Path.GetFileNameWithoutExtension(filePath);
                 string sourceFile = "";
-                BibleInfo bible = ParseConfigFile(text, ref sourceFile);
+                bible = ParseConfigFile(text, ref sourceFile);
                 string tinFilePath = Path.ChangeExtension(filePath, "tin");
                 if (File.Exists(tinFilePath))
                 {
@@ -55,6 +57,11 @@ namespace Component.BibleTools.Import
             }
             catch (Exception e)
             {
+                // A Bible saved before the failure is removed, so that no half Bible is listed.
+                if (bible != null && !string.IsNullOrEmpty(bible.SourcePath))
+                {
+                    BibleInfo.DeleteSourceFile(bible.SourcePath);
+                }
                 ImportFinished(this, new ImportFinishedEventArgs(string.Format(Component.BibleTools.Properties.Resources.ImportFailedTextError, filePath), true));
             }
         }
@@ -65,9 +72,10 @@ namespace Component.BibleTools.Import
             StreamReader sr = null;
             try
             {
-                // On .NET Framework, Encoding.Default is the system ANSI code page, so the verse
-                // file is read with it.
-                sr = new StreamReader(filePath, Encoding.Default);
+                // The verse file is read with the system ANSI code page (Encoding.Default was that
+                // on .NET Framework; now it is UTF-8).
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+                sr = new StreamReader(filePath, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage));
                 string txtContent = sr.ReadToEnd();
                 if (Path.GetExtension(source).Equals(".trn"))
                 {

@@ -23,6 +23,7 @@ namespace Component.BibleTools.Import
         /// </summary>
         public void ProcessFile(string filePath)
         {
+            BibleInfo bibleInfo = null;
             try
             {
                 // The DTD is parsed, so internal entities expand. The null resolver means external
@@ -49,7 +50,7 @@ namespace Component.BibleTools.Import
                         throw new ArgumentException("The source file does not contain Bible text");
                     }
                 }
-                BibleInfo bibleInfo = ReadBibleInformation(informationNode);
+                bibleInfo = ReadBibleInformation(informationNode);
                 // The information is saved once before any verses and again at the end, after
                 // BibleBooks has been filled.
                 bibleInfo.SaveBibleInformation();
@@ -92,9 +93,10 @@ namespace Component.BibleTools.Import
                         foreach (XElement versePartNode in versePartNodes)
                         {
                             VerseText bibleTextVerse = new VerseText();
-                            // Every chapter needs cnumber and every child needs vnumber. A missing
-                            // or non-numeric value fails the whole import.
-                            bibleTextVerse.Location = new VerseNumber(bibleBook.Code.Book, int.Parse(chapterNode.Attribute("cnumber").Value), int.Parse(versePartNode.Attribute("vnumber").Value));
+                            // Every chapter needs cnumber and every child needs vnumber (a CAPTION
+                            // names its verse by vref). A missing or non-numeric value fails the
+                            // whole import.
+                            bibleTextVerse.Location = new VerseNumber(bibleBook.Code.Book, int.Parse(chapterNode.Attribute("cnumber").Value), int.Parse((versePartNode.Attribute("vnumber") ?? versePartNode.Attribute("vref")).Value));
                             TextPart textPart = new TextPart();
                             textPart.Text = PrepareVersePartText(versePartNode, bibleTextVerse.Location.Book.Value);
                             // Each child of a CHAPTER becomes its own VerseText, so a CAPTION and
@@ -103,7 +105,7 @@ namespace Component.BibleTools.Import
                             switch (versePartNode.Name.LocalName)
                             {
                                 case "CAPTION":
-                                    textPart.TextType = TextPartType.Caption;
+                                    textPart.TextType = TextPartType.MidTextTitle;
                                     break;
                                 case "VERS":
                                 default:
@@ -121,6 +123,11 @@ namespace Component.BibleTools.Import
             }
             catch (Exception e)
             {
+                // A Bible saved before the failure is removed, so that no half Bible is listed.
+                if (bibleInfo != null && !string.IsNullOrEmpty(bibleInfo.SourcePath))
+                {
+                    BibleInfo.DeleteSourceFile(bibleInfo.SourcePath);
+                }
                 ImportFinished(this, new ImportFinishedEventArgs(string.Format(Component.BibleTools.Properties.Resources.ImportFailedTextError, filePath), true));
             }
         }
