@@ -112,7 +112,7 @@ namespace Component.BookCommentary.Creator
                                          };
             _toolStrips.Add(toolStrip);
 
-            toolStrip.ToolGroupType = ToolGroupType.ManageResource;
+            toolStrip.ToolGroupType = ToolGroupType.Tools;
             toolStrip.ToolGroups = new Collection<ToolGroup>();
 
             ToolGroup toolGroup = new ToolGroup {Name = Properties.Resources.BooksToolsGroupName};
@@ -124,8 +124,8 @@ namespace Component.BookCommentary.Creator
 
             toolItem.DynamicButtonDescription = new ToolButtonDefinition();
             toolItem.DynamicButtonDescription.Width = 50;
-            toolItem.DynamicButtonDescription.ImagePosition = ButtonImagePosition.ImageAboveText;
-            toolItem.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.Automatic;
+            toolItem.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Top;
+            toolItem.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
             toolItem.DynamicButtonDescription.IsToggleable = false;
             toolItem.DynamicButtonDescription.Header = Properties.Resources.BooksConverterButtonHeader;
             toolItem.ToolTipText = Properties.Resources.BooksConverterButtonTooltipText;

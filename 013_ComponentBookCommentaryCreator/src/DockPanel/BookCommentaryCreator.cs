@@ -92,6 +92,9 @@ namespace Component.BookCommentary.Creator.DockPanel
                                     else continue;
                                 }
                                 lastMatchedEndIndex = match.Index + match.Value.Length;
+                                // The book part ("John" of "John 3:16") goes before the next
+                                // bare numbers.
+                                lastMatchedValue = matchValue.TrimEnd("0123456789:,-–. ".ToCharArray());
                                 VerseRangeCollection vrc = BibleInfo.ParseTypedVerseText(matchValue);
                                 // Text that does not parse to at least one verse range is ignored
                                 // rather than saved as an empty comment.
