@@ -132,6 +132,7 @@ namespace Component.CommentaryTools.DockPanel
             {
                 _isChangingCommentary = true;
                 tbComments.ItemsSource = null;
+                cmbLanguages.SelectedValue = ((CommentaryInfo)cmbCommentaries.SelectedItem).Language;
                 _isChangingCommentary = false;
                 ReadNewComments();
             }
@@ -144,9 +145,9 @@ namespace Component.CommentaryTools.DockPanel
                 if (((_commentsToDelete != null && _commentsToDelete.Count > 0) ||
                         (_modifiedComments != null && _modifiedComments.Count > 0)) || _commentaryInfoChanged)
                 {
-                    // The commentary info is saved whenever anything is pending. Deletions come
-                    // before updates, so a comment that is both deleted and modified is updated
-                    // after it has been deleted.
+                    // The commentary info is saved whenever anything is pending. Saving it empties
+                    // the list of commentaries, which must not count as the user's choice.
+                    _isChangingCommentary = true;
                     currentCommentary.SaveCommentaryInfo();
                     if (_commentsToDelete.Count > 0)
                     {
@@ -164,13 +165,15 @@ namespace Component.CommentaryTools.DockPanel
 
                     if (_modifiedComments.Count > 0)
                     {
-                        foreach (var modifiedComment in _modifiedComments)
+                        // An added comment left empty is not saved.
+                        foreach (var modifiedComment in _modifiedComments.Where(c => !string.IsNullOrEmpty(c.CommentText)))
                         {
                             currentCommentary.UpdateComment(modifiedComment);
                         }
                         _modifiedComments.Clear();
                     }
                     _isChangingCommentary = false;
+                    _commentaryInfoChanged = false;
                 }
             }
         }
@@ -183,6 +186,8 @@ namespace Component.CommentaryTools.DockPanel
                 var currentCommentary = cmbCommentaries.SelectedItem as CommentaryInfo;
                 this.SaveCurrentChanges(currentCommentary);
             }
+            // Saved, so closing has nothing to ask.
+            tbComments.ItemsSource = null;
             this.Close();
         }
 
@@ -246,6 +251,7 @@ namespace Component.CommentaryTools.DockPanel
             if (tbComments.SelectedItem != null)
             {
                 _commentsToDelete.Add(tbComments.SelectedItem as Comment);
+                _modifiedComments.Remove(tbComments.SelectedItem as Comment);
                 var workList = tbComments.ItemsSource as Collection<Comment>;
                 workList.Remove(tbComments.SelectedItem as Comment);
                 // Clearing ItemsSource and then setting it again forces the TabControl to refresh,
@@ -258,7 +264,34 @@ namespace Component.CommentaryTools.DockPanel
 
         private void cmbLanguages_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            var currentCommentary = cmbCommentaries.SelectedItem as CommentaryInfo;
+            if (_isChangingCommentary || currentCommentary == null || cmbLanguages.SelectedValue == null)
+                return;
+            currentCommentary.Language = (string)cmbLanguages.SelectedValue;
             _commentaryInfoChanged = true;
+        }
+
+        /// <summary>
+        /// Adds an empty comment on the chosen verse and shows it for editing. It has its id
+        /// already, so that it is kept apart from the other new comments until it is saved.
+        /// </summary>
+        private void AddComment_Click(object sender, RoutedEventArgs e)
+        {
+            var workList = tbComments.ItemsSource as Collection<Comment>;
+            var verse = cmbVerse.SelectedItem as VerseText;
+            if (workList != null && verse != null)
+            {
+                workList.Add(new Comment
+                                 {
+                                     CommentId = Guid.NewGuid(),
+                                     CommentText = string.Empty,
+                                     Location = new VerseRangeCollection {new VerseRange(verse.Location)}
+                                 });
+                tbComments.ItemsSource = null;
+                tbComments.ItemsSource = workList;
+                tbComments.SelectedIndex = workList.Count - 1;
+                SetStateOfCommentButtons(workList);
+            }
         }
 
         /// <summary>
@@ -296,10 +329,15 @@ namespace Component.CommentaryTools.DockPanel
                 for (int i = 0; i < newComments.Count; i++)
                 {
                     // Pending edits take the place of the freshly loaded copies. Deleted comments
-                    // still appear until the changes are saved.
+                    // are left out.
                     var modifiedComment = _modifiedComments.FirstOrDefault(c => c.CommentId == newComments[i].CommentId);
                     var deletedComment = _commentsToDelete.FirstOrDefault(c => c.CommentId == newComments[i].CommentId);
-                    if (modifiedComment != null && deletedComment == null)
+                    if (deletedComment != null)
+                    {
+                        newComments.RemoveAt(i);
+                        i--;
+                    }
+                    else if (modifiedComment != null)
                     {
                         newComments.RemoveAt(i);
                         newComments.Insert(i, modifiedComment);

@@ -140,9 +140,8 @@ namespace Component.CommentaryTools.Import
                 if (lines[iLineCount].Length > 10)
                 {
                     int iCount = 1;
-                    // This loop has no bound check. If the last entry is followed by no line with
-                    // '=' at index 9, it reads past the end of the array and throws.
-                    while (!(lines[iLineCount + iCount].IndexOf('=') == 9))
+                    // The last entry takes the lines up to the end of the file.
+                    while (iLineCount + iCount < iLineMax && !(lines[iLineCount + iCount].IndexOf('=') == 9))
                     {
                         lines[iLineCount] += lines[iLineCount + iCount];
                         lines[iLineCount + iCount] = "";
@@ -322,6 +321,12 @@ namespace Component.CommentaryTools.Import
                                 break;
                         }
                     }
+                }
+                // A range such as "5-7" starts at its first number.
+                int iFrom;
+                if (sFragments.Length > 1 && int.TryParse(sFragments[0], out iFrom))
+                {
+                    verseRangeCollection[0].VerseFrom.Verse = iFrom;
                 }
                 singleComment = singleComment.Substring(iPosFirstSpace).Trim();
                 comment.CommentText = singleComment;
