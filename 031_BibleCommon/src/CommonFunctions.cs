@@ -2,6 +2,7 @@
 
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
@@ -70,6 +71,16 @@ namespace Bible.Common
         /// Lets the dispatcher process pending work, so that progress shows during long tasks.
         /// </summary>
         public static void DoEvents()
+        {
+            // Without WPF (as in the tests) there is no dispatcher and nothing to wait for.
+            if (Type.GetType("System.Windows.Threading.Dispatcher, WindowsBase") != null)
+            {
+                LetDispatcherWork();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void LetDispatcherWork()
         {
             Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
         }
