@@ -50,7 +50,7 @@ namespace Component.BookView.StandardView
 		{
 			get
 			{
-				return Resources.ComponentViewName;
+				return Properties.Resources.ComponentViewName;
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace Component.BookView.StandardView
 		{
 			get
 			{
-				return Resources.ModuleAuthor;
+				return Properties.Resources.ModuleAuthor;
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace Component.BookView.StandardView
 		{
 			get
 			{
-				return Resources.ModuleDescription;
+				return Properties.Resources.ModuleDescription;
 			}
 		}
 
@@ -82,7 +82,7 @@ namespace Component.BookView.StandardView
 		{
 			get
 			{
-				return CommonFunctions.GetImage(Resources.BookView16);
+				return CommonFunctions.GetImage(Properties.Resources.BookView16);
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace Component.BookView.StandardView
 		{
 			get
 			{
-				return CommonFunctions.GetImage(Resources.BookView32);
+				return CommonFunctions.GetImage(Properties.Resources.BookView32);
 			}
 		}
 
@@ -112,21 +112,21 @@ namespace Component.BookView.StandardView
 					_viewPanelShowHide = new CommandToolItem();
 					_viewPanelShowHide.DynamicButtonDescription = new ToolButtonDefinition();
 					_viewPanelShowHide.DynamicButtonDescription.Width = 50;
-					_viewPanelShowHide.DynamicButtonDescription.ImagePosition = ButtonImagePosition.ImageRight;
-					_viewPanelShowHide.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ContentOnlyImage;
+					_viewPanelShowHide.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Right;
+					_viewPanelShowHide.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageOnly;
 					_viewPanelShowHide.DynamicButtonDescription.IsToggleable = true;
-					_viewPanelShowHide.DynamicButtonDescription.Header = Resources.ButtonViewName;
-					_viewPanelShowHide.ToolTipText = Resources.ButtonViewTooltip;
+					_viewPanelShowHide.DynamicButtonDescription.Header = Properties.Resources.ButtonViewName;
+					_viewPanelShowHide.ToolTipText = Properties.Resources.ButtonViewTooltip;
 					_viewPanelShowHide.DynamicButtonDescription.UniqueName = INTERLINEAR_BUTTON_NAME;
 					_viewPanelShowHide.DynamicButtonDescription.Image = new Image();
 					// The image source is set between BeginInit and EndInit so it is applied as
 					// part of initialisation.
 					_viewPanelShowHide.DynamicButtonDescription.Image.BeginInit();
-					_viewPanelShowHide.DynamicButtonDescription.Image.Source = CommonFunctions.GetImage(Resources.BookView16);
+					_viewPanelShowHide.DynamicButtonDescription.Image.Source = CommonFunctions.GetImage(Properties.Resources.BookView16);
 					_viewPanelShowHide.DynamicButtonDescription.Image.EndInit();
 					_viewPanelShowHide.DynamicButtonDescription.LargeImage = new Image();
 					_viewPanelShowHide.DynamicButtonDescription.LargeImage.BeginInit();
-					_viewPanelShowHide.DynamicButtonDescription.LargeImage.Source = CommonFunctions.GetImage(Resources.BookView32);
+					_viewPanelShowHide.DynamicButtonDescription.LargeImage.Source = CommonFunctions.GetImage(Properties.Resources.BookView32);
 					_viewPanelShowHide.DynamicButtonDescription.LargeImage.EndInit();
 				}
 				return _viewPanelShowHide;
@@ -229,6 +229,8 @@ namespace Component.BookView.StandardView
 						// request.
 						_rtfBookView.Document = new Bible.Controls.RTFtools.EnabledFlowDocument();
 						_rtfBookView.Document.Blocks.Clear();
+						// With wrapping off, the fixed page width keeps lines long.
+						if (!LineWrap) _rtfBookView.Document.PageWidth = LINENOWRAPWIDTH;
 
 						// The book header is added only for a valid location, and it is tagged as
 						// ChapterHeader so quote formatting skips it.
@@ -603,7 +605,7 @@ namespace Component.BookView.StandardView
 			BookInfo moduleInfo = null;
 			object sender2 = null;
 			string searchText = null;
-			DocumentType commandToExtendType = DocumentType.Dictionary;
+			DocumentType commandToExtendType = DocumentType.Book;
 
 			TextSelection selection = _rtfBookView.Selection;
 			if (_rtfBookView.CaretPosition.Parent != null)
@@ -611,9 +613,9 @@ namespace Component.BookView.StandardView
 				Run currentRun = _rtfBookView.CaretPosition.Parent as Run;
 				if (currentRun != null)
 				{
-					// A caret inside a tagged run whose chapter has a parent book gives a
-					// Dictionary extension with that item as sender. The selection text becomes
-					// the search text, even if it is empty.
+					// A caret inside a tagged run whose chapter has a parent book gives that
+					// paragraph's place as the document. The selection text becomes the search
+					// text, even if it is empty.
 					Source.BookData.ChapterText currentCmData = currentRun.Tag as Source.BookData.ChapterText;
 					if (currentCmData != null)
 					{
@@ -621,7 +623,7 @@ namespace Component.BookView.StandardView
 						{
 							language = currentCmData.ParentChapter.ParentBook.Language;
 							moduleInfo = currentCmData.ParentChapter.ParentBook;
-							sender2 = currentCmData;
+							sender2 = currentCmData.ResourceLocation;
 							searchText = selection.Text;
 						}
 					}
@@ -629,8 +631,7 @@ namespace Component.BookView.StandardView
 			}
 
 
-			// Falls back to the current location with a Commentary extension, but only when some
-			// text is selected. Otherwise no extension commands are requested.
+			// Falls back to the current location, but only when some text is selected. Otherwise no extension commands are requested.
 			if (sender2 == null)
 			{
 				if (!string.IsNullOrEmpty(selection.Text))
@@ -638,7 +639,6 @@ namespace Component.BookView.StandardView
 					moduleInfo = _viewDisplayArguments.TheBookLocation.GetBookInfo();
 					language = moduleInfo.Language;
 					sender2 = _viewDisplayArguments.TheBookLocation;
-					commandToExtendType = DocumentType.Commentary;
 					searchText = selection.Text;
 				}
 			}
@@ -702,14 +702,14 @@ namespace Component.BookView.StandardView
 		private ExecuteCommandResponse SaveCallbackFunction()
 		{
 			// The suggested save name is the readable location with ".rtf" added.
-			return new ExecuteCommandResponse(true, this._rtfBookView, ContentType.BookContent, this._viewDisplayArguments.TheBookLocation.GetReadableLocation(false)+".rtf");
+			return new ExecuteCommandResponse(true, this._rtfBookView, ContentType.RtfControl, this._viewDisplayArguments.TheBookLocation.GetReadableLocation(false)+".rtf");
 		}
 
 		private ExecuteCommandResponse PrintCallbackFunction()
 		{
 			// Print reuses the text box file name when it has one, and falls back to the readable
 			// location otherwise.
-			return new ExecuteCommandResponse(true, this._rtfBookView, ContentType.BookContent, string.IsNullOrEmpty(this._rtfBookView.FileName) ? this._viewDisplayArguments.TheBookLocation.GetReadableLocation(false) : this._rtfBookView.FileName);
+			return new ExecuteCommandResponse(true, this._rtfBookView, ContentType.RtfControl, string.IsNullOrEmpty(this._rtfBookView.FileName) ? this._viewDisplayArguments.TheBookLocation.GetReadableLocation(false) : this._rtfBookView.FileName);
 		}
 
 		private bool QueryEnableCommmand(CommandType type)

@@ -1,12 +1,7 @@
 using Bible.Common;
-using Bible.Common.Library;
 using Bible.Module.Common;
 using Bible.Module.Common.Plugin.Configuration;
-using Bible.Module.Utilities;
 using Component.BookView.Configuration;
-using Component.BookView.ContentView;
-using Component.BookView.ContentView.EditableContentView;
-using Component.BookView.ContentView.ReadOnlyContentView;
 using Component.BookView.Objects;
 using Component.BookView.ViewPlugin;
 using Source.BookData;
@@ -115,6 +110,8 @@ namespace Component.BookView.Controls
 
         public void ConfigurationCancelled()
         {
+            // Edits not applied are dropped: the page starts again from the committed configuration.
+            _tempDisplayConfiguration = _displayConfiguration.DeepCopy();
         }
 
         public void ConfigurationAccept()
@@ -131,9 +128,9 @@ namespace Component.BookView.Controls
 
         private void SaveConfiguration()
         {
-            // The working copy itself becomes the committed configuration, so later edits on this
-            // page change that same object.
-            _displayConfiguration = _tempDisplayConfiguration;
+            // A copy of the working copy is committed, so later edits on this page stay on the page
+            // until they are applied.
+            _displayConfiguration = _tempDisplayConfiguration.DeepCopy();
             if (DisplayConfigurationChanged != null)
             {
                 DisplayConfigurationChanged(this, new DisplayConfigurationChangedEventArgs(_displayConfiguration));

@@ -1,10 +1,6 @@
 using Bible.Common.Actions;
 using Component.BookView.Configuration;
-using Component.BookView.ContentView;
-using Component.BookView.ContentView.EditableContentView;
-using Component.BookView.ContentView.ReadOnlyContentView;
 using Component.BookView.Controls;
-using Component.BookView.Helpers;
 using Component.BookView.Properties;
 using Component.BookView.ViewPlugin;
 using Source.BookData;
