@@ -27,7 +27,7 @@ namespace Component.BookSearch.Controls
         {
             InitializeComponent();
 
-            this.TabText = Resources.BookSearchControlTabName;
+            this.TabText = Properties.Resources.BookSearchControlTabName;
             this.Position = 0; // begin from beginning
             this._historySearchPhrases = new ObservableCollection<string>();
             this._cbSearchParam.ItemsSource = this._historySearchPhrases;
@@ -114,6 +114,12 @@ namespace Component.BookSearch.Controls
             try
             {
                 Collection<ChapterText> searchResults = BookInfo.Search(arg);
+                // Stopped while searching: nothing is shown or sent.
+                if (BackgroundSearchWorker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
                 foreach (ChapterText item in searchResults)
                 {
                     SearchResultItem resultItem = new SearchResultItem()
@@ -161,20 +167,23 @@ namespace Component.BookSearch.Controls
         protected override void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             base.RunWorkerCompleted(sender, e);
+            if (e.Cancelled)
+            {
+                return;
+            }
 
             string message;
-            // DoWork always sets a result, so this branch is taken unless the base class or a
-            // cancellation clears it.
-            if (e.Result != null)
+            // A search that failed (e.g. with no phrase) found nothing.
+            if (e.Result != null && (e.Result as SearchResult).IsResultSuccess)
             {
                 // The count and the current combo text fill the two placeholders; the text shown
                 // is read now, so edits made during the search appear in the message.
-                message = string.Format(Resources.FoundResultsInfoText,
+                message = string.Format(Properties.Resources.FoundResultsInfoText,
                     (e.Result as SearchResult).SearchResults.Count.ToString(), this._cbSearchParam.Text);
             }
             else
             {
-                message = Resources.NoSearchResultsInfoText;
+                message = Properties.Resources.NoSearchResultsInfoText;
             }
             this.DisplayMessage(message);
 

@@ -456,6 +456,7 @@ namespace Source.BookData.Data
                         WHERE (");
 
                     int index = 0;
+                    Collection<string> wordsToFind = new Collection<string>();
                     foreach (string findWhat in phrases)
                     {
                         if (!string.IsNullOrEmpty(findWhat.Trim()))
@@ -465,6 +466,7 @@ namespace Source.BookData.Data
                             whatToFind = whatToFind.Replace("*", "");
                             whatToFind = whatToFind.Replace("_", "");
                             whatToFind = whatToFind.Replace("?", "");
+                            wordsToFind.Add(whatToFind);
                             SqlCeDataManagerSupport.AddSqlParameter(command, "@" + index.ToString(),
                                 string.Format("%{0}%", whatToFind));
                             index++;
@@ -492,6 +494,12 @@ namespace Source.BookData.Data
                         {
                             // Find matched text parts
                             string text = SqlCeDataManagerSupport.GetString(reader, "Text");
+                            // LIKE ignores case; a case-sensitive search keeps the texts that
+                            // hold a phrase as it is written.
+                            if (searchParam.CaseSensitiveSearch && !wordsToFind.Any(w => text.Contains(w)))
+                            {
+                                continue;
+                            }
                             chapterText = new ChapterText(SqlCeDataManagerSupport.GetGuid(reader, "Id"));
 
                             chapterText.ParentChapter = resource.Chapters.FirstOrDefault(c =>
