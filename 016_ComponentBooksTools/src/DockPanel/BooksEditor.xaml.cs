@@ -272,9 +272,9 @@ namespace Component.BooksTools.DockPanel
 			ChapterTextCollection chapterTexts = LbChapterTexts.ItemsSource as ChapterTextCollection;
 			if(chapterTexts != null)
 			{
-				// A new section starts as ParagraphText. It is not recorded as a change until another
-				// edit is made to the chapter.
+				// A new section starts as ParagraphText; its chapter is recorded as changed.
 				chapterTexts.Add(new ChapterText() {Type = BookTextType.ParagraphText});
+				AddChangedObject(cmbChapters.SelectedItem);
 			}
 		}
 
