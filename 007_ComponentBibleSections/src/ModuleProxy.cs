@@ -156,7 +156,7 @@ namespace Component.BibleSections
 
 					showHidePart.DynamicButtonDescription.Width = 50;
 					showHidePart.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Bottom;
-					showHidePart.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.Large;
+					showHidePart.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
 					showHidePart.DynamicButtonDescription.IsToggleable = true;
 					showHidePart.DynamicButtonDescription.Header = Resources.ButtonHeader;
 					showHidePart.ToolTipText = Resources.ButtonToolTip;
@@ -224,7 +224,7 @@ namespace Component.BibleSections
         image.Stretch = Stretch.None;
         image.EndInit();
         // With no subscriber nothing is shown, but the panel is still created.
-        DockPanelShowHide(this, new PanelCreationEventArgs(_sectionListPanel, makeVisible, Resources.TabName, image, AllowDockType.FloatingLeft, BIBLESECTIONS_PANEL_NAME));
+        DockPanelShowHide(this, new PanelCreationEventArgs(_sectionListPanel, makeVisible, Resources.TabName, image, AllowDockType.Left, BIBLESECTIONS_PANEL_NAME));
         }
       }
 
@@ -270,7 +270,7 @@ namespace Component.BibleSections
           modeData.Add(e.SelectedText);
           }
 
-        MessengerOpenDocument.Open(this, new OpenBibleDocumentEventArgs(e.VerseText.Location, ModuleName, DocumentType.Core, documentTitle, ModuleImage, null, modeData));
+        MessengerOpenDocument.Open(this, new OpenBibleDocumentEventArgs(e.VerseText.Location, ModuleName, DocumentType.Bible, documentTitle, ModuleImage, null, modeData));
         }
       }
 

@@ -2,7 +2,6 @@ namespace Component.BibleSearch.Controls
 {
     using Bible.Common.Actions;
     using Bible.Common.Data;
-    using Bible.Common.Data.SettingsBucket;
     using Bible.Module.Common.Controls;
     using Component.BibleSearch.Properties;
     using Source.BibleData;
@@ -30,7 +29,7 @@ namespace Component.BibleSearch.Controls
         {
             this.InitializeComponent();
 
-            TabText = Resources.BibleSearchControlTabName;
+            TabText = Properties.Resources.BibleSearchControlTabName;
             Position = 0;
 
             UpdateBibles();
@@ -39,7 +38,7 @@ namespace Component.BibleSearch.Controls
             _cbSearchParam.ItemsSource = _historySearchPhrases;
 
             // Reloads the translation list whenever the stored "SelectedBibles" setting changes.
-            DataBucket.SettingsBucketChanged += DataBucket_SettingsBucketChanged;
+            SettingsBucket.DataBucket.SettingsBucketChanged += DataBucket_SettingsBucketChanged;
         }
 
         #endregion Constructor
@@ -48,11 +47,11 @@ namespace Component.BibleSearch.Controls
 
         void DataBucket_SettingsBucketChanged(object sender, SettingsBucketChangedEvantArgs e)
         {
-            // Only reads and unspecified actions trigger a refresh.
-            if (e.ActionType == SettingsBucketActionType.None ||
-                    e.ActionType == SettingsBucketActionType.Read || 
-                    e.ActionType == SettingsBucketActionType.ReadByte ||
-                    e.ActionType == SettingsBucketActionType.ReadObject)
+            // Only writes trigger a refresh.
+            if (e.ActionType == SettingsBucketActionType.Add ||
+                    e.ActionType == SettingsBucketActionType.Set || 
+                    e.ActionType == SettingsBucketActionType.AddRange ||
+                    e.ActionType == SettingsBucketActionType.SetAll)
             {
                 switch (e.Key)
                 {
@@ -102,9 +101,8 @@ namespace Component.BibleSearch.Controls
                     if (_cbSearchFrom.SelectedIndex > 0)
                     {
                         // Index 0 is the first book, which already means "from the start", so From
-                        // is set only for later books. The book number is 1-based, so index 3
-                        // becomes book 4, chapter 1, verse 1.
-                        searchParameters.From = new VerseNumber(_cbSearchFrom.SelectedIndex + 1, 1, 1);
+                        // is set only for later books, at the chosen book's number.
+                        searchParameters.From = new VerseNumber(((BibleBook)_cbSearchFrom.SelectedItem).Code.Book, 1, 1);
                     }
 
                     // "To".
@@ -112,7 +110,7 @@ namespace Component.BibleSearch.Controls
                     {
                         // Selecting the last book means "to the end", so To is left unset in that
                         // case.
-                        searchParameters.To = new VerseNumber(_cbSearchTo.SelectedIndex + 1, 1, 1);
+                        searchParameters.To = new VerseNumber(((BibleBook)_cbSearchTo.SelectedItem).Code.Book, 1, 1);
                     }
                 }
 
@@ -149,6 +147,13 @@ namespace Component.BibleSearch.Controls
                 // here, not the controls.
                 Collection<VerseText> searchResults = BibleInfo.Search(parameters);
 
+                // Stop pressed while searching: nothing is reported.
+                if (BackgroundSearchWorker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+
                 // Prepare the results.
                 foreach (VerseText verse in searchResults)
                 {
@@ -157,7 +162,7 @@ namespace Component.BibleSearch.Controls
                         {
                             SourceDocument = verse.Bible,
                             Language = verse.Bible.Language,
-                            ItemType = DocumentType.BibleText,
+                            ItemType = DocumentType.Bible,
                             ResultLocation = verse.Location,
                             LocationDescription = verse.Location.ToString(true),
                             ShortTextInfo = verse.Text,
@@ -209,6 +214,10 @@ namespace Component.BibleSearch.Controls
         protected override void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             base.RunWorkerCompleted(sender, e);
+            if (e.Cancelled)
+            {
+                return;
+            }
 
             // Check the result.
             string message;
@@ -217,11 +226,11 @@ namespace Component.BibleSearch.Controls
             {
                 // Uses the phrase currently in the box, which may differ from the one that was
                 // searched if the user edited it while the search ran.
-                message = String.Format(Resources.FoundResultsInfoText, ((SearchResult)e.Result).SearchResults.Count.ToString(), _cbSearchParam.Text);
+                message = String.Format(Properties.Resources.FoundResultsInfoText, ((SearchResult)e.Result).SearchResults.Count.ToString(), _cbSearchParam.Text);
             }
             else
             {
-                message = Resources.NoSearchResultsInfoText;
+                message = Properties.Resources.NoSearchResultsInfoText;
             }
 
             DisplayMessage(message);

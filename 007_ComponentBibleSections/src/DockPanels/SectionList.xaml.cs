@@ -106,7 +106,7 @@ namespace Component.BibleSections.DockPanels
           resetEvent.Reset();
 
           CurrentBible = SelectedBibles.SelectedItem as BibleInfo;
-          Collection<VerseText> sectionsTexts = CurrentBible.GetTextPartsByType(TextPartType.SectionLine);
+          Collection<VerseText> sectionsTexts = CurrentBible.GetTextPartsByType(TextPartType.MidTextTitle);
 
           var viewResult = (CollectionView)CollectionViewSource.GetDefaultView(sectionsTexts);
           _resultPanel.ItemsSource = viewResult;
@@ -207,9 +207,10 @@ namespace Component.BibleSections.DockPanels
       if (value is int)
         {
         var bookNumber = (int)value;
-        // Returns an empty string when no Bible is loaded or the number exceeds the book count.
-        if (BibleBooks != null && bookNumber <= BibleBooks.ToList().Count)
-          result = BibleBooks.FirstOrDefault(b => b.Code.Book == bookNumber).FullName;
+        // Returns an empty string when no Bible is loaded or it has no book of that number.
+        var book = CurrentBible != null ? CurrentBible.GetBibleBook(bookNumber) : null;
+        if (book != null)
+          result = book.FullName;
         }
 
         return result;
