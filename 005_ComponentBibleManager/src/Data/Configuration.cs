@@ -1,10 +1,18 @@
 namespace Component.BibleManager.Data
 {
     using System;
+    using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.IO;
+    using System.Linq;
+    using System.Xml.Serialization;
 
     using Bible.Common;
+    using Bible.Common.Actions;
+    using Bible.Common.Data;
     using Bible.Module.Common;
+    using Component.BibleManager.Properties;
+    using Source.BibleData;
 
     /// <summary>
     /// The configuration.
@@ -33,6 +41,90 @@ namespace Component.BibleManager.Data
             this.SelectedBibles = new Collection<string>();
         }
 
+        /// <summary>
+        /// Publishes the chosen translations that are installed, in their order (leading first), as
+        /// the shared setting "SelectedBibles"; with none of them installed, the first installed Bible.
+        /// </summary>
+        public void PublishSelectedBibles()
+        {
+            Collection<BibleInfo> available = BibleInfo.FindAvailableBibles() ?? new Collection<BibleInfo>();
+            Collection<BibleInfo> selected = new Collection<BibleInfo>();
+            foreach (string code in this.SelectedBibles)
+            {
+                BibleInfo bible = available.FirstOrDefault(b => code.Equals(b.Code));
+                if (bible != null)
+                {
+                    selected.Add(bible);
+                }
+            }
 
+            if (selected.Count == 0 && available.Count > 0)
+            {
+                selected.Add(available[0]);
+            }
+
+            SettingsBucket.DataBucket["SelectedBibles"] = selected;
+        }
+
+        /// <summary>
+        /// Keeps the translations the user chose, leading first, and publishes them.
+        /// </summary>
+        public void SetSelectedBibles(IEnumerable<BibleInfo> bibles)
+        {
+            this.SelectedBibles.Clear();
+            foreach (BibleInfo bible in bibles)
+            {
+                this.SelectedBibles.Add(bible.Code);
+            }
+
+            this.PublishSelectedBibles();
+        }
+
+        /// <summary>
+        /// Writes the configuration; a failure is reported and gives false.
+        /// </summary>
+        public bool WriteConfiguration(string filename, object owner)
+        {
+            try
+            {
+                using (TextWriter writer = new StreamWriter(filename))
+                {
+                    XmlSerializer serializer = new XmlSerializer(this.GetType());
+                    serializer.Serialize(writer, this);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessengerInfoMessage.SendExceptionMessage(owner, Resources.FailedToSaveConfigMessageText, ex);
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Reads the configuration; a new one when there is no file yet, or when it cannot be read
+        /// (which is reported).
+        /// </summary>
+        public static Configuration ReadConfiguration(string filename, object owner)
+        {
+            if (File.Exists(filename))
+            {
+                try
+                {
+                    using (FileStream reader = new FileStream(filename, FileMode.Open, FileAccess.Read))
+                    {
+                        XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
+                        return (Configuration)serializer.Deserialize(reader);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessengerInfoMessage.SendExceptionMessage(owner, Resources.FailedToReadConfigMessageText, ex);
+                }
+            }
+
+            return new Configuration();
+        }
     }
 }

@@ -12,4 +12,30 @@ namespace Component.BibleManager.Events
     /// The e.
     /// </param>
     public delegate void ShowBibleBooksEventHandler(object sender, ShowBibleBooksEventArgs e);
+
+    /// <summary>
+    /// The chapter chosen in the books explorer, with its book (null when the Bible lacks it).
+    /// </summary>
+    public class ShowBibleBooksEventArgs
+    {
+        /// <summary>
+        /// Gets the book of the chapter.
+        /// </summary>
+        public BibleBook BibleBookInfo { get; private set; }
+
+        /// <summary>
+        /// Gets the chapter code.
+        /// </summary>
+        public VerseNumber VerseCode { get; private set; }
+
+        public ShowBibleBooksEventArgs()
+        {
+        }
+
+        public ShowBibleBooksEventArgs(BibleBook bibleBookInfo, VerseNumber verseCode)
+        {
+            this.BibleBookInfo = bibleBookInfo;
+            this.VerseCode = verseCode;
+        }
+    }
 }

@@ -177,12 +177,12 @@ namespace Component.BibleManager.Forms
                 CustomGroupInformation cgi = new CustomGroupInformation { GroupName = nameEditor.LabelName, LanguageFilter = language };
 
                 CustomGroups.Add( cgi );
+                GetGroupCategories();
 
                 // Selecting the new category saves the current tree into the old one through the
                 // selection-changed handler.
                 _cmbCustomGroups.SelectedItem = cgi;
 
-                GetGroupCategories();
                 EnableOrDisableCategoryButtons();
                 EnableOrDisableGroupButtons();
             }

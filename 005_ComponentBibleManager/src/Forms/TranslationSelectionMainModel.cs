@@ -37,13 +37,16 @@ namespace Component.BibleManager.Forms
 
 
         /// <summary>
-        /// Inserts before removing, so a reorder in the same list can shift the item's old index.
+        /// Removes before inserting; within one list a later index shifts down by the freed place.
         /// </summary>
         void IDropTarget.Drop( IDropInfo dropInfo )
         {
             BibleInfo obj = (BibleInfo) dropInfo.Data;
-            ( (ObservableCollection<BibleInfo>) dropInfo.TargetCollection ).Insert( dropInfo.InsertIndex, obj );
-            ( (ObservableCollection<BibleInfo>) dropInfo.DragInfo.SourceCollection ).Remove( obj );
+            ObservableCollection<BibleInfo> source = (ObservableCollection<BibleInfo>) dropInfo.DragInfo.SourceCollection;
+            ObservableCollection<BibleInfo> target = (ObservableCollection<BibleInfo>) dropInfo.TargetCollection;
+            int insertIndex = source == target && source.IndexOf( obj ) < dropInfo.InsertIndex ? dropInfo.InsertIndex - 1 : dropInfo.InsertIndex;
+            source.Remove( obj );
+            target.Insert( insertIndex, obj );
         }
     }
 }
