@@ -38,6 +38,7 @@ namespace Component.BibleView
         private CommandToolItem _prevChapterCommandDef;
         private CommandToolItem _nextChapterCommandDef;
         private ViewDocument _viewDocument;
+        private Collection<ViewDocument> _viewDocuments = new Collection<ViewDocument>();
         private Collection<CommandStrip> _toolStrips;
         private Collection<IConfigurationPage> _configurationPages;
         private Collection<IPluginInfo> _viewPlugins;
@@ -234,6 +235,7 @@ namespace Component.BibleView
             // Initialize ViewDocument
             _viewDocument = new ViewDocument();
             _viewDocument.DisplayConfiguration = BibleViewConfiguration.BibleViewDefenition;
+            _viewDocuments.Add(_viewDocument);
 
             // Register handlers
             MessengerOpenDocument.OpenDocument += MessengerOpenDocument_OpenDocument;
@@ -287,10 +289,10 @@ namespace Component.BibleView
         /// when calling ModuleUsesPanel.</param>
         public override void WindowClosing(Control window)
         {
-            // The cast assumes only ViewContainer panels reach this handler. After removal, a null
-            // current container means no view is left open, so every view-dependent command is
-            // disabled.
-            _viewDocument.RemoveViewContainer((ViewContainer)window);
+            // The cast assumes only ViewContainer panels reach this handler. The container is
+            // removed from its own document; a null current container of the current document
+            // means no view of it is left open, so every view-dependent command is disabled.
+            ((ViewContainer)window).ParentViewDocument.RemoveViewContainer((ViewContainer)window);
             if (_viewDocument.GetCurrent() == null)
             {  // Disable options
                 _lineWrapCommandDef.IsEnabled = false;
@@ -389,7 +391,7 @@ namespace Component.BibleView
                 // The panel name is fixed, so every view container is offered to the host under
                 // the same panel name.
                 PanelCreationEventArgs pa = new PanelCreationEventArgs(userControl, makeVisible, Properties.Resources.TabName,
-                    panelImage, AllowDockType.None, VIEW_MANAGER_PANEL_NAME, true);
+                    panelImage, AllowDockType.Center, VIEW_MANAGER_PANEL_NAME, true);
 
                 DockPanelShowHide(this, pa);
              }
@@ -432,6 +434,9 @@ namespace Component.BibleView
             // Switch active Document if needed
             if (viewContainerControl != null && isVisible)
             {
+                // The activated container becomes its document's current one, so a view switch
+                // acts on the visible tab.
+                viewContainerControl.ParentViewDocument.SetActiveViewContainer(viewContainerControl);
                 // Each view container belongs to one ViewDocument, and several documents can
                 // exist, since New View creates a fresh one. When the user activates a container
                 // from another document, that document becomes current. Its line-wrap state, view
@@ -440,7 +445,6 @@ namespace Component.BibleView
                 if (!object.ReferenceEquals(_viewDocument, viewContainerControl.ParentViewDocument))
                 {  // switch necessary
                     _viewDocument = viewContainerControl.ParentViewDocument;
-                    _viewDocument.SetActiveViewContainer(viewContainerControl);
                     // _currentViewType was updated from the activated container in the button loop
                     // above. Re-applying it here keeps the container and the checked view button
                     // in agreement.
@@ -485,7 +489,7 @@ namespace Component.BibleView
             commandDef.DynamicButtonDescription = new ToolButtonDefinition();
             commandDef.DynamicButtonDescription.Width = 50;
             commandDef.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Right;
-            commandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ButtonPart;
+            commandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
             commandDef.DynamicButtonDescription.IsToggleable = false;
             commandDef.DynamicButtonDescription.Header = Properties.Resources.ButtonHeaderNewBibleView;
             commandDef.ToolTipText = Properties.Resources.ButtonHeaderNewBibleViewToolTip;
@@ -506,7 +510,7 @@ namespace Component.BibleView
             _bibleViewCloneCommandDef.DynamicButtonDescription = new ToolButtonDefinition();
             _bibleViewCloneCommandDef.DynamicButtonDescription.Width = 50;
             _bibleViewCloneCommandDef.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Right;
-            _bibleViewCloneCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ButtonPart;
+            _bibleViewCloneCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
             _bibleViewCloneCommandDef.DynamicButtonDescription.IsToggleable = false;
             _bibleViewCloneCommandDef.DynamicButtonDescription.Header = Properties.Resources.ButtonHeaderCloneBibleView;
             _bibleViewCloneCommandDef.ToolTipText = Properties.Resources.ButtonHeaderCloneBibleViewToolTip;
@@ -532,7 +536,7 @@ namespace Component.BibleView
             {   // Add events
                 viewPlugin.ActivatingButton.DynamicButtonDescription.Click += ViewTypechanged_Click;
                 // Finally add it to the tool group
-                newToolGroup.ToolItems.Add(viewPlugin.ActivatingButton); //Sub view buttons
+                viewTypeToolGroup.ToolItems.Add(viewPlugin.ActivatingButton); //Sub view buttons
             }
  
             #region Configuration sub items
@@ -546,7 +550,7 @@ namespace Component.BibleView
                 DesiredWidth = 620,
                 HelpImage = null
             ,
-                ConfigurationFor = ConfigurationForType.Plugin
+                ConfigurationFor = ConfigurationForType.CurrentCommandGroup
             ,
                 ConfigurationPages = this.ConfigurationPages
             };
@@ -577,7 +581,7 @@ namespace Component.BibleView
             _lineWrapCommandDef.DynamicButtonDescription = new ToolButtonDefinition();
             _lineWrapCommandDef.DynamicButtonDescription.Width = 50;
             _lineWrapCommandDef.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Right;
-            _lineWrapCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ButtonPart;
+            _lineWrapCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
             _lineWrapCommandDef.DynamicButtonDescription.IsToggleable = true;
             _lineWrapCommandDef.DynamicButtonDescription.Header = Properties.Resources.ButtonHeaderViewLineWrap;
             _lineWrapCommandDef.ToolTipText = Properties.Resources.ButtonHeadeViewLineWrapToolTip;
@@ -598,7 +602,7 @@ namespace Component.BibleView
             _prevChapterCommandDef.DynamicButtonDescription = new ToolButtonDefinition();
             _prevChapterCommandDef.DynamicButtonDescription.Width = 50;
             _prevChapterCommandDef.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Right;
-            _prevChapterCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ButtonPart;
+            _prevChapterCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
             _prevChapterCommandDef.DynamicButtonDescription.IsToggleable = false;
             _prevChapterCommandDef.DynamicButtonDescription.Header = Properties.Resources.ButtonHeaderViewPreviousChapter;
             _prevChapterCommandDef.ToolTipText = Properties.Resources.ButtonHeaderViewPreviousChapterToolTip;
@@ -619,7 +623,7 @@ namespace Component.BibleView
             _nextChapterCommandDef.DynamicButtonDescription = new ToolButtonDefinition();
             _nextChapterCommandDef.DynamicButtonDescription.Width = 50;
             _nextChapterCommandDef.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Right;
-            _nextChapterCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ButtonPart;
+            _nextChapterCommandDef.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
             _nextChapterCommandDef.DynamicButtonDescription.IsToggleable = false;
             _nextChapterCommandDef.DynamicButtonDescription.Header = Properties.Resources.ButtonHeaderViewNextChapter;
             _nextChapterCommandDef.ToolTipText = Properties.Resources.ButtonHeaderViewNextChapterToolTip;
@@ -645,7 +649,7 @@ namespace Component.BibleView
         {
             // Both targets are cleared first, so every early exit (no document, no location, no
             // leading translation) leaves the navigation buttons disabled below. The early return
-            // on a null translation skips the IsEnabled updates at the end, leaving the buttons in
+            // on a null translation, or one without the current book, skips the IsEnabled updates at the end, leaving the buttons in
             // whatever state they were in before.
             _calculatedPreviousChapterToNavigate = null;
             _calculatedNextChapterToNavigate = null;
@@ -661,9 +665,8 @@ namespace Component.BibleView
                     currentBookNo = _viewDocument.CurrentVerseLocation.Book.Value;
 
                     BibleInfo currentTranslation = BibleInfo.GetLeadingTranslation();
-                    if (currentTranslation == null) { return; }
-
-                    BibleBook currentBook = currentTranslation.GetBibleBook(currentBookNo);
+                    BibleBook currentBook = currentTranslation == null ? null : currentTranslation.GetBibleBook(currentBookNo);
+                    if (currentBook == null) { return; }
 
                     // calculate next chapter
                     if (currentBook.ChapterCount > currentChapter)
@@ -742,7 +745,10 @@ namespace Component.BibleView
             {
                 if (_viewDocument != null)
                 {
-                    _viewDocument.RefreshViews();
+                    foreach (ViewDocument viewDocument in _viewDocuments)
+                    {
+                        viewDocument.RefreshViews();
+                    }
                     this.CalculateNextAndPreviousLocationsForCurrentDocument();
                 }
             }
@@ -750,11 +756,13 @@ namespace Component.BibleView
 
         private void configurationControl_DisplayConfigurationChanged(object sender, DisplayConfigurationChangedEventArgs e)
         {
-            // The changed display configuration is stored for saving and pushed only to the
-            // current ViewDocument. Other open documents keep their previous display
-            // configuration.
+            // The changed display configuration is stored for saving and pushed to every
+            // ViewDocument.
             BibleViewConfiguration.BibleViewDefenition = e.Configuraiton;
-            _viewDocument.DisplayConfiguration = BibleViewConfiguration.BibleViewDefenition;
+            foreach (ViewDocument viewDocument in _viewDocuments)
+            {
+                viewDocument.DisplayConfiguration = BibleViewConfiguration.BibleViewDefenition;
+            }
         }
 
         /// <summary>
@@ -865,6 +873,7 @@ namespace Component.BibleView
                 // Start one new document
                 _viewDocument = new ViewDocument();
                 _viewDocument.DisplayConfiguration = BibleViewConfiguration.BibleViewDefenition;
+                _viewDocuments.Add(_viewDocument);
 
                 // Create new
                 _viewDocument.CreateViewContainer(this._currentViewType);

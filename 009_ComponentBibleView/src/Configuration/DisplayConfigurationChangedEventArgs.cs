@@ -1,0 +1,17 @@
+namespace Component.BibleView.Configuration
+{
+    internal delegate void DisplayConfigurationChangedEventHandler(object sender, DisplayConfigurationChangedEventArgs e);
+
+    /// <summary>
+    /// Carries the configuration just committed by the settings page.
+    /// </summary>
+    internal class DisplayConfigurationChangedEventArgs
+    {
+        public DisplayConfiguration Configuraiton { get; private set; }
+
+        public DisplayConfigurationChangedEventArgs(DisplayConfiguration configuraiton)
+        {
+            Configuraiton = configuraiton;
+        }
+    }
+}
