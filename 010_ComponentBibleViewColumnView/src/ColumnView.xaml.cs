@@ -142,7 +142,7 @@ namespace Component.BibleView.ColumnView
                         return;
                     }
 
-                    TextPartType[] specialTextTypes = new TextPartType[] { TextPartType.MidTextTitle, TextPartType.ExtraInfo };
+                    TextPartType[] specialTextTypes = new TextPartType[] { TextPartType.MidTextTitle, TextPartType.ExtraInfoText };
 
                     // Stored before building, so OnRefreshView and the context menu title can use
                     // the current arguments.
@@ -327,7 +327,7 @@ namespace Component.BibleView.ColumnView
                                     // verse. Titles and extra info that come before it were
                                     // already drawn by ShowPreliminaryInformationText. The switch
                                     // below skips them so they are not drawn twice.
-                                    startNewParagraph = (startNewParagraph || vp.TextType == TextPartType.Normal || vp.TextType == TextPartType.Quote) || (vp.TextType == TextPartType.IntrinsicWordOfJesus);
+                                    startNewParagraph = (startNewParagraph || vp.TextType == TextPartType.Text || vp.TextType == TextPartType.Quote) || (vp.TextType == TextPartType.JesusWords);
 
                                     Run r = null;
 
@@ -355,7 +355,7 @@ namespace Component.BibleView.ColumnView
                                             }
                                             break;
 
-                                        case TextPartType.ExtraInfo:
+                                        case TextPartType.ExtraInfoText:
                                             // A verse without text shows its extra info inline in
                                             // the verse paragraph rather than as a separate block.
                                             if (string.IsNullOrEmpty(v.Text))
@@ -381,9 +381,9 @@ namespace Component.BibleView.ColumnView
                                                         currentParagraph = new Paragraph();
                                                         currentParagraph.Tag = v;
 
-                                                        // The indent is verse number plus one spaces, so
-                                                        // verse 12 gets 13 spaces.
-                                                        Run nrun = PrepareRun("".PadLeft(v.Location.Verse.Value + 1, ' '), this.DisplayConfiguration.NumberingFont, null);
+                                                        // The indent is as long as the number run ("12. "),
+                                                        // so verse 12 gets 4 spaces.
+                                                        Run nrun = PrepareRun("".PadLeft(v.Location.Verse.Value.ToString().Length + 2, ' '), this.DisplayConfiguration.NumberingFont, null);
                                                         // This run is tagged with the location, not a
                                                         // VerseText, so scroll and double-click lookups skip
                                                         // it.
@@ -394,7 +394,7 @@ namespace Component.BibleView.ColumnView
                                             }
                                             break;
 
-                                        case TextPartType.IntrinsicWordOfJesus:
+                                        case TextPartType.JesusWords:
                                             r = PrepareRun(vp.Text, this.DisplayConfiguration.JesusWordFont, bibleTranslation.AlternativeFontName);
                                             break;
 
@@ -486,13 +486,10 @@ namespace Component.BibleView.ColumnView
 
             while (range != null)
             {
-                if (this.DisplayConfiguration.QuoteFont != null)
-                {
-                    Color selColour = this.DisplayConfiguration.SelectionColour;
+                Color selColour = this.DisplayConfiguration.SelectionColour;
 
-                    range.ApplyPropertyValue(
-                        TextElement.BackgroundProperty, new SolidColorBrush(selColour));
-                }
+                range.ApplyPropertyValue(
+                    TextElement.BackgroundProperty, new SolidColorBrush(selColour));
 
                 // The loop ends when no further match is found.
                 range = replaceManager.FindNext(regEx);
@@ -510,7 +507,7 @@ namespace Component.BibleView.ColumnView
             {
                 if (specialTextTypes.Contains(verse.TextParts[i].TextType))
                 {
-                    if (verse.TextParts[i].TextType == TextPartType.ExtraInfo)
+                    if (verse.TextParts[i].TextType == TextPartType.ExtraInfoText)
                     {
                         // Extra info for a verse without text is not drawn here. The main loop
                         // draws it inline as a run instead.
@@ -696,7 +693,7 @@ namespace Component.BibleView.ColumnView
                             MessengerOpenDocument.Open(this, new OpenBibleDocumentEventArgs(
                                     verse.Location,
                                     this.ModuleName,
-                                    DocumentType.BibleVerse,
+                                    DocumentType.Bible,
                                     verse.Location.ToString(true),
                                     this.ModuleImage,
                                     null, new VerseRangeCollection() { new VerseRange(verse.Location) }));
@@ -757,7 +754,7 @@ namespace Component.BibleView.ColumnView
                     if (verse != null && verse.Location != null)
                     {
                         verses = new VerseRange(verse.Location);
-                        documentType = DocumentType.BibleVerse;
+                        documentType = DocumentType.Bible;
                         passageString = seletion.Text;
                     }
                 }
@@ -799,7 +796,7 @@ namespace Component.BibleView.ColumnView
                     passageString,
                     documentType,
                     language,
-                    bibleTranslation, CommandToExtendType.Inline);
+                    bibleTranslation, CommandToExtendType.ContextMenu);
 
                 // Receivers fill ExtensionCommands. Each returned group is added below its own
                 // separator.

@@ -88,7 +88,7 @@ namespace Component.BibleView.InterlinearView
           _viewPanelShowHide.DynamicButtonDescription = new ToolButtonDefinition();
           _viewPanelShowHide.DynamicButtonDescription.Width = 50;
           _viewPanelShowHide.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Left;
-          _viewPanelShowHide.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.IconOverflow;
+          _viewPanelShowHide.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageOnly;
           _viewPanelShowHide.DynamicButtonDescription.IsToggleable = true;
           _viewPanelShowHide.DynamicButtonDescription.Header = Properties.Resources.ButtonViewName;
           _viewPanelShowHide.ToolTipText = Properties.Resources.ButtonViewToolTip;
@@ -201,8 +201,8 @@ namespace Component.BibleView.InterlinearView
 
         TextPartType[] specialTextTypes = new TextPartType[]
         {
-         TextPartType.Title,
-         TextPartType.ExtraInfo,
+         TextPartType.MidTextTitle,
+         TextPartType.ExtraInfoText,
         };
 
         // Clear the offset unless the flag is set and the new arguments stay in the same chapter.
@@ -320,13 +320,13 @@ namespace Component.BibleView.InterlinearView
             table.RowGroups[0].Rows.Add(tableRow);
 
             string alternativeFontName;
-            // Only the first translation's row shows the chapter:verse number. It is built from
-            // currentChapters[0].ChapterNumber and verseNo + 1, so numbering assumes the verses
-            // are in order from 1. The other translations get an empty first cell.
+            // Only the first translation's row shows the chapter:verse number, that of its verse
+            // in this row (past its last verse, verseNo + 1). The other translations get an empty
+            // first cell.
             if (chapterNo == 1)
             {
               Paragraph chapterNumberParagraph = new Paragraph();
-              Run chapterNumberRun = PrepareRun(MakeNumbering(currentChapters[0].ChapterNumber, verseNo + 1, currentChapterVerseSeparator), DisplayConfiguration.NumberingFont, currentBibleBook.Bible.AlternativeFontName);
+              Run chapterNumberRun = PrepareRun(MakeNumbering(currentChapters[0].ChapterNumber, chapter.Verses.Count > verseNo ? chapter.Verses[verseNo].Location.Verse.Value : verseNo + 1, currentChapterVerseSeparator), DisplayConfiguration.NumberingFont, currentBibleBook.Bible.AlternativeFontName);
               chapterNumberParagraph.Inlines.Add(chapterNumberRun);
 
               tableCell = new System.Windows.Documents.TableCell();
@@ -398,10 +398,10 @@ namespace Component.BibleView.InterlinearView
                 // JesusWord part also forces it true. Title and ExtraInfo parts before any text go
                 // into the header row's extraInfoParagraph. Parts after text split the verse cell
                 // instead.
-                titleApplied = !((titleApplied == false) && (versePart.TextType != TextPartType.Normal) && (versePart.TextType != TextPartType.Quote)) || (versePart.TextType == TextPartType.JesusWord);
+                titleApplied = !((titleApplied == false) && (versePart.TextType != TextPartType.Text) && (versePart.TextType != TextPartType.Quote)) || (versePart.TextType == TextPartType.JesusWords);
                 switch (versePart.TextType)
                 {
-                  case TextPartType.Title:
+                  case TextPartType.MidTextTitle:
                     if (chapterNo == 1)
                     {
                       if (titleApplied)
@@ -428,7 +428,7 @@ namespace Component.BibleView.InterlinearView
                     }
                     break;
 
-                  case TextPartType.ExtraInfo:
+                  case TextPartType.ExtraInfoText:
                     if (chapterNo == 1)
                     {
                       // Verses with no text still show their ExtraInfo inline, inside the verse
@@ -466,7 +466,7 @@ namespace Component.BibleView.InterlinearView
                     quoteRun.Tag = chapter.Verses[verseNo];
                     textForChapterVerseParagraph.Inlines.Add(quoteRun);
                     break;
-                  case TextPartType.JesusWord:
+                  case TextPartType.JesusWords:
                     Run jesusWordRun;
                     if (isSelected) jesusWordRun = PrepareRun(versePart.Text, DisplayConfiguration.SelectedVerseFont, alternativeFontName);
                     else jesusWordRun = PrepareRun(versePart.Text, DisplayConfiguration.JesusWordFont, alternativeFontName);
@@ -525,10 +525,7 @@ namespace Component.BibleView.InterlinearView
         while (tr != null)
         {
           // Apply selection
-          if (DisplayConfiguration.QuoteFont != null)
-          {
-            tr.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.SelectionColour));
-          }
+          tr.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.SelectionColour));
           tr = rtf.FindNext(searchedRegExExpression);
         }
       }
@@ -546,7 +543,7 @@ namespace Component.BibleView.InterlinearView
         {
           if (specialTextTypes.Contains(verse.TextParts[versePartIndex].TextType))
           {
-            if (verse.TextParts[versePartIndex].TextType == TextPartType.ExtraInfo)
+            if (verse.TextParts[versePartIndex].TextType == TextPartType.ExtraInfoText)
             {
               if (String.IsNullOrEmpty(verse.Text) == false)  //display extra information only when text exists
               {
@@ -555,7 +552,7 @@ namespace Component.BibleView.InterlinearView
               }
             }
 
-            if (verse.TextParts[versePartIndex].TextType == TextPartType.Title)
+            if (verse.TextParts[versePartIndex].TextType == TextPartType.MidTextTitle)
             {
               Paragraph titleParagraph = CreateMidTileParagraph(verse.TextParts[versePartIndex], currentBibleInfo.AlternativeFontName);
               tableCell.Blocks.Add(titleParagraph);
@@ -692,7 +689,7 @@ namespace Component.BibleView.InterlinearView
               {
                 _disableScrollingtoSelectedVerse = true;
                 MessengerOpenDocument.Open(this, new OpenBibleDocumentEventArgs(text.Location
-                , ModuleName, DocumentType.Undefined, text.Location.ToString(true), ModuleImage, null, new VerseRangeCollection() { new VerseRange(text.Location) }));
+                , ModuleName, DocumentType.Bible, text.Location.ToString(true), ModuleImage, null, new VerseRangeCollection() { new VerseRange(text.Location) }));
               }
             }
         }
@@ -712,7 +709,7 @@ namespace Component.BibleView.InterlinearView
       string simpleSelectedTextLanguage = String.Empty;
       BibleInfo simpleSelectedBible = null;
       VerseRange verseRange = null;
-      DocumentType documentType = DocumentType.Undefined;
+      DocumentType documentType = DocumentType.Bible;
 
       TextSelection selection = _rtfRowView.Selection;
       if (_rtfRowView.CaretPosition.Parent != null)
@@ -733,7 +730,7 @@ namespace Component.BibleView.InterlinearView
           if (verseText != null)
           {
             verseRange = new VerseRange(verseText.Location);
-            documentType = DocumentType.Undefined;
+            documentType = DocumentType.Bible;
             if (verseText.Bible != null)
             {
               simpleSelectedTextLanguage = verseText.Bible.Language;
@@ -782,7 +779,7 @@ namespace Component.BibleView.InterlinearView
           , documentType
           , simpleSelectedTextLanguage
           , simpleSelectedBible
-          , CommandToExtendType.ViewEntry);
+          , CommandToExtendType.ContextMenu);
         // Other modules add their command groups to extentCommandArgs while this call runs. Each
         // group is placed after its own separator.
         MessengerExtendCommand.SendExtendCommand("InterlinearView", extentCommandArgs);
@@ -821,9 +818,9 @@ namespace Component.BibleView.InterlinearView
           _commonCommands.Add(command);
 
           command = new SupportedCommand();
-          command.SupportedCommandType = CommandType.EditCut;
+          command.SupportedCommandType = CommandType.SaveAs;
           command.QueryEnableCommmand = new SupportedCommand.EnableCommandDelegate(QueryEnableCommmand);
-          // EditCut is wired to the save callback, so it returns the same RTF response as Save.
+          // Save as answers with the same RTF response as Save.
           command.ExecuteCommand = new SupportedCommand.ExecuteCommandDelegate(SaveCallbackFunction);
           _commonCommands.Add(command);
 
@@ -841,12 +838,12 @@ namespace Component.BibleView.InterlinearView
     {
       // The file name comes from the current verse number, for example "<reference>.rtf". This
       // needs _chaptersInTranslations, which is set only after a non-null display.
-      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfDocument, _chaptersInTranslations.VerseNumber.ToString(true) + ".rtf");
+      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfControl, _chaptersInTranslations.VerseNumber.ToString(true) + ".rtf");
     }
 
     private ExecuteCommandResponse PrintCallbackFunction()
     {
-      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfDocument, String.IsNullOrEmpty(_rtfRowView.FileName) ? _chaptersInTranslations.VerseNumber.ToString(true) : _rtfRowView.FileName);
+      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfControl, String.IsNullOrEmpty(_rtfRowView.FileName) ? _chaptersInTranslations.VerseNumber.ToString(true) : _rtfRowView.FileName);
     }
 
     /// <summary>
@@ -859,7 +856,7 @@ namespace Component.BibleView.InterlinearView
         switch (type)
         {
           case CommandType.Save:
-          case CommandType.EditCut:
+          case CommandType.SaveAs:
           case CommandType.Print:
             return _rtfRowView.IsEnabled;
           default:

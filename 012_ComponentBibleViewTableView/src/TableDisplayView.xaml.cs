@@ -97,7 +97,7 @@ namespace Component.BibleView.TableView
                     this._viewPanelShowHide.DynamicButtonDescription = new ToolButtonDefinition();
                     this._viewPanelShowHide.DynamicButtonDescription.Width = 50;
                     this._viewPanelShowHide.DynamicButtonDescription.ImagePosition = ButtonImagePosition.Right;
-                    this._viewPanelShowHide.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.Both;
+                    this._viewPanelShowHide.DynamicButtonDescription.PartVisibility = ButtonPartVisibility.ImageAndText;
                     this._viewPanelShowHide.DynamicButtonDescription.IsToggleable = true;
                     this._viewPanelShowHide.DynamicButtonDescription.Header = Properties.Resources.ButtonViewName;
                     this._viewPanelShowHide.ToolTipText = Properties.Resources.ButtonViewToolTip;
@@ -298,9 +298,9 @@ namespace Component.BibleView.TableView
                     }
                     table.RowGroups[0].Rows.Add(r);
                     Paragraph chapter = new Paragraph();
-                    // Numbers come from the first translation's chapter and the row index plus
-                    // one, so rows are assumed to follow verse order from 1 in every translation.
-                    Run numbers = PrepareRun(MakeNumbering(chaptersInTranslations[0].ChapterNumber, i + 1, chapterVerseSeparator), DisplayConfiguration.NumberingFont, book.Bible.AlternativeFontName);
+                    // The number is that of the first translation's verse in this row (past its
+                    // last verse, the row index plus one); the translations are lined up by row.
+                    Run numbers = PrepareRun(MakeNumbering(chaptersInTranslations[0].ChapterNumber, chaptersInTranslations[0].Verses.Count > i ? chaptersInTranslations[0].Verses[i].Location.Verse.Value : i + 1, chapterVerseSeparator), DisplayConfiguration.NumberingFont, book.Bible.AlternativeFontName);
                     chapter.Inlines.Add(numbers);
                     TableCell c = new System.Windows.Documents.TableCell();
                     c.Padding = paddingForRows;
@@ -347,7 +347,7 @@ namespace Component.BibleView.TableView
                             bool prelimIsProcessed = false;
                             foreach (TextPart vp in translation.Verses[i].TextParts)
                             {
-                                prelimIsProcessed |= (vp.TextType == TextPartType.Normal || vp.TextType == TextPartType.Quote) || vp.TextType == TextPartType.Jesus;
+                                prelimIsProcessed |= (vp.TextType == TextPartType.Text || vp.TextType == TextPartType.Quote) || vp.TextType == TextPartType.JesusWords;
                                 // The number run is tagged with this row's verse so scrolling and
                                 // double-click can find it; with several translations the last one
                                 // to have parts sets the tag.
@@ -356,7 +356,7 @@ namespace Component.BibleView.TableView
                                 Run run = null;
                                 switch (vp.TextType)
                                 {
-                                    case TextPartType.Mid:
+                                    case TextPartType.MidTextTitle:
 
                                         if (prelimIsProcessed)
                                         {
@@ -383,7 +383,7 @@ namespace Component.BibleView.TableView
                                         }
 
                                         break;
-                                    case TextPartType.Info:
+                                    case TextPartType.ExtraInfoText:
                                         // When the verse has no text of its own the info is shown
                                         // inline as a run rather than as a separate paragraph.
                                         if (string.IsNullOrEmpty(translation.Verses[i].Text))
@@ -425,7 +425,7 @@ namespace Component.BibleView.TableView
                                             run = PrepareRun(vp.Text, DisplayConfiguration.QuoteFont, alternativeFontName);
                                         }
                                         break;
-                                    case TextPartType.Jesus:
+                                    case TextPartType.JesusWords:
                                         if (thisSelected)
                                         {
                                             // put selection color on quote...:
@@ -437,7 +437,7 @@ namespace Component.BibleView.TableView
                                         }                                        
                                         break;
                                     case TextPartType.Undefined:
-                                    case TextPartType.Normal:
+                                    case TextPartType.Text:
                                     default:
                                         if (thisSelected)
                                         {
@@ -503,10 +503,7 @@ namespace Component.BibleView.TableView
                 // background; the loop ends when no further match is returned.
                 while (range != null)
                 {
-                    if (DisplayConfiguration.QuoteFont != null)
-                    {
-                        range.ApplyPropertyValue(TextElement.BackgroundProperty, new System.Windows.Media.SolidColorBrush(DisplayConfiguration.SelectionColour));
-                    }
+                    range.ApplyPropertyValue(TextElement.BackgroundProperty, new System.Windows.Media.SolidColorBrush(DisplayConfiguration.SelectionColour));
                     range = finMan.FindNext(regEx);
                 }
             }
@@ -526,13 +523,13 @@ namespace Component.BibleView.TableView
                     {
                         // Info parts are shown here only when the verse also has text; otherwise
                         // they are left for inline display.
-                        if (verse.TextParts[j].TextType == TextPartType.Info && !string.IsNullOrEmpty(verse.Text))
+                        if (verse.TextParts[j].TextType == TextPartType.ExtraInfoText && !string.IsNullOrEmpty(verse.Text))
                         {
                             Paragraph verseExtraInfo =
                                 this.CreateExtraInfoParagraph(verse.TextParts[j], currentBibleInfo.AlternativeFontName);
                             tableCell.Blocks.Add(verseExtraInfo);
                         }
-                        else if (verse.TextParts[j].TextType == TextPartType.Mid)
+                        else if (verse.TextParts[j].TextType == TextPartType.MidTextTitle)
                         {
                             // Mid titles
                             Paragraph verseExtraInfo =
@@ -660,7 +657,7 @@ namespace Component.BibleView.TableView
                         // we are on verse number.
                         this._disableScrollingtoSelectedVerse = true;
                         MessengerOpenDocument.Open(this, new OpenBibleDocumentEventArgs(vt.Location, ModuleName,
-                                            DocumentType.BibleVerse, vt.Location.ToString(true),
+                                            DocumentType.Bible, vt.Location.ToString(true),
                                             ModuleImage, null, new VerseRangeCollection { new VerseRange(vt.Location) }));
                     }
                 }
@@ -705,7 +702,7 @@ namespace Component.BibleView.TableView
                     {
                         // Current selection is on Verse
                         verseRange = new VerseRange(v.Location);
-                        docType = DocumentType.BibleVerse;
+                        docType = DocumentType.Bible;
 
                         if (v.Bible != null)
                         {
@@ -810,12 +807,12 @@ namespace Component.BibleView.TableView
         private ExecuteCommandResponse SaveCallbackFunction()
         {
             // The file name is the current verse reference with an .rtf extension.
-            return new ExecuteCommandResponse(true, _rtfTableDisplayView, ContentType.RtfDocument, _chaptersInTranslations.VerseNumber.ToString(true) + ".rtf");
+            return new ExecuteCommandResponse(true, _rtfTableDisplayView, ContentType.RtfControl, _chaptersInTranslations.VerseNumber.ToString(true) + ".rtf");
         }
 
         private ExecuteCommandResponse PrintCallbackFunction()
         {
-            return new ExecuteCommandResponse(true, _rtfTableDisplayView, ContentType.RtfDocument, 
+            return new ExecuteCommandResponse(true, _rtfTableDisplayView, ContentType.RtfControl, 
                 string.IsNullOrEmpty(_rtfTableDisplayView.FileName)?this._chaptersInTranslations.VerseNumber.ToString(true): this._rtfTableDisplayView.FileName);
         }
 
@@ -828,9 +825,9 @@ namespace Component.BibleView.TableView
                     case CommandType.Save:
                     case CommandType.SaveAs:
                     case CommandType.Print:
-                        // Save, save as and print are enabled only with an enabled control, a file
-                        // name and a current chapter with a verse number.
-                        return this._rtfTableDisplayView.IsEnabled && !string.IsNullOrEmpty(this._rtfTableDisplayView.FileName) && this._chaptersInTranslations != null && this._chaptersInTranslations.VerseNumber != null;
+                        // Save, save as and print are enabled only with an enabled control and a
+                        // current chapter with a verse number.
+                        return this._rtfTableDisplayView.IsEnabled && this._chaptersInTranslations != null && this._chaptersInTranslations.VerseNumber != null;
                     default:
                         return false;
                 }
