@@ -649,8 +649,8 @@ namespace Component.BibleView
         {
             // Both targets are cleared first, so every early exit (no document, no location, no
             // leading translation) leaves the navigation buttons disabled below. The early return
-            // on a null translation, or one without the current book, skips the IsEnabled updates at the end, leaving the buttons in
-            // whatever state they were in before.
+            // on a null translation, or one without the current book, skips the IsEnabled updates
+            // at the end, leaving the buttons in whatever state they were in before.
             _calculatedPreviousChapterToNavigate = null;
             _calculatedNextChapterToNavigate = null;
 
