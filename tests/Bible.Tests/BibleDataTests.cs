@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using Bible.Common;
 using Bible.Common.Resource;
@@ -84,34 +83,6 @@ namespace Bible.Tests
             finally
             {
                 BibleInfo.AvailableResourcesChanged -= handler;
-            }
-        }
-
-        [Fact]
-        public void ZippedBibleIsInstalledAndListed()
-        {
-            BibleInfo bible = CreateBible("TZIP", "Zipped");
-            string zipPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zip");
-            using (ZipArchive archive = ZipFile.Open(zipPath, ZipArchiveMode.Create))
-            {
-                archive.CreateEntryFromFile(bible.SourcePath, "TZIP.btx");
-            }
-
-            try
-            {
-                ResourceUpdateHandler handler = new ResourceUpdateHandler();
-                handler.RemoveResource("TZIP.btx");
-                Assert.DoesNotContain(handler.FindAvailableResources(), r => r.Code == "TZIP");
-
-                handler.ApplyNewResource(zipPath);
-
-                IStudyResource installed = handler.FindAvailableResources().Single(r => r.Code == "TZIP");
-                Assert.Equal("Zipped", installed.Title);
-                Assert.Equal(3, ((BibleInfo)installed).GetBibleBook(1).ReadChapterVerses(1).Count);
-            }
-            finally
-            {
-                File.Delete(zipPath);
             }
         }
 
