@@ -10,9 +10,7 @@ namespace System.Windows.Controls.DataVisualization.Charting
     /// </summary>
     public enum AnimationSequence
     {
-        Simultaneous,
-        FirstToLast,
-        LastToFirst
+        FirstToLast
     }
 
     /// <summary>
