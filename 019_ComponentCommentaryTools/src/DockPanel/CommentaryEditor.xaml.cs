@@ -148,7 +148,12 @@ namespace Component.CommentaryTools.DockPanel
                     // The commentary info is saved whenever anything is pending. Saving it empties
                     // the list of commentaries, which must not count as the user's choice.
                     _isChangingCommentary = true;
+                    var chosenCommentary = cmbCommentaries.SelectedItem as CommentaryInfo;
                     currentCommentary.SaveCommentaryInfo();
+                    // The emptied list is read again, with the chosen commentary selected.
+                    cmbCommentaries.ItemsSource = CommentaryInfo.FindAvailableCommentaries();
+                    cmbCommentaries.SelectedItem = CommentaryInfo.FindAvailableCommentaries()
+                        .FirstOrDefault(c => chosenCommentary != null && c.SourcePath == chosenCommentary.SourcePath);
                     if (_commentsToDelete.Count > 0)
                     {
                         foreach (var commentToDelete in _commentsToDelete)
