@@ -22,8 +22,8 @@ namespace Source.BookData
         internal const string GLOBALBOOKSFOLDER = "Books";
 
         /// <summary>
-        /// Shared list of the installed books; refilled when empty, cleared on every change
-        /// notification.
+        /// Shared list of the installed books; refilled when empty, cleared when a book is saved
+        /// or deleted.
         /// </summary>
         private static Collection<BookInfo> _availableBooksCache = new Collection<BookInfo>();
 
@@ -105,10 +105,8 @@ namespace Source.BookData
         /// </summary>
         public void UpdateBookInfo()
         {
-            bool newBook = false;
             if (string.IsNullOrEmpty(SourcePath))
             {
-                newBook = true;
                 SourcePath = Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALBOOKSFOLDER, Code + ".bk");
                 if (File.Exists(SourcePath))
                 {
@@ -117,7 +115,8 @@ namespace Source.BookData
             }
 
             BookManager.SaveBookInfo(this);
-            NotifyNumberOfAvailableResourcesChanged(newBook ? ResourceChangeType.Added : ResourceChangeType.Updated, this);
+            // The next FindAvailableBooks reads the books folder again.
+            _availableBooksCache.Clear();
         }
 
         public override string ToString()
@@ -179,28 +178,9 @@ namespace Source.BookData
                     BookManager.DeleteSourceFile(searchPaths, name);
                 }
 
-                NotifyNumberOfAvailableResourcesChanged(ResourceChangeType.Deleted, source);
+                _availableBooksCache.Clear();
             }
         }
-
-        /// <summary>
-        /// Clears the cached list, so that the next FindAvailableBooks rescans the folder, and
-        /// tells the listeners.
-        /// </summary>
-        internal static void NotifyNumberOfAvailableResourcesChanged(ResourceChangeType changeType, IStudyResource affecteeObject)
-        {
-            _availableBooksCache.Clear();
-
-            if (AvailableResourcesChanged != null)
-            {
-                AvailableResourcesChanged(new ResourcesChangedEventArgs(changeType, affecteeObject));
-            }
-        }
-
-        /// <summary>
-        /// Occurs when a book is added, updated or deleted.
-        /// </summary>
-        public static event AvailableResourcesChangedEventHandler AvailableResourcesChanged;
 
         #endregion
 

@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using Bible.Common.Resource;
 using Source.BookData;
 using Xunit;
 
@@ -99,31 +97,6 @@ namespace Bible.Tests
             {
                 BookInfo.DeleteSourceFile(saved.SourcePath);
             }
-        }
-
-        [Fact]
-        public void ListenersAreToldOfAddedAndDeletedBooks()
-        {
-            List<ResourcesChangedEventArgs> raised = new List<ResourcesChangedEventArgs>();
-            AvailableResourcesChangedEventHandler handler = e => raised.Add(e);
-            BookInfo.AvailableResourcesChanged += handler;
-            try
-            {
-                BookInfo book = new BookInfo { Title = "Test book deleted", Code = "TestBookDeleted" };
-                book.UpdateBookInfo();
-                Assert.NotNull(FindBook("TestBookDeleted"));
-
-                // Deleted by its name in the books folder.
-                BookInfo.DeleteSourceFile("TestBookDeleted");
-                Assert.False(File.Exists(book.SourcePath));
-                Assert.Null(FindBook("TestBookDeleted"));
-            }
-            finally
-            {
-                BookInfo.AvailableResourcesChanged -= handler;
-            }
-
-            Assert.Equal(new[] { ResourceChangeType.Added, ResourceChangeType.Deleted }, raised.Select(e => e.ChangeType));
         }
     }
 }
