@@ -80,19 +80,23 @@ namespace Component.BibleManager
       }
 
     /// <summary>
-    /// Reads the configuration and publishes the chosen translations; they are published again
-    /// whenever Bibles are installed, changed or removed.
+    /// Reads the configuration; the chosen translations are published again whenever Bibles are
+    /// installed, changed or removed.
     /// </summary>
     public void Initialize(PluginInitData initData)
       {
       _configuration = Configuration.ReadConfiguration(Path.Combine(CommonFunctions.GetUserLocalSettingsFolder(), CONFIGURATION_FILE), this);
       SettingsBucket.DataBucket.SettingsBucketChanged += DataBucket_SettingsBucketChanged;
       BibleInfo.AvailableResourcesChanged += BibleInfo_AvailableResourcesChanged;
-      _configuration.PublishSelectedBibles();
       }
 
+    /// <summary>
+    /// Publishes the chosen translations once the host has made the tool controls, which the
+    /// Bible view updates when they are published.
+    /// </summary>
     public void Initialized()
       {
+      _configuration.PublishSelectedBibles();
       }
 
     public void Closing()
