@@ -71,6 +71,8 @@ namespace BibleWPF
 			MessengerOpenDocument.OpenDocument += MessengerOpenDocument_OpenDocument;
 			SettingsBucket.DataBucket["ChapterVerseSeparator"] = ":";
 			Closing += MainWindow_Closing;
+			// A view may have filled its document or changed its type since its pane was activated.
+			_fileMenu.SubmenuOpened += (sender, e) => UpdateCommonCommands();
 		}
 
 		#region Plug-ins
