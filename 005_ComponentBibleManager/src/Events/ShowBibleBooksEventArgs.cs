@@ -28,10 +28,6 @@ namespace Component.BibleManager.Events
         /// </summary>
         public VerseNumber VerseCode { get; private set; }
 
-        public ShowBibleBooksEventArgs()
-        {
-        }
-
         public ShowBibleBooksEventArgs(BibleBook bibleBookInfo, VerseNumber verseCode)
         {
             this.BibleBookInfo = bibleBookInfo;
