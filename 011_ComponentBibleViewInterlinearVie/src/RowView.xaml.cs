@@ -271,7 +271,7 @@ namespace Component.BibleView.InterlinearView
         table.Columns.Add(new TableColumn() { Name = "colVerses" });
 
         // The number of verse rows is the largest verse count over all translations. Chapters with
-        // null Verses are ignored here, but the loop below still reads their Verses.Count.
+        // null Verses (a translation without the book) are ignored here, as in the loop below.
         int versesCount = 0;
         foreach (var chapter in currentChapters)
         {
