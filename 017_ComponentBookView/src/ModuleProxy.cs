@@ -2,9 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows.Controls;
-using System.Xml.Serialization;
 using Bible.Common;
 using Bible.Common.Actions;
+using Bible.Common.XML;
 using Bible.Module.Common.Plugin;
 using Bible.Module.Common.Plugin.CommonCommands;
 using Bible.Module.Common.Plugin.Commands;
@@ -396,11 +396,7 @@ namespace Component.BookView
 
             try
             {
-                using (TextWriter sw = new StreamWriter(filename))
-                {
-                    XmlSerializer ms = new XmlSerializer(typeof(ViewConfiguration));
-                    ms.Serialize(sw, this.BookViewConfiguration);
-                }
+                Serialization.XmlSerialize(this.BookViewConfiguration, filename);
             }
             catch (Exception exc)
             {
@@ -418,11 +414,7 @@ namespace Component.BookView
             {
                 try
                 {
-                    using (FileStream fs = new FileStream(filename, FileMode.Open))
-                    {
-                        XmlSerializer ms = new XmlSerializer(typeof(ViewConfiguration));
-                        this.BookViewConfiguration = (ViewConfiguration)ms.Deserialize(fs);
-                    }
+                    this.BookViewConfiguration = Serialization.XmlDeserialize<ViewConfiguration>(filename);
                 }
                 catch (Exception exc)
                 {

@@ -5,11 +5,11 @@ namespace Component.BibleManager.Data
     using System.Collections.ObjectModel;
     using System.IO;
     using System.Linq;
-    using System.Xml.Serialization;
 
     using Bible.Common;
     using Bible.Common.Actions;
     using Bible.Common.Data;
+    using Bible.Common.XML;
     using Bible.Module.Common;
     using Component.BibleManager.Properties;
     using Source.BibleData;
@@ -87,11 +87,7 @@ namespace Component.BibleManager.Data
         {
             try
             {
-                using (TextWriter writer = new StreamWriter(filename))
-                {
-                    XmlSerializer serializer = new XmlSerializer(this.GetType());
-                    serializer.Serialize(writer, this);
-                }
+                Serialization.XmlSerialize(this, filename);
             }
             catch (Exception ex)
             {
@@ -112,11 +108,7 @@ namespace Component.BibleManager.Data
             {
                 try
                 {
-                    using (FileStream reader = new FileStream(filename, FileMode.Open, FileAccess.Read))
-                    {
-                        XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
-                        return (Configuration)serializer.Deserialize(reader);
-                    }
+                    return Serialization.XmlDeserialize<Configuration>(filename);
                 }
                 catch (Exception ex)
                 {
