@@ -406,10 +406,11 @@ namespace BibleWPF
 		#region Common commands
 
 		/// <summary>
-		/// The first command of the type that the active pane's owner supports, if any.
+		/// The first command of the type that the active pane's owner supports, if any; print preview follows Print.
 		/// </summary>
 		private SupportedCommand FindCommand(CommandType type)
 		{
+			type = type == CommandType.PrintPreview ? CommandType.Print : type;
 			ISupportedCommonCommands commands = _activeOwner as ISupportedCommonCommands;
 			return commands == null ? null : commands.CommonCommands.FirstOrDefault(c => c.SupportedCommandType == type);
 		}

@@ -847,8 +847,8 @@ namespace Component.BibleView.InterlinearView
     }
 
     /// <summary>
-    /// All three commands are enabled only while the text box is enabled. Any other command type is
-    /// reported as unsupported.
+    /// All three commands are enabled only while the text box is enabled and a chapter has been shown.
+    /// Any other command type is reported as unsupported.
     /// </summary>
     private bool QueryEnableCommmand(CommandType type)
     {
@@ -858,7 +858,7 @@ namespace Component.BibleView.InterlinearView
           case CommandType.Save:
           case CommandType.SaveAs:
           case CommandType.Print:
-            return _rtfRowView.IsEnabled;
+            return _rtfRowView.IsEnabled && _chaptersInTranslations != null && _chaptersInTranslations.VerseNumber != null;
           default:
             return false;
         }

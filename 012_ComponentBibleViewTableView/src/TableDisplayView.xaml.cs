@@ -309,10 +309,13 @@ namespace Component.BibleView.TableView
 
                     foreach (Chapter translation in chaptersInTranslations)
                     {
-                        // A translation without a book adds no cell to the row, so later
-                        // translations shift one column to the left in that row.
+                        // A translation without the book, or without a verse at this row, adds
+                        // an empty cell, so each translation keeps its column.
                         if (translation.BibleBook == null)
+                        {
+                            r.Cells.Add(new TableCell());
                             continue;
+                        }
                         string alternativeFontName = translation.BibleBook.Bible.AlternativeFontName;
                         if (translation.Verses != null && translation.Verses.Count > i)
                         {
@@ -461,6 +464,10 @@ namespace Component.BibleView.TableView
                                 // not on this code.
                                 cell.Blocks.Add(verse);
                             }
+                        }
+                        else
+                        {
+                            r.Cells.Add(new TableCell());
                         }
                     }
                 }

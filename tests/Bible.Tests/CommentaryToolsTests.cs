@@ -124,7 +124,7 @@ namespace Bible.Tests
             created.SaveCommentaryInfo();
             try
             {
-                Comment kept = new Comment { CommentText = "Kept", Location = new VerseRangeCollection { Verse(43, 3, 16) } };
+                Comment kept = new Comment { CommentText = "Kept", Location = new VerseRangeCollection { Verse(43, 3, 16), Verse(43, 3, 18) } };
                 Comment deleted = new Comment { CommentText = "Deleted", Location = new VerseRangeCollection { Verse(43, 3, 16) } };
                 created.AddComment(kept);
                 created.AddComment(deleted);
@@ -144,6 +144,8 @@ namespace Bible.Tests
                 Assert.Equal("After", reread.Title);
                 Assert.Equal("de", reread.Language);
                 Assert.Equal(new[] { "Added", "Changed" }, reread.GetCommentFor(Verse(43, 3, 16)).Select(c => c.CommentText).OrderBy(t => t));
+                // A comment shown at one of its places is saved with all of them.
+                Assert.Equal("Changed", Assert.Single(reread.GetCommentFor(Verse(43, 3, 18))).CommentText);
             }
             finally
             {

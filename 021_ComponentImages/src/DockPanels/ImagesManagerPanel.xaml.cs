@@ -199,8 +199,6 @@ namespace Component.Images.DockPanels
                         parentFolder.ChildGroups.Add(sourceFileItem);
                         fileCount++;
                     }
-                    // Process next folder
-                    GetImagesFiles(directoryPath);
                 }
                 // Null can come from deserialization. Empty trees are dropped, so they are never
                 // saved.
@@ -208,6 +206,12 @@ namespace Component.Images.DockPanels
                     && sourceFile.LocalImagesGroups.Count > 0)
                 {
                     LocalFiles.Add(sourceFile);
+                }
+                // Process next folder after this one's tree, so that its subfolders are merged into
+                // that tree and saved with it.
+                if (!sourceFile.LoadedFromConfiguration)
+                {
+                    GetImagesFiles(directoryPath);
                 }
             }
         }

@@ -237,7 +237,7 @@ namespace Source.CommentaryData.Resource
         /// <summary>
         /// Returns the comments whose location covers the requested book and chapter and, when a
         /// verse is given, overlaps the verse range. Only VerseFrom's book and chapter are used for
-        /// the match. The range is not followed across chapters.
+        /// the match. The range is not followed across chapters. Each comment carries all of its places.
         /// </summary>
         internal static Collection<Comment> GetCommentFor(String sourcePath, VerseRange commentLocation, Boolean upgradeIfOld = true)
         {
@@ -318,15 +318,24 @@ ORDER BY cl.FromBook, cl.FromChapter, cl.FromVerse";
                                 comment.CommentText = SqlCeDataManagerSupport.GetString(reader, "Text");
                                 comment.CommentTitle = SqlCeDataManagerSupport.GetString(reader, "Header");
                             }
-
-
-                            // The location is rebuilt from the current row.
-                            comment.Location = new VerseRangeCollection();
-                            VerseNumber verseFrom = new VerseNumber(SqlCeDataManagerSupport.GetNullableInt32(reader, "FromBook"), SqlCeDataManagerSupport.GetNullableInt32(reader, "FromChapter"), SqlCeDataManagerSupport.GetNullableInt32(reader, "FromVerse"));
-                            VerseNumber verseTo = new VerseNumber(SqlCeDataManagerSupport.GetNullableInt32(reader, "ToBook"), SqlCeDataManagerSupport.GetNullableInt32(reader, "ToChapter"), SqlCeDataManagerSupport.GetNullableInt32(reader, "ToVerse"));
-
-                            comment.Location.Add(new VerseRange(verseFrom, verseTo));
-
+                        }
+                    }
+                    // Each comment carries all of its places, also those outside the requested
+                    // range, so that a comment saved back keeps them.
+                    command = new SqlCeCommand(@"SELECT FromBook, FromChapter, FromVerse, ToBook, ToChapter, ToVerse FROM CommentLocation WHERE CommentId = @CommentId ORDER BY FromBook, FromChapter, FromVerse", dbConnection);
+                    foreach (Comment comment in result)
+                    {
+                        command.Parameters.Clear();
+                        SqlCeDataManagerSupport.AddSqlParameter(command, "@CommentId", comment.CommentId);
+                        comment.Location = new VerseRangeCollection();
+                        using (SqlCeDataReader reader = command.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                VerseNumber verseFrom = new VerseNumber(SqlCeDataManagerSupport.GetNullableInt32(reader, "FromBook"), SqlCeDataManagerSupport.GetNullableInt32(reader, "FromChapter"), SqlCeDataManagerSupport.GetNullableInt32(reader, "FromVerse"));
+                                VerseNumber verseTo = new VerseNumber(SqlCeDataManagerSupport.GetNullableInt32(reader, "ToBook"), SqlCeDataManagerSupport.GetNullableInt32(reader, "ToChapter"), SqlCeDataManagerSupport.GetNullableInt32(reader, "ToVerse"));
+                                comment.Location.Add(new VerseRange(verseFrom, verseTo));
+                            }
                         }
                     }
                     dbConnection.Close();
