@@ -51,12 +51,12 @@ namespace Bible.Module.Common
             return result;
         }
 
-        // Produces a string with quotes around it if it contains blanks or quote characters.
-        private string QuoteStr(string value, char QuoteChar)
+        // Produces a string with quotes around it if it contains blanks, quote characters or the delimiter.
+        private string QuoteStr(string value, char QuoteChar, char Delimiter)
         {
-            // Only values with a blank or a quote are wrapped. A value holding the delimiter but
-            // no blank is written bare and would split on reading.
-            if (value.Contains(" ") || value.Contains(QuoteChar))
+            // Values with a blank, a quote or the delimiter are wrapped, so that they read back as
+            // one field.
+            if (value.Contains(" ") || value.Contains(QuoteChar) || value.Contains(Delimiter))
             {
                 string tmp = QuoteChar.ToString();
 
@@ -77,10 +77,9 @@ namespace Bible.Module.Common
 
         /// <summary>
         /// Splits one line into fields. While a quoted field is open (am_ende), delimiters are kept
-        /// as text. The field check uses the QuoteChar field, not the QuteChar parameter, so the
-        /// parameter has no effect.
+        /// as text.
         /// </summary>
-        public StringCollection ParseQuotedStrings(string toPerse, char QuteChar, char Delimiter, int line)
+        public StringCollection ParseQuotedStrings(string toPerse, char QuoteChar, char Delimiter, int line)
         {
             StringCollection result = new StringCollection();
             string tmp = "";
@@ -104,13 +103,9 @@ namespace Bible.Module.Common
                             if (!am_ende)
                             {
                                 string appendString = extractQuotedStr(tmp, QuoteChar);
-                                // Empty fields inside the line are dropped, so "a,,b" yields two
-                                // fields, not three. The last field is always added, even when it
-                                // is empty.
-                                if (!string.IsNullOrEmpty(appendString))
-                                {
-                                    result.Add(appendString);
-                                }
+                                // Empty fields are kept, so "a,,b" yields three fields; the last
+                                // field is added below, even when it is empty.
+                                result.Add(appendString);
                                 tmp = "";
                             }
                             else
@@ -165,11 +160,11 @@ namespace Bible.Module.Common
 
         /// <summary>
         /// Splits a search phrase into its words, a quoted part being one item:
-        /// love "my God" gives love and my God.
+        /// love "my God" gives love and my God. Extra blanks give no empty word.
         /// </summary>
         public static string[] ParseString(string text)
         {
-            return new CsvOperation().fromCSV(text, '"', ' ');
+            return new CsvOperation().fromCSV(text, '"', ' ').Where(word => word.Length > 0).ToArray();
         }
 
         public string[] fromCSV(string csvList, char QuoteChar, char Delimiter)
@@ -212,7 +207,7 @@ namespace Bible.Module.Common
             string result = "";
             foreach (string element in textlines)
             {
-                result += QuoteStr(element, QuoteChar) + Delimiter.ToString();
+                result += QuoteStr(element, QuoteChar, Delimiter) + Delimiter.ToString();
             }
             if (result.Length > 0)
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Bible.Common;
 using Bible.Common.Actions;
 using Bible.Common.Data;
+using Bible.Module.Common;
 using Xunit;
 
 namespace Bible.Tests
@@ -30,6 +31,20 @@ namespace Bible.Tests
             Assert.Equal(new[] { SettingsBucketActionType.Add, SettingsBucketActionType.Set },
                 raised.ConvertAll(e => e.ActionType));
             Assert.All(raised, e => Assert.Equal("TestKey.Bucket", e.Key));
+        }
+
+        [Fact]
+        public void CsvFieldsKeepTheirColumnsAndSearchPhrasesTheirWords()
+        {
+            CsvOperation csv = new CsvOperation();
+            Assert.Equal(new[] { "a", "", "b" }, csv.fromCSV("a,,b", '"', ','));
+
+            // A value holding the delimiter is written quoted and read back as one field.
+            string line = csv.toCSV(new[] { "1,5", "x", "" }, '"', ',');
+            Assert.Equal(new[] { "1,5", "x", "" }, csv.fromCSV(line, '"', ','));
+
+            // Blanks between the words of a search phrase give no empty word.
+            Assert.Equal(new[] { "love", "my God" }, CsvOperation.ParseString("love  \"my God\" "));
         }
 
         [Fact]
