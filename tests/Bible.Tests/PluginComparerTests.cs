@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using Bible.Module.Common.Plugin;
 using Xunit;
 
@@ -7,7 +11,7 @@ namespace Bible.Tests
 {
     public class PluginComparerTests
     {
-        private class PluginInfo : IPluginInfo
+        public class PluginInfo : IPluginInfo
         {
             public PluginInfo(int loadSequence)
             {
@@ -32,6 +36,42 @@ namespace Bible.Tests
             plugins.Sort(new PluginComparer());
 
             Assert.Equal(new[] { -900000, 0, 600, 1100, 2500 }, plugins.Select(p => p.LoadSequence));
+        }
+
+        /// <summary>
+        /// The add-in type that the loader test looks for.
+        /// </summary>
+        public class LoadedPlugin : PluginInfo
+        {
+            public LoadedPlugin()
+                : base(100)
+            {
+            }
+        }
+
+        [Fact]
+        public void LoaderSkipsAbstractTypesAndLoadsTheAddInsAfterThem()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "PluginLoader" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // A component whose abstract add-in type comes before a real one.
+                PersistedAssemblyBuilder assembly = new PersistedAssemblyBuilder(new AssemblyName("Component.LoaderTest"), typeof(object).Assembly);
+                ModuleBuilder module = assembly.DefineDynamicModule("Component.LoaderTest");
+                module.DefineType("LoaderTest.AbstractPlugin", TypeAttributes.Public | TypeAttributes.Abstract, typeof(LoadedPlugin)).CreateType();
+                TypeBuilder real = module.DefineType("LoaderTest.RealPlugin", TypeAttributes.Public, typeof(LoadedPlugin));
+                real.DefineDefaultConstructor(MethodAttributes.Public);
+                real.CreateType();
+                assembly.Save(Path.Combine(folder, "Component.LoaderTest.dll"));
+
+                IPluginInfo plugin = Assert.Single(PluginLoader.GetOrderedPluginCollections(typeof(LoadedPlugin), folder));
+                Assert.Equal("LoaderTest.RealPlugin", plugin.GetType().FullName);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

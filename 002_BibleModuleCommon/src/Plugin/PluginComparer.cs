@@ -79,6 +79,13 @@ namespace Bible.Module.Common.Plugin
 
                         foreach(Type curType in assemblyTypes)
                         {
+                            // Interfaces and abstract classes cannot be created, so they are no
+                            // add-ins.
+                            if (curType.IsAbstract)
+                            {
+                                continue;
+                            }
+
                             // Interfaces are matched by implementation. Classes are matched by
                             // direct base type only, so grandchildren are not found.
                             if (pluginType.IsInterface)
