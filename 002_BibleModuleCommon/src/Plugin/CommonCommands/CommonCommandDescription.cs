@@ -18,9 +18,7 @@ namespace Bible.Module.Common.Plugin.CommonCommands
 
         public ExecuteCommandResponse(bool useCommonHandler, object content, ContentType objectContentType, string name)
         {
-            // The check reads the properties before they are assigned, so at this point both hold
-            // defaults (false and None).
-            if(UseCommonHandler && (content == null || ObjectContentType == ContentType.None))
+            if(useCommonHandler && (content == null || objectContentType == ContentType.None))
             {
                 throw new ArgumentException("If the content should be handled by common routines neither content should be null nor content type set to ContentType.None");
             }
