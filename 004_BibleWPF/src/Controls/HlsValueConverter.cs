@@ -26,9 +26,9 @@ namespace BibleWPF.Controls
 
                 var cv = cbi.Color;
                 HlsColor hsl = RgbToHls(cv);
-                // The factor is parsed with the thread's current culture, not with the culture
-                // argument.
-                double l = Double.Parse(parameter.ToString());
+                // The factor is written with a decimal point (e.g. "0.5") whatever the thread's
+                // culture, so it is parsed with the invariant culture.
+                double l = Double.Parse(parameter.ToString(), CultureInfo.InvariantCulture);
                 hsl.L *= l;
                 Color col = HlsToRgb(hsl);
                 var scb = new SolidColorBrush();

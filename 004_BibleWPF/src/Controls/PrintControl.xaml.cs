@@ -74,6 +74,7 @@ namespace BibleWPF.Controls
                     // Content is copied by serializing it, because a block can belong to only one
                     // document and moving it would empty the source box.
                     range.Save(stream, DataFormats.XamlPackage);
+                    stream.Position = 0;
 
                     FlowDocument PreviewPrintDocument = this.DocumentPageViewer.Document as FlowDocument;
                     TextRange previewRange = new TextRange(PreviewPrintDocument.ContentStart, PreviewPrintDocument.ContentEnd);
@@ -121,6 +122,7 @@ namespace BibleWPF.Controls
             TextRange range = new TextRange(document.ContentStart, document.ContentEnd);
             MemoryStream stream = new MemoryStream();
             range.Save(stream, DataFormats.XamlPackage);
+            stream.Position = 0;
 
             var _printFlowDocument = new FlowDocument();
             TextRange _printDocumentRange = new TextRange(_printFlowDocument.ContentStart, _printFlowDocument.ContentEnd);
