@@ -83,7 +83,7 @@ namespace Component.BibleTools.Import
                     // and '=' separators the loop relies on.
                     txtContent = DeCodeString(txtContent);
                 }
-                txtContent.Trim();
+                txtContent = txtContent.Trim();
                 txtContent = txtContent.Replace("\r", "");
                 string[] splittedText = txtContent.Split('\n');
                 int lineCount = splittedText.Length;
