@@ -338,7 +338,7 @@ namespace Component.ResourceUpdates
                 // Fallback settings with the default provider location. They are written out on
                 // close only if the panel was opened.
                 ResourceUpdateConfiguration = new Data.UpdatesConfiguration();
-                ResourceUpdateConfiguration.UpdateProviderLocation = "http://updates.example/updates";
+                ResourceUpdateConfiguration.UpdateProviderLocation = "https://updates.example/updates";
             }
             
         }
