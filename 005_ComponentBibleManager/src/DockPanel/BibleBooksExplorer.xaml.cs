@@ -463,8 +463,8 @@ namespace Component.BibleManager.DockPanel
     }
     /// <summary>
     /// Clears all check marks, then checks the item whose Tag equals the name and writes that name
-    /// to GroupNameToShow. The stored name changes only when such an item exists, and custom group
-    /// items exist only after the Groups menu has been opened.
+    /// to GroupNameToShow, if a configuration is set. The stored name changes only when such an item
+    /// exists, and custom group items exist only after the Groups menu has been opened.
     /// </summary>
     private void CheckMenuItemForGroupName(string groupName)
     {
@@ -480,7 +480,8 @@ namespace Component.BibleManager.DockPanel
             if (item.Tag.Equals(groupName))
             {
               item.IsChecked = true;
-              this._explorerConfiguration.GroupNameToShow = groupName;
+              if (this._explorerConfiguration != null)
+                this._explorerConfiguration.GroupNameToShow = groupName;
             }
           }
         }
