@@ -430,10 +430,11 @@ namespace Component.BibleManager.Forms
                 }
                 else
                 {
-                    // Only whole-book codes are stored; other verse codes in the tree are skipped.
-                    if( tvi.VerseCode.IsBook() )
+                    // Book codes are stored as books and chapter codes as chapters; verse codes in
+                    // the tree are skipped.
+                    if( tvi.VerseCode.IsBook() || tvi.VerseCode.IsChapter() )
                     {
-                        Group newGroup = new Group( tvi.VerseCode.ToString(), GroupItemType.BibleBook );
+                        Group newGroup = new Group( tvi.VerseCode.ToString(), tvi.VerseCode.IsBook() ? GroupItemType.BibleBook : GroupItemType.Chapter );
                         collectionOfGroups.Add( newGroup );
                     }
                 }
@@ -476,8 +477,9 @@ namespace Component.BibleManager.Forms
                         }
                         break;
                     }
-                    // Chapter entries are not shown and are lost when the category is saved again.
+                    // A chapter entry gets a node too, so it is kept on the next save.
                     case GroupItemType.Chapter:
+                        treeNodeCollection.Add( new BibleNode( new VerseNumber( item.Value ), String.Format( Properties.Resources.BookLayoutEditorBookCodeText, item.Value ), _bibleBook ) );
                         break;
                 }
             }
