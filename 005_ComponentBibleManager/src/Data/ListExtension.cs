@@ -18,7 +18,7 @@ namespace Component.BibleManager.Data
           T o2 = o[j];
           if (((IComparable)o1).CompareTo(o2) > 0)
           {
-            o.Remove(o1);
+            o.RemoveAt(j - 1);
             o.Insert(j, o1);
           }
         }
