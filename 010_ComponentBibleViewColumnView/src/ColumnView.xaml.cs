@@ -341,6 +341,7 @@ namespace Component.BibleView.ColumnView
                                                 // in a fresh paragraph unless the title is the
                                                 // verse's last part.
                                                 rtf.Document.Blocks.Add(currentParagraph);
+                                                currentParagraph = null;
 
                                                 Paragraph midTitleParagraph = CreateMidTileParagraph(vp, bibleTranslation.AlternativeFontName);
 
