@@ -370,7 +370,6 @@ namespace Component.BibleView.InterlinearView
               Paragraph textForChapterVerseParagraph = new Paragraph();
               tableCell = new System.Windows.Documents.TableCell();
               tableCell.Padding = noBorder;
-              tableCell.Blocks.Add(textForChapterVerseParagraph);
               tableRow.Cells.Add(tableCell);
 
               textForChapterVerseParagraph.Margin = new Thickness(0);
@@ -406,10 +405,8 @@ namespace Component.BibleView.InterlinearView
                     {
                       if (titleApplied)
                       {
-                        // A paragraph that is already in the cell is added again here, and again
-                        // after every part at the end of this loop. A maintainer changing this
-                        // block order should check how the Blocks collection handles an element it
-                        // already contains.
+                        // The text so far goes into the cell before the title; the paragraph
+                        // that follows is added after the parts.
                         tableCell.Blocks.Add(textForChapterVerseParagraph);  //finish paragraph
 
                         Paragraph midTileParagraph = CreateMidTileParagraph(versePart, alternativeFontName);
@@ -481,8 +478,10 @@ namespace Component.BibleView.InterlinearView
                     textForChapterVerseParagraph.Inlines.Add(normalRun);
                     break;
                 }
-                tableCell.Blocks.Add(textForChapterVerseParagraph);
               }
+              // The last paragraph is added once, after all parts; a paragraph already in the cell
+              // cannot be added again.
+              tableCell.Blocks.Add(textForChapterVerseParagraph);
 
             #endregion
             }

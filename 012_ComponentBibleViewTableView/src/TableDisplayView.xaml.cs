@@ -322,7 +322,6 @@ namespace Component.BibleView.TableView
                             Paragraph verse = new Paragraph();
                             TableCell cell = new System.Windows.Documents.TableCell();
                             cell.Padding = paddingForRows;
-                            cell.Blocks.Add(verse);
                             r.Cells.Add(cell);
                             verse.Margin = new System.Windows.Thickness(0);
                             verse.Padding = new System.Windows.Thickness(0);
@@ -459,11 +458,10 @@ namespace Component.BibleView.TableView
                                     run.Tag = translation.Verses[i];
                                     verse.Inlines.Add(run);
                                 }                                
-                                // The same paragraph is added after every part; whether a repeat
-                                // add of one paragraph is accepted depends on the document API,
-                                // not on this code.
-                                cell.Blocks.Add(verse);
                             }
+                            // The last paragraph is added once, after all parts; a paragraph
+                            // already in the cell cannot be added again.
+                            cell.Blocks.Add(verse);
                         }
                         else
                         {
