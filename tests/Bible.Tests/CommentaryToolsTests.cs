@@ -84,7 +84,7 @@ namespace Bible.Tests
             string path = Path.Combine(Path.GetTempPath(), "legacy" + Environment.ProcessId + ".txt");
             File.WriteAllText(path, "TITLE:Legacy notes\aSYMBOL:TestLegacy\aLANGUAGE:en\a" +
                                     @"043003016§16 For God so loved\r\n17-18 Sent to save" + "\a" +
-                                    "043004002§2 Not he but his disciples");
+                                    "043004002§2 Not he but his disciples" + @"\r\n5-6,9 Near Sychar");
             CommentaryInfo commentary = null;
             try
             {
@@ -102,6 +102,8 @@ namespace Bible.Tests
                 Assert.Equal("Sent to save", range.CommentText);
                 Assert.Equal("043003017-043003018", range.Location.ToString());
                 Assert.Equal("Not he but his disciples", Assert.Single(commentary.GetCommentFor(Verse(43, 4, 2))).CommentText);
+                // A comma after a range adds a verse of the same chapter.
+                Assert.Equal("043004005-043004006;043004009", Assert.Single(commentary.GetCommentFor(Verse(43, 4, 9))).Location.ToString());
             }
             finally
             {

@@ -233,7 +233,7 @@ namespace Component.CommentaryTools.Import
                 if (sFragments.Length == 2)
                 {
                     // This branch also splits on ':', so "-3:5" sets the end chapter to 3 and the
-                    // end verse to 5.
+                    // end verse to 5; "-18,20" ends at verse 18 and adds verse 20.
                     var subfragments = sFragments[1].Split(new[] {',', ':', '.', ';'}, StringSplitOptions.RemoveEmptyEntries);
                     verseRangeCollection.Add(new VerseRange(new VerseNumber(startLocation),
                                                             new VerseNumber(startLocation)));
@@ -245,7 +245,7 @@ namespace Component.CommentaryTools.Import
                         case 1:
                             verseRangeCollection[verseRangeCollection.Count - 1].VerseTo.Verse = int.Parse(subfragments[0]);
                             break;
-                        case 2:
+                        case 2 when sFragments[1].Contains(":"):
                             verseRangeCollection[verseRangeCollection.Count - 1].VerseTo.Chapter = int.Parse(subfragments[0]);
                             verseRangeCollection[verseRangeCollection.Count - 1].VerseTo.Verse = int.Parse(subfragments[1]);
                             break;
