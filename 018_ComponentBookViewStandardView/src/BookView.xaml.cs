@@ -190,8 +190,8 @@ namespace Component.BookView.StandardView
 			if (viewDisplayArgs == null)
 				return;
 
-			// The request is queued before the thread check. A worker that is still running will
-			// therefore pick it up in its loop, and a new worker starts only when none is alive.
+			// The request is queued before the thread check. A worker whose loop has not ended will
+			// therefore pick it up, and a new worker starts once the loop has ended.
 			_requestQueue.Enqueue(viewDisplayArgs);
 			if (_newThread == null || !_newThread.IsAlive)
 			{
@@ -349,15 +349,21 @@ namespace Component.BookView.StandardView
 					{
 						// Runs even after an exception, so the view still scrolls and EndInit is
 						// always paired with the BeginInit above.
-						if (_viewDisplayArgs.TheBookLocation.ParagraphNumber.HasValue)
+						if (_viewDisplayArgs.TheBookLocation != null && _viewDisplayArgs.TheBookLocation.ParagraphNumber.HasValue)
 						{
-							ScrollToverse(_viewDisplayArgs.TheBookLocation);
+							// Scrolled once the new document is laid out: before that its
+							// characters have no place to scroll to.
+							Source.BookData.BookLocation scrollLocation = _viewDisplayArgs.TheBookLocation;
+							Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, new Action(() => ScrollToverse(scrollLocation)));
 						}
 						_rtfBookView.EndInit();
 
 					}
 
 				}
+				// The queue is empty: the next request starts a new worker, even while this
+				// thread is still ending.
+				_newThread = null;
 			}));
 		}
 
@@ -396,7 +402,7 @@ namespace Component.BookView.StandardView
 						TextRange textRange = robj.FindNext(regEx);
 						while (textRange != null)
 						{
-							if (DisplayConfiguration.QuoteFont != null)
+							if (DisplayConfiguration != null)
 							{
 								if (DisplayConfiguration.SelectionColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.SelectionColour));
 							}
@@ -454,11 +460,11 @@ namespace Component.BookView.StandardView
 									case BookTextType.ChapterTitle:
 									case Source.BookData.BookTextType.ParagraphTitleLevel1:
 									case Source.BookData.BookTextType.ParagraphTitleLevel2:
-										if (DisplayConfiguration.QuoteFont.BacgroundColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.QuoteFont.BacgroundColour.Value));
+										if (DisplayConfiguration.QuoteFont?.BacgroundColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.QuoteFont.BacgroundColour.Value));
 										break;
 									case BookTextType.InfoText:
-										if (DisplayConfiguration.QuoteFont.BacgroundColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.QuoteFont.BacgroundColour.Value));
-										if (DisplayConfiguration.QuoteFont.FontWeightValue != null) textRange.ApplyPropertyValue(TextElement.FontWeightProperty, DisplayConfiguration.QuoteFont.FontWeightValue);
+										if (DisplayConfiguration.QuoteFont?.BacgroundColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.QuoteFont.BacgroundColour.Value));
+										if (DisplayConfiguration.QuoteFont?.FontWeightValue != null) textRange.ApplyPropertyValue(TextElement.FontWeightProperty, DisplayConfiguration.QuoteFont.FontWeightValue);
 										break;
 									case BookTextType.ChapterHeader:
 									case BookTextType.ChapterFooter:
