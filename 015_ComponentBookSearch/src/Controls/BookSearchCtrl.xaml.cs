@@ -19,6 +19,11 @@ namespace Component.BookSearch.Controls
         private const int MaxHistoryItems = 10;
 
         private ObservableCollection<string> _historySearchPhrases;
+        /// <summary>
+        /// The phrase and books of the running search, sent with its results.
+        /// </summary>
+        private string _searchedPhrase;
+        private Collection<BookInfo> _searchedBooks;
         
         /// <summary>
         /// Constructor
@@ -67,6 +72,8 @@ namespace Component.BookSearch.Controls
                     arg.FindWhat = this._cbSearchParam.Text;
                 }
 
+                _searchedPhrase = this._cbSearchParam.Text;
+                _searchedBooks = GetSelectedBooks();
                 BackgroundSearchWorker.RunWorkerAsync(arg);
             }
             else
@@ -176,10 +183,9 @@ namespace Component.BookSearch.Controls
             // A search that failed (e.g. with no phrase) found nothing.
             if (e.Result != null && (e.Result as SearchResult).IsResultSuccess)
             {
-                // The count and the current combo text fill the two placeholders; the text shown
-                // is read now, so edits made during the search appear in the message.
+                // The count and the searched phrase fill the two placeholders.
                 message = string.Format(Properties.Resources.FoundResultsInfoText,
-                    (e.Result as SearchResult).SearchResults.Count.ToString(), this._cbSearchParam.Text);
+                    (e.Result as SearchResult).SearchResults.Count.ToString(), _searchedPhrase);
             }
             else
             {
@@ -187,10 +193,9 @@ namespace Component.BookSearch.Controls
             }
             this.DisplayMessage(message);
 
-            // Selected books are read again at completion, so changes made while searching are
-            // sent with the results.
+            // The phrase and books searched are sent, whatever was changed while searching.
             MessengerSearchResults.SendSearchResults(this, e.Result as SearchResult, 
-                this.GetSearchResultPanelIndex(), this._cbSearchParam.Text, this.GetSelectedBooks());
+                this.GetSearchResultPanelIndex(), _searchedPhrase, _searchedBooks);
         }
 
         /// <summary>
@@ -236,15 +241,16 @@ namespace Component.BookSearch.Controls
 
         /// <summary>
         /// Turns the phrase into an alternation pattern: "lo* god" becomes "lo[\w\d]*|god". Other
-        /// regex characters are not escaped.
+        /// regex characters are escaped, so "3.16" matches only itself.
         /// </summary>
         private static string PrepareSelectRegEx(string findWhat)
         {
-            findWhat = findWhat.Replace(" ", "|");
-            findWhat = findWhat.Replace("*", @"[\w\d]*");
+            findWhat = System.Text.RegularExpressions.Regex.Escape(findWhat);
+            findWhat = findWhat.Replace(@"\ ", "|");
+            findWhat = findWhat.Replace(@"\*", @"[\w\d]*");
             findWhat = findWhat.Replace("%", @"[\w\d]*");
             // "?" and "_" each match at most one letter and one digit.
-            findWhat = findWhat.Replace("?", @"\w?\d?");
+            findWhat = findWhat.Replace(@"\?", @"\w?\d?");
             findWhat = findWhat.Replace("_", @"\w?\d?");
             return findWhat;
         }
