@@ -1,4 +1,9 @@
 using System;
+using System.Data.SqlServerCe;
+using System.IO;
+using Bible.Common;
+using Bible.Common.Data;
+using Bible.Data.Common;
 using Component.UserComments.Data;
 using Xunit;
 
@@ -38,6 +43,23 @@ namespace Bible.Tests
 
             Save(location, "");
             Assert.Null(UserCommentsManager.GetCommentFor(location));
+        }
+
+        [Fact]
+        public void ACommentThatCannotBeReadIsReportedAndNotTakenForNone()
+        {
+            string location = "Test" + Guid.NewGuid().ToString("N");
+            Save(location, "Kept thought");
+            string file = Path.Combine(CommonFunctions.GetUserLocalSettingsFolder(), "Component.UserComments.xml");
+            using (SqlCeConnection connection = new SqlCeConnection(SqlCeDataManagerSupport.CreateConnectionString(file)))
+            {
+                SqlCeCommand command = new SqlCeCommand("UPDATE UserComment SET FormattedComment = NULL WHERE Location=@1", connection);
+                command.Parameters.AddWithValue("@1", location);
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+
+            Assert.Throws<SourceReadingException>(() => UserCommentsManager.GetCommentFor(location));
         }
     }
 }

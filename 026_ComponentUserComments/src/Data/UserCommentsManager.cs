@@ -52,8 +52,8 @@ namespace Component.UserComments.Data
         }
 
         /// <summary>
-        /// Returns the first matching row, or null when there is none. It also returns null on any
-        /// exception, so a read failure looks the same as no comment.
+        /// Returns the first matching row, or null when there is none. A read failure throws
+        /// SourceReadingException, so that it is not taken for no comment.
         /// </summary>
         public static UserComment GetCommentFor(string location)
         {
@@ -67,8 +67,8 @@ namespace Component.UserComments.Data
                     using (SqlCeDataReader reader = command.ExecuteReader()) {
                         if (reader.Read()) {
                             UserComment result = new UserComment();
-                            // GetString throws on a NULL column. The catch turns that into a null
-                            // result for the whole comment.
+                            // GetString throws on a NULL column. The catch reports that as a
+                            // failed read of the whole comment.
                             result.Location = reader.GetString(0);
                             result.Type = new CommentType(reader.GetInt32(1));
                             result.FormattedText = reader.GetString(2);
@@ -78,8 +78,8 @@ namespace Component.UserComments.Data
                     }
                     connection.Close();
                 }
-            } catch {
-                return null;
+            } catch (Exception e) {
+                throw new Bible.Data.Common.SourceReadingException("User comment reading error", e);
             }
             return null;
         }

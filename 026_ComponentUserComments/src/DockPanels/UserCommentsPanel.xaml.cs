@@ -62,7 +62,14 @@ namespace Component.UserComments.DockPanels
                     if ((null != document && null == DocumentToShowCommentFor) || document.ToString().Equals(DocumentToShowCommentFor.ToString(), StringComparison.OrdinalIgnoreCase) == false) {
                         SaveCurrentComment();
                         DocumentToShowCommentFor = document;
-                        GetCommentaryFor(document, docType, docName);
+                        try {
+                            GetCommentaryFor(document, docType, docName);
+                        } catch (Bible.Data.Common.SourceReadingException) {
+                            // A stored comment that cannot be read is not shown, and nothing is
+                            // saved over it.
+                            DocumentToShowCommentFor = null;
+                            DisableCommentWindow();
+                        }
                     }
                 }
             }));
