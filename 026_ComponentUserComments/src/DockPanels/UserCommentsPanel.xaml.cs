@@ -34,8 +34,11 @@ namespace Component.UserComments.DockPanels
 
         private void DisableCommentWindow()
         {
-            // The brush current at the latest disable call is what EnableCommentWindow restores.
-            defaultBrush = rtfComment.Background;
+            // The brush of the enabled editor is what EnableCommentWindow restores, so a second
+            // disable in a row keeps it.
+            if (rtfComment.IsEnabled) {
+                defaultBrush = rtfComment.Background;
+            }
             rtfComment.Background = Brushes.Silver;
             rtfComment.IsEnabled = false;
         }
@@ -51,9 +54,11 @@ namespace Component.UserComments.DockPanels
             // thread after pending higher-priority work, not during this call.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => {
                 if (null == document) {
-                    // A null document only clears the label and disables the editor.
-                    // DocumentToShowCommentFor is kept and nothing is saved.
+                    // A null document clears the label and disables the editor. The comment shown
+                    // is stored and let go, so that selecting its document again reads it anew.
                     txtCommentLocation.Text = "";
+                    SaveCurrentComment();
+                    DocumentToShowCommentFor = null;
                     DisableCommentWindow();
                 } else {
                     // Documents are compared by case-insensitive ToString. Reselecting the same
