@@ -98,11 +98,11 @@ namespace Component.SearchResults.Controls
         /// property changed.</param>
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (e.Property.Name.Equals("IsVisible"))
+            if (e.Property.Name.Equals("IsVisible") && (bool)e.NewValue)
             {
-                // Reloading on each visibility change drops any unsaved choice left by a cancel
-                // and picks up changes made to the store elsewhere. It runs when the page is
-                // hidden as well as shown.
+                // Reloading each time the page is shown drops any unsaved choice left by a cancel
+                // and picks up changes made to the store elsewhere. Hiding the page keeps the
+                // choice, so that accepting the dialog from another page saves it.
                 _cmbPanelCount.SelectedIndex = (int)SettingsBucket.DataBucket["SearchResultPanelCount"] - 1;
             }
             base.OnPropertyChanged(e);
