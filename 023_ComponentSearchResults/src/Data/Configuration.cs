@@ -89,7 +89,7 @@ namespace Component.SearchResults.Data
       {
         // FileMode.Open throws when the file does not exist, for example on first run, which leads
         // to the defaults below.
-        using (FileStream reader = new System.IO.FileStream(filename, System.IO.FileMode.Open))
+        using (FileStream reader = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
         {
           XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
           configuration = (Configuration)serializer.Deserialize(reader);
