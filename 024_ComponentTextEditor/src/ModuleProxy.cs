@@ -246,13 +246,14 @@ namespace Component.TextEditor
                     || e.DocumentType == DocumentType.DocumentCollection || e.DocumentType == DocumentType.EntityItem
                     || e.DocumentType == DocumentType.TopicItem || e.DocumentType == DocumentType.WAVLink))
             {
-                // Only the last matching request is kept. menuItem_Click reads this field when it
-                // runs, so a later request replaces the content of every earlier menu item.
+                // The request is kept with its menu item, and menuItem_Click takes it back from
+                // there, so each item appends the content it was built for.
                 _documentToBeEdited = e;
 
                 Collection<object> commands = new Collection<object>();
 
                 System.Windows.Controls.MenuItem menuItem = new System.Windows.Controls.MenuItem();
+                menuItem.Tag = e;
                 menuItem.Click += new RoutedEventHandler(menuItem_Click);
                 menuItem.Header = Resources.MoveToEditText + " " + e.DocumentTitle;
 
@@ -268,11 +269,10 @@ namespace Component.TextEditor
         void menuItem_Click(object sender, RoutedEventArgs args)
         {
             MenuItem menuItem = sender as MenuItem;
+            _documentToBeEdited = (ExtendCommandEventArgs)menuItem.Tag;
 
             string itemToBeAdded = "";
-            // This reads the most recent context-menu request, not necessarily the one this menu
-            // item was built for. If another document's menu was built after this one, that later
-            // document's content is the one appended.
+            // This reads the context-menu request this menu item was built for.
             switch (_documentToBeEdited.DocumentType)
             {
                 case DocumentType.Bible:
@@ -364,12 +364,15 @@ namespace Component.TextEditor
 
                 case DocumentType.Book:
                     BookLocation bookLocation = _documentToBeEdited.Document as BookLocation;
-                    // A document that is neither a BookLocation nor an IBookLocalizable is null
-                    // after the cast below, so ResourceLocation is read on null.
+                    // A document that is neither a BookLocation nor an IBookLocalizable leaves
+                    // bookLocation null, and nothing but a line break is appended.
                     if (bookLocation == null)
                     {
                         IBookLocalizable bookLocalizable = _documentToBeEdited.Document as IBookLocalizable;
-                        bookLocation = bookLocalizable.ResourceLocation;
+                        if (bookLocalizable != null)
+                        {
+                            bookLocation = bookLocalizable.ResourceLocation;
+                        }
                     }
 
                     if (bookLocation != null)
