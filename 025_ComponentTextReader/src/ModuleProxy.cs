@@ -106,6 +106,9 @@ namespace Component.TextReader
 
         public void Closing()
         {
+            // The program ends: the static subscription and the synthesizer are let go.
+            MessengerExtendCommand.Results -= MessengerExtendCommand_Results;
+            _synthesizer.Dispose();
         }
 
         public override void RequestShowPanels()
