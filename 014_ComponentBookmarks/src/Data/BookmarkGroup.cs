@@ -74,10 +74,12 @@ namespace Component.Bookmarks.Data
                         {
                             // Create folder structure if needed.
                             Directory.CreateDirectory(Path.GetDirectoryName(newFilePath));
-                            // If the source file is missing nothing is written, but the old image
-                            // is still deleted and ImageLocation points at the file never created,
-                            // so loading it fails silently below.
                             ResizeAndSaveImage(path, newFilePath);
+                        }
+                        else
+                        {
+                            // A missing source file writes nothing, and the group keeps its icon.
+                            return;
                         }
 
                         // Delete any existing image at the old path.
