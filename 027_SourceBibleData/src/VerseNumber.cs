@@ -247,7 +247,7 @@ namespace Source.BibleData {
         }
 
         public override int GetHashCode() {
-            return int.Parse(ToString());
+            return ToString().GetHashCode();
         }
 
         public static bool operator ==(VerseNumber lhv, VerseNumber rhv) {
@@ -435,15 +435,14 @@ namespace Source.BibleData {
                     return false;
                 }
 
-                return base.Equals(obj) && 
-                       Book == number.Book && 
+                return Book == number.Book && 
                        Chapter == number.Chapter && 
                        Verse == number.Verse;
             }
         }
 
         public bool Equals(VerseNumber p) {
-            return base.Equals(p) && Book == p.Book && Chapter == p.Chapter && Verse == p.Verse;
+            return (object) p != null && Book == p.Book && Chapter == p.Chapter && Verse == p.Verse;
         }
     }
 }

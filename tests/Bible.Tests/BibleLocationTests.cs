@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Source.BibleData;
 using Xunit;
@@ -37,12 +38,27 @@ namespace Bible.Tests
         }
 
         [Fact]
+        public void EqualVersesAreEqualAndFoundInSets()
+        {
+            VerseNumber john316 = new VerseNumber(43, 3, 16);
+            Assert.True(john316.Equals(new VerseNumber("043003016")));
+            Assert.True(john316.Equals((object) new VerseNumber("043003016")));
+            Assert.False(john316.Equals(new VerseNumber(43, 3, 17)));
+            Assert.False(john316.Equals((VerseNumber) null));
+
+            HashSet<VerseNumber> set = new HashSet<VerseNumber> { new VerseNumber(), new VerseNumber(43, 3) };
+            Assert.True(set.Contains(new VerseNumber()));
+            Assert.True(set.Contains(new VerseNumber(43, 3)));
+        }
+
+        [Fact]
         public void RangesReadFromCodesAndNameBooksByTheirNumbers()
         {
             VerseRangeCollection ranges = new VerseRangeCollection("043003016-043004002");
             Assert.True(ranges[0].VerseFrom == new VerseNumber(43, 3, 16));
             Assert.True(ranges[0].VerseTo == new VerseNumber(43, 4, 2));
             Assert.Equal("043003016-043004002", ranges.ToString());
+            Assert.Equal("043003016-043003018;043004002", new VerseRangeCollection("043003016-043003018;043004002").ToString());
 
             // A Bible of the New Testament only: John is its fourth book, number 43.
             Collection<BibleBook> books = new Collection<BibleBook>();
