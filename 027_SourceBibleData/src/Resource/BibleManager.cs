@@ -452,13 +452,14 @@ namespace Source.BibleData.Resource
           con.Close();
         }
 
-        // Second pass over the LIKE results. The words are joined as alternatives inside \b...\b,
-        // and * or % becomes [a-zA-Z0-9]*. For example, "love*" gives \b(love[a-zA-Z0-9]*)\b,
-        // which matches "loved" but not "glove".
-        string[] wordsList1 = CsvOperation.ParseString(searchParameters.FindWhat);
+        // Second pass over the LIKE results. The non-blank words, taken literally, are joined as
+        // alternatives that no word character may touch on either side, and * or % becomes
+        // [a-zA-Z0-9]*. For example, "love*" gives (?<!\w)(love[a-zA-Z0-9]*)(?!\w), which matches
+        // "loved" but not "glove".
+        string[] wordsList1 = CsvOperation.ParseString(searchParameters.FindWhat).Where(w => !string.IsNullOrEmpty(w.Trim())).Select(w => Regex.Escape(w.Trim())).ToArray();
         string string1 = string.Join("|", wordsList1);
-        string1 = "\\b(" + string1 + ")\\b";
-        string1 = string1.Replace("*", "[a-zA-Z0-9]*");
+        string1 = "(?<!\\w)(" + string1 + ")(?!\\w)";
+        string1 = string1.Replace("\\*", "[a-zA-Z0-9]*");
         string1 = string1.Replace("%", "[a-zA-Z0-9]*");
         // The case-sensitivity option applies only to this regex pass.
         var regEx = new Regex(string1, searchParameters.CaseSensitiveSearch ? RegexOptions.None : RegexOptions.IgnoreCase);
