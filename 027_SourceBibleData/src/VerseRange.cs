@@ -123,7 +123,7 @@ namespace Source.BibleData
               // 18" but "John 3:16 - 4:2".
               bool otherChapter = VerseFrom.Book != VerseTo.Book || VerseFrom.Chapter != VerseTo.Chapter;
               if (otherChapter) {
-                translationString += " " + VerseTo.Chapter.ToString() + chapterVerseSeparator;
+                translationString += " " + VerseTo.Chapter.ToString() + (VerseTo.Verse.HasValue ? chapterVerseSeparator : string.Empty);
               }
               if (VerseTo.Verse.HasValue && (otherChapter || VerseFrom.Verse != VerseTo.Verse)) {
                 translationString += VerseTo.Verse.ToString();

@@ -100,14 +100,12 @@ namespace Source.BibleData
                 }
                 if (v.VerseFrom.IsVerse()) {
                   if (v.VerseFrom == v.VerseTo) {
-                    // Chapter and verse here always use ':' regardless of the
-                    // chapterVerseSeparator setting.
-                    sb.AppendFormat("{0}:{1}", v.VerseFrom.Chapter, v.VerseFrom.Verse);
+                    sb.AppendFormat("{0}{2}{1}", v.VerseFrom.Chapter, v.VerseFrom.Verse, chapterVerseSeparator);
                   } else {
                     if (v.VerseFrom.IsTheSameChapter(v.VerseTo)) {
-                      sb.AppendFormat("{0}:{1}-{2}", v.VerseFrom.Chapter, v.VerseFrom.Verse, v.VerseTo.Verse);
+                      sb.AppendFormat("{0}{3}{1}-{2}", v.VerseFrom.Chapter, v.VerseFrom.Verse, v.VerseTo.Verse, chapterVerseSeparator);
                     } else {
-                      sb.AppendFormat("{0}:{1}-{2}:{3}", v.VerseFrom.Chapter, v.VerseFrom.Verse, v.VerseTo.Chapter, v.VerseTo.Verse);
+                      sb.AppendFormat("{0}{4}{1}-{2}{4}{3}", v.VerseFrom.Chapter, v.VerseFrom.Verse, v.VerseTo.Chapter, v.VerseTo.Verse, chapterVerseSeparator);
                     }
                   }
                 } else {
