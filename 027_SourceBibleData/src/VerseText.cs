@@ -120,8 +120,8 @@ namespace Source.BibleData
 
     public int CompareTo(object obj)
     {
-      // Orders by the string form of the location, so numbers compare as text, e.g. "10" sorts
-      // before "9".
+      // Orders by the zero-padded code of the location, so text order matches numeric order:
+      // chapter 9 ("001009") sorts before chapter 10 ("001010").
       return Location.ToString().CompareTo(((VerseText)obj).Location.ToString());
     }
 
