@@ -22,6 +22,11 @@ namespace Component.BibleSearch.Controls
 
         Collection<BibleInfo> _selectedBibles;
         ObservableCollection<string> _historySearchPhrases;
+        /// <summary>
+        /// The phrase and translation of the running search, sent with its results.
+        /// </summary>
+        string _searchedPhrase;
+        BibleInfo _searchedBible;
 
         #region Constructor
 
@@ -115,6 +120,8 @@ namespace Component.BibleSearch.Controls
                 }
 
                 // Invoke the worker.
+                _searchedPhrase = _cbSearchParam.Text;
+                _searchedBible = (BibleInfo)_cmbTranslation.SelectedItem;
                 BackgroundSearchWorker.RunWorkerAsync(searchParameters);
             }
             else
@@ -192,15 +199,16 @@ namespace Component.BibleSearch.Controls
 
         private static string PrepareSelectRegEx(string findWhat)
         {
+            // Other regex characters are escaped, so "3.16" matches only itself.
+            findWhat = System.Text.RegularExpressions.Regex.Escape(findWhat);
             // Spaces become alternation, so each word is highlighted separately; for example "love
             // g*d" becomes "love|g[\w\d]*d".
-            findWhat = findWhat.Replace(" ", "|");
+            findWhat = findWhat.Replace("\\ ", "|");
             // '*' and '%' both stand for any run of word characters.
-            findWhat = findWhat.Replace("*", "[\\w\\d]*");
+            findWhat = findWhat.Replace("\\*", "[\\w\\d]*");
             findWhat = findWhat.Replace("%", "[\\w\\d]*");
-            // '?' and '_' both stand for at most one character. Other regex metacharacters are
-            // passed through unchanged.
-            findWhat = findWhat.Replace("?", "\\w?\\d?");
+            // '?' and '_' both stand for at most one character.
+            findWhat = findWhat.Replace("\\?", "\\w?\\d?");
             findWhat = findWhat.Replace("_", "\\w?\\d?");
 
             return findWhat;
@@ -222,11 +230,10 @@ namespace Component.BibleSearch.Controls
             // Check the result.
             string message;
 
-            if (e.Result != null)
+            if (e.Result != null && ((SearchResult)e.Result).IsResultSuccess)
             {
-                // Uses the phrase currently in the box, which may differ from the one that was
-                // searched if the user edited it while the search ran.
-                message = String.Format(Properties.Resources.FoundResultsInfoText, ((SearchResult)e.Result).SearchResults.Count.ToString(), _cbSearchParam.Text);
+                // Uses the phrase that was searched, whatever was edited while the search ran.
+                message = String.Format(Properties.Resources.FoundResultsInfoText, ((SearchResult)e.Result).SearchResults.Count.ToString(), _searchedPhrase);
             }
             else
             {
@@ -235,7 +242,7 @@ namespace Component.BibleSearch.Controls
 
             DisplayMessage(message);
 
-            MessengerSearchResults.SendSearchResults(this, (SearchResult)e.Result, GetSearchResultPanelIndex(), _cbSearchParam.Text, (BibleInfo)_cmbTranslation.SelectedItem);
+            MessengerSearchResults.SendSearchResults(this, (SearchResult)e.Result, GetSearchResultPanelIndex(), _searchedPhrase, _searchedBible);
         }
 
         void UpdateSearchHistory()
