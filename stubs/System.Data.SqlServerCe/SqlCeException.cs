@@ -1,6 +1,6 @@
 // Stands in for SQL Server Compact's exceptions (System.Data.SqlServerCe, not served).
 // ErrorCode carries SQLite's own result code (e.g. 14 cannot open, 19 constraint, 26 not a
-// database); nothing maps to SQL CE's 0x80004005, on which the readers delete the file.
+// database, on which alone the readers delete the file); nothing maps to SQL CE's 0x80004005.
 
 #region
 

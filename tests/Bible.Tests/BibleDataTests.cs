@@ -164,5 +164,17 @@ namespace Bible.Tests
         {
             return string.Join(";", BibleInfo.ParseTypedVerseText(reference).Select(r => r.ToString()));
         }
+
+        [Fact]
+        public void AFileThatIsNoDatabaseIsDeletedWhenTheBiblesAreListed()
+        {
+            Directory.CreateDirectory(BiblesFolder);
+            string broken = Path.Combine(BiblesFolder, "TNODB.btx");
+            File.WriteAllText(broken, "This file is not a database.");
+            CreateBible("TINTACT", "Intact");
+
+            Assert.Equal(new[] { "TINTACT" }, BibleInfo.FindAvailableBibles().Select(b => b.Code));
+            Assert.False(File.Exists(broken));
+        }
     }
 }

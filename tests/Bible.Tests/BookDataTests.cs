@@ -98,5 +98,24 @@ namespace Bible.Tests
                 BookInfo.DeleteSourceFile(saved.SourcePath);
             }
         }
+
+        [Fact]
+        public void AFileThatIsNoDatabaseIsDeletedWhenTheBooksAreListed()
+        {
+            string broken = Path.Combine(Bible.Common.CommonFunctions.GetApplicationRootFolder(), "Books", "TestBookNoDatabase.bk");
+            Directory.CreateDirectory(Path.GetDirectoryName(broken));
+            File.WriteAllText(broken, "This file is not a database.");
+            BookInfo saved = SaveBook("TestBookIntact", "A paragraph.");
+            try
+            {
+                Assert.NotNull(FindBook("TestBookIntact"));
+                Assert.False(File.Exists(broken));
+            }
+            finally
+            {
+                BookInfo.DeleteSourceFile(saved.SourcePath);
+                File.Delete(broken);
+            }
+        }
     }
 }

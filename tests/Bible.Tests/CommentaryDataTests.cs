@@ -105,5 +105,25 @@ namespace Bible.Tests
             }
             Assert.Equal(new[] { ResourceChangeType.New, ResourceChangeType.New, ResourceChangeType.Deleted }, raised);
         }
+
+        [Fact]
+        public void AFileThatIsNoDatabaseIsDeletedWhenTheCommentariesAreListed()
+        {
+            string broken = Path.Combine(Bible.Common.CommonFunctions.GetApplicationRootFolder(), "Comm", "TestCommentaryNoDatabase.cm");
+            Directory.CreateDirectory(Path.GetDirectoryName(broken));
+            File.WriteAllText(broken, "This file is not a database.");
+            CommentaryInfo commentary = new CommentaryInfo { Title = "Test intact commentary", Code = "TestCommentaryIntact" };
+            commentary.SaveCommentaryInfo();
+            try
+            {
+                Assert.Contains(CommentaryInfo.FindAvailableCommentaries(), c => c.Code == "TestCommentaryIntact");
+                Assert.False(File.Exists(broken));
+            }
+            finally
+            {
+                CommentaryInfo.DeleteSourceFile(commentary.SourcePath);
+                File.Delete(broken);
+            }
+        }
     }
 }

@@ -81,5 +81,25 @@ namespace Bible.Tests
             }
             Assert.Equal(new[] { ResourceChangeType.Added, ResourceChangeType.Deleted, ResourceChangeType.Added, ResourceChangeType.Deleted }, raised);
         }
+
+        [Fact]
+        public void AFileThatIsNoDatabaseIsDeletedWhenTheDictionariesAreListed()
+        {
+            string broken = Path.Combine(Bible.Common.CommonFunctions.GetApplicationRootFolder(), "Dict", "TestDictionaryNoDatabase.dict");
+            Directory.CreateDirectory(Path.GetDirectoryName(broken));
+            File.WriteAllText(broken, "This file is not a database.");
+            DictionaryInfo dictionary = new DictionaryInfo { Title = "Test intact dictionary", Code = "TestDictionaryIntact" };
+            dictionary.SaveDictionaryInfo();
+            try
+            {
+                Assert.Contains(DictionaryInfo.FindAvailableDictionaries(), d => d.Code == "TestDictionaryIntact");
+                Assert.False(File.Exists(broken));
+            }
+            finally
+            {
+                DictionaryInfo.DeleteSourceFile(dictionary.SourcePath);
+                File.Delete(broken);
+            }
+        }
     }
 }

@@ -872,9 +872,9 @@ namespace Source.BibleData.Resource
       }
       catch(SqlCeException ex)
       {
-        // Files failing with this error code are deleted and reported as null. Any other engine
-        // error is wrapped and rethrown.
-        if (ex.ErrorCode == -2147467259)
+        // A file that is not a database (SQLite's code 26) is deleted and reported as null. Any
+        // other engine error, such as a locked file, is wrapped and rethrown.
+        if (ex.ErrorCode == 26)
         {
           File.Delete(bibleDbPath);
           return null;

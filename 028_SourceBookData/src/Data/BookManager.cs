@@ -178,7 +178,7 @@ namespace Source.BookData.Data
             catch (SqlCeException ex)
             {
                 int exCode = ex.ErrorCode;
-                if (exCode == -2147467259) //invalid database, probably corrupted
+                if (exCode == 26) //invalid database (SQLite's "file is not a database"), probably corrupted
                 {
                     File.Delete(filePath);
                     return null;

@@ -58,7 +58,7 @@ namespace Source.CommentaryData.Resource
         }
         /// <summary>
         /// Reads the single ResourceInfo row of a commentary file. Returns null if the table has no
-        /// rows, or if the file was deleted because SQL Server Compact could not open it.
+        /// rows, or if the file was deleted because it is not a database.
         /// </summary>
         private static CommentaryInfo ReadCommentaryInfo(String filePath, Boolean upgradeIfOld = true)
         {
@@ -109,10 +109,10 @@ namespace Source.CommentaryData.Resource
             }
             catch (SqlCeException sqlcee)
             {
-                // This HRESULT is the general E_FAIL code. Here it is treated as a missing or
-                // unopenable file.
-                int SQLCE_FILE_NOT_FOUND = unchecked((int)0x80004005);
-                if(sqlcee.ErrorCode == SQLCE_FILE_NOT_FOUND)
+                // SQLite's code 26 says the file is not a database; any other engine error, such
+                // as a locked file, is reported.
+                int SQLITE_NOTADB = 26;
+                if(sqlcee.ErrorCode == SQLITE_NOTADB)
                 {
                     // The unreadable file is removed from disk, and null tells the caller to skip
                     // it.

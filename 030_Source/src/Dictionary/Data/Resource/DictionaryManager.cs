@@ -119,9 +119,9 @@ namespace Dictionary.Data.Resource
       }
       catch (SqlCeException sqlCeException)
       {
-        // This error code is taken as a corrupted file; the file is deleted and skipped, while any
-        // other SQL error is raised as SourceReadingException.
-        if (sqlCeException.ErrorCode == -2147467259)
+        // SQLite's code 26 (not a database) is taken as a corrupted file; the file is deleted and
+        // skipped, while any other SQL error is raised as SourceReadingException.
+        if (sqlCeException.ErrorCode == 26)
         {
           //The file has been corrupted
           File.Delete(filePath);
