@@ -53,11 +53,13 @@ namespace Bible.Tests
 
                 // Saved again with one section less, the chapter is rewritten, not added twice.
                 chapter.TextItems.RemoveAt(2);
+                chapter.TextItems[1].DataName = "picture.png";
                 chapter.SaveChapterInformation();
                 book.UpdateBookInfo();
                 BookChapter reread = Assert.Single(FindBook("TestBookRead").Chapters);
                 Assert.Equal(chapter.Id, reread.Id);
                 Assert.Equal(2, reread.TextItems.Count);
+                Assert.Equal(new[] { null, "picture.png" }, reread.TextItems.Select(t => t.DataName));
             }
             finally
             {

@@ -354,7 +354,7 @@ namespace Source.BookData.Data
                     command.ExecuteNonQuery();
 
 
-                    command.CommandText = "INSERT INTO ChapterText (Id, Text, SequenceNo, Data, Type, BookChapterId) VALUES (@Id, @Text, @SequenceNo, @Data, @Type, @BookChapterId)";
+                    command.CommandText = "INSERT INTO ChapterText (Id, Text, SequenceNo, Data, DataName, Type, BookChapterId) VALUES (@Id, @Text, @SequenceNo, @Data, @DataName, @Type, @BookChapterId)";
                     int sequenceno = 0;
                     foreach (ChapterText chapterText in bookChapter.TextItems)
                     {
@@ -370,6 +370,7 @@ namespace Source.BookData.Data
                         SqlCeDataManagerSupport.AddSqlParameter(command, "@Text", chapterText.Text);
                         SqlCeDataManagerSupport.AddSqlParameter(command, "@SequenceNo", sequenceno);
                         SqlCeDataManagerSupport.AddSqlParameter(command, "@Data", chapterText.Data);
+                        SqlCeDataManagerSupport.AddSqlParameter(command, "@DataName", chapterText.DataName);
                         SqlCeDataManagerSupport.AddSqlParameter(command, "@Type", (short)chapterText.Type);
                         SqlCeDataManagerSupport.AddSqlParameter(command, "@BookChapterId", chapterText.ParentChapter.Id);
 
