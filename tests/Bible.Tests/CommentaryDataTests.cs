@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using Bible.Common.Resource;
@@ -104,6 +105,34 @@ namespace Bible.Tests
                 CommentaryInfo.AvailableResourcesChanged -= handler;
             }
             Assert.Equal(new[] { ResourceChangeType.New, ResourceChangeType.New, ResourceChangeType.Deleted }, raised);
+        }
+
+        [Fact]
+        public void AllCommentsAreReplacedOnlyByValidOnesAndACommentOfTwoPlacesIsReadOnce()
+        {
+            CommentaryInfo commentary = new CommentaryInfo { Title = "Test commentary places", Code = "TestCommentaryPlaces" };
+            commentary.SaveCommentaryInfo();
+            try
+            {
+                commentary.AddNewCommentaryEntries(new Collection<Comment>
+                {
+                    new Comment { CommentText = "Two places", Location = new VerseRangeCollection { Verse(43, 3, 1), Verse(43, 3, 5) } },
+                    new Comment { CommentText = "Between", Location = new VerseRangeCollection { Verse(43, 3, 3) } }
+                });
+                Assert.Equal(new[] { "Two places", "Between" }, commentary.GetCommentFor(Verse(43, 3, null)).Select(c => c.CommentText));
+
+                // A comment without text is refused before the comments in the file are replaced.
+                Assert.Throws<ArgumentException>(() => commentary.AddNewCommentaryEntries(new Collection<Comment>
+                {
+                    new Comment { CommentText = "New", Location = new VerseRangeCollection { Verse(43, 3, 7) } },
+                    new Comment { Location = new VerseRangeCollection { Verse(43, 3, 8) } }
+                }));
+                Assert.Equal(new[] { "Two places", "Between" }, commentary.GetCommentFor(Verse(43, 3, null)).Select(c => c.CommentText));
+            }
+            finally
+            {
+                CommentaryInfo.DeleteSourceFile(commentary.SourcePath);
+            }
         }
 
         [Fact]

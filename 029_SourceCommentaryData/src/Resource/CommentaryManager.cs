@@ -305,10 +305,11 @@ ORDER BY cl.FromBook, cl.FromChapter, cl.FromVerse";
                         Guid prevGuid = Guid.Empty;
                         while (reader.Read())
                         {
-                            // Rows that follow each other with the same CommentId are folded into
-                            // one Comment. Text and header are taken from the first of those rows.
+                            // Rows with the same CommentId are folded into one Comment, also when
+                            // rows of other comments lie between them. Text and header are taken
+                            // from the first of those rows.
                             Guid commentGuid = SqlCeDataManagerSupport.GetGuid(reader, "CommentId");
-                            if(prevGuid != commentGuid)
+                            if(prevGuid != commentGuid && !result.Any(c => c.CommentId == commentGuid))
                             {
                                 prevGuid = commentGuid;
                                 comment = new Comment();
@@ -463,12 +464,6 @@ ORDER BY cl.FromBook, cl.FromChapter, cl.FromVerse";
             {
                 String connectionString = SqlCeDataManagerSupport.CreateConnectionString(sourcePath);
 
-                Collection<String> commands = new Collection<string>();
-                // Location rows are deleted before comments because of the foreign key.
-                commands.Add(@"DELETE CommentLocation");
-                commands.Add(@"DELETE Comment"); 
-                SqlCeDataManagerSupport.RunNonQuerySQL(connectionString, commands);
-
                 // The parameters are all built first and then run in two batches: comments first,
                 // then locations, as the foreign key requires.
                 Collection<Collection<SqlCeParameter>> commentsParametrs = new Collection<Collection<SqlCeParameter>>();
@@ -477,7 +472,7 @@ ORDER BY cl.FromBook, cl.FromChapter, cl.FromVerse";
                 foreach (var comment in comments)
                 {
                     if (comment.Location == null || comment.Location.Count == 0)
-                        throw new ArgumentException(Resources.CommentLocationNotDefinedError + "\r\n" + comment.Location.ToString());
+                        throw new ArgumentException(Resources.CommentLocationNotDefinedError + "\r\n" + comment.Location);
                     if (String.IsNullOrEmpty(comment.CommentText))
                         throw new ArgumentException(Resources.CommentTextNotDefinedError + "\r\n" + comment.Location.ToString());
 
@@ -533,6 +528,13 @@ ORDER BY cl.FromBook, cl.FromChapter, cl.FromVerse";
                     }
                 }
                
+                Collection<String> commands = new Collection<string>();
+                // Only once every comment has passed the checks above is the old content deleted.
+                // Location rows are deleted before comments because of the foreign key.
+                commands.Add(@"DELETE CommentLocation");
+                commands.Add(@"DELETE Comment"); 
+                SqlCeDataManagerSupport.RunNonQuerySQL(connectionString, commands);
+
                 String commentSql = @"INSERT INTO Comment (CommentId, Text, Header) VALUES ( @1, @2, @3)";                
                 SqlCeDataManagerSupport.RunNonQuerySQLs(connectionString, commentSql, commentsParametrs);
                 
