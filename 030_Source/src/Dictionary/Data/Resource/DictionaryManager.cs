@@ -412,9 +412,9 @@ namespace Dictionary.Data.Resource
           connection.Close();
         }
       }
-      catch
+      catch (SqlCeException sqlException)
       {
-        return null;
+        throw new SourceReadingException(Source.DictionaryData.Properties.Resources.CouldNotReadDictionaryEntriesError, sqlException);
       }
 
       return null;
