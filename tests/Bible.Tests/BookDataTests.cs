@@ -53,11 +53,13 @@ namespace Bible.Tests
 
                 // Saved again with one section less, the chapter is rewritten, not added twice.
                 chapter.TextItems.RemoveAt(2);
+                chapter.TextItems[1].DataName = "picture.png";
                 chapter.SaveChapterInformation();
                 book.UpdateBookInfo();
                 BookChapter reread = Assert.Single(FindBook("TestBookRead").Chapters);
                 Assert.Equal(chapter.Id, reread.Id);
                 Assert.Equal(2, reread.TextItems.Count);
+                Assert.Equal(new[] { null, "picture.png" }, reread.TextItems.Select(t => t.DataName));
             }
             finally
             {
@@ -96,6 +98,25 @@ namespace Bible.Tests
             finally
             {
                 BookInfo.DeleteSourceFile(saved.SourcePath);
+            }
+        }
+
+        [Fact]
+        public void AFileThatIsNoDatabaseIsDeletedWhenTheBooksAreListed()
+        {
+            string broken = Path.Combine(Bible.Common.CommonFunctions.GetApplicationRootFolder(), "Books", "TestBookNoDatabase.bk");
+            Directory.CreateDirectory(Path.GetDirectoryName(broken));
+            File.WriteAllText(broken, "This file is not a database.");
+            BookInfo saved = SaveBook("TestBookIntact", "A paragraph.");
+            try
+            {
+                Assert.NotNull(FindBook("TestBookIntact"));
+                Assert.False(File.Exists(broken));
+            }
+            finally
+            {
+                BookInfo.DeleteSourceFile(saved.SourcePath);
+                File.Delete(broken);
             }
         }
     }
