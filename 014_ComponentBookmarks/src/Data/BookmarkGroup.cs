@@ -111,8 +111,9 @@ namespace Component.Bookmarks.Data
                     string imagePath = Path.Combine(CommonFunctions.GetUserLocalSettingsFolder(),
                        BOOKMARKSFOLDER, BOOKMARKSIMAGESFOLDER, ImageLocation);
 
-                    // Create an image.
-                    Image = new BitmapImage(new Uri(imagePath));
+                    // Create an image from the file's bytes, so the file is not held and can be
+                    // deleted when the icon is replaced.
+                    Image = BitmapFrame.Create(new MemoryStream(File.ReadAllBytes(imagePath)));
                 }
                 else
                 {
