@@ -154,7 +154,9 @@ namespace Component.Images.DockPanels
                     if (files.Count() > 0)
                     {
                         string imageFolder = Path.Combine(CommonFunctions.GetApplicationRootFolder(), IMAGES_FOLDER);
-                        string reducedNamespacePath = directoryPath.Substring(imageFolder.Length);
+                        // The separator after the images folder is skipped, so the top group is
+                        // the top folder and not an empty name that every folder's tree shares.
+                        string reducedNamespacePath = directoryPath.Substring(imageFolder.Length + 1);
                         // "Maps\World" splits to Maps > World. Files are added to the deepest
                         // group.
                         string[] folders = reducedNamespacePath.Split(new char[] { '\\', '/' });
@@ -249,7 +251,7 @@ namespace Component.Images.DockPanels
                 if (item == null)
                 {
                     // Added by reference, so the displayed tree shares objects with the LocalFiles
-                    // trees.
+                    // trees: a subfolder's tree is merged into its folder's and saved with it.
                     ImagesGroups.Add(mediaItem);
                 }
                 else
