@@ -154,9 +154,7 @@ namespace Component.Images.DockPanels
                     if (files.Count() > 0)
                     {
                         string imageFolder = Path.Combine(CommonFunctions.GetApplicationRootFolder(), IMAGES_FOLDER);
-                        // The separator after the images folder is skipped, so the top group is
-                        // the top folder and not an empty name that every folder's tree shares.
-                        string reducedNamespacePath = directoryPath.Substring(imageFolder.Length + 1);
+                        string reducedNamespacePath = directoryPath.Substring(imageFolder.Length);
                         // "Maps\World" splits to Maps > World. Files are added to the deepest
                         // group.
                         string[] folders = reducedNamespacePath.Split(new char[] { '\\', '/' });
