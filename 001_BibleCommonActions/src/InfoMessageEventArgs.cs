@@ -1,8 +1,3 @@
-#region
-
-
-#endregion
-
 namespace Bible.Common.Actions
 {
     public class InfoMessageEventArgs

@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 
 namespace Bible.Common.Actions
 {
-    public delegate void OpenDocumentEventHandler(object sender, OpenDocumentEventArgs oa);
+    public delegate void OpenDocumentEventHandler(object sender, OpenDocumentEventArgs e);
 
     /// <summary>
     /// Request to open a document, sent to every part that can open one.
