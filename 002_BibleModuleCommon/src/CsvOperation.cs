@@ -58,7 +58,7 @@ namespace Bible.Module.Common
             // one field.
             if (value.Contains(" ") || value.Contains(QuoteChar) || value.Contains(Delimiter))
             {
-                string tmp = QuoteChar.ToString();
+                string quoted = QuoteChar.ToString();
 
                 //add quotes around the string
                 for (int i = 0; i < value.Length; i++)
@@ -66,24 +66,24 @@ namespace Bible.Module.Common
                     // Each quote is doubled, so he"s becomes "he""s".
                     if (value[i] == QuoteChar)
                     {
-                        tmp += QuoteChar.ToString();
+                        quoted += QuoteChar.ToString();
                     }
-                    tmp += value[i];
+                    quoted += value[i];
                 }
-                return tmp + QuoteChar;
+                return quoted + QuoteChar;
             }
             return value;
         }
 
         /// <summary>
-        /// Splits one line into fields. While a quoted field is open (am_ende), delimiters are kept
+        /// Splits one line into fields. While a quoted field is open (inQuotedField), delimiters are kept
         /// as text.
         /// </summary>
         public StringCollection ParseQuotedStrings(string toPerse, char QuoteChar, char Delimiter, int line)
         {
             StringCollection result = new StringCollection();
-            string tmp = "";
-            bool am_ende = false;
+            string currentField = "";
+            bool inQuotedField = false;
 
             try
             {
@@ -93,55 +93,55 @@ namespace Bible.Module.Common
                     if (toPerse[i] != QuoteChar && toPerse[i] != Delimiter)
                     {
                         //...just add the char and continue.
-                        tmp += toPerse[i];
+                        currentField += toPerse[i];
                     }
                     else
                     {
                         //Found a Delimiter, so, it is no more in a quoted element
                         if (toPerse[i] == Delimiter)
                         {
-                            if (!am_ende)
+                            if (!inQuotedField)
                             {
-                                string appendString = extractQuotedStr(tmp, QuoteChar);
+                                string appendString = extractQuotedStr(currentField, QuoteChar);
                                 // Empty fields are kept, so "a,,b" yields three fields; the last
                                 // field is added below, even when it is empty.
                                 result.Add(appendString);
-                                tmp = "";
+                                currentField = "";
                             }
                             else
-                                tmp += toPerse[i];
+                                currentField += toPerse[i];
                         }
                         else
                             if (toPerse[i] == QuoteChar && (i == 0 || toPerse[i - 1] == Delimiter))
                             {
                                 //we found a quoted char, so we start collecting quoted chars
-                                am_ende = true;
-                                tmp += toPerse[i];
+                                inQuotedField = true;
+                                currentField += toPerse[i];
                             }
                             else
                                 if (toPerse[i] == QuoteChar && (i == toPerse.Length - 1))
                                 {
                                     //end of line
-                                    tmp += toPerse[i];
+                                    currentField += toPerse[i];
                                 }
                                 else
                                     if ((toPerse[i] == QuoteChar) && toPerse[i + 1] == Delimiter)
                                     {
                                         //we found the end of a quoted element
-                                        am_ende = false;
-                                        tmp += toPerse[i];
+                                        inQuotedField = false;
+                                        currentField += toPerse[i];
                                     }
                                     else
                                         if (toPerse[i] == QuoteChar)
                                         {
                                             //Quoted Character - Quote in value
-                                            tmp += toPerse[i];
+                                            currentField += toPerse[i];
                                         }
                                         else
                                             if (toPerse[i] == Delimiter)
                                             {
                                                 //there is something after the ',"'
-                                                tmp += toPerse[i];
+                                                currentField += toPerse[i];
                                             }
                     }
                 }
@@ -152,9 +152,8 @@ namespace Bible.Module.Common
                 // so a faulty line gives a partial row.
                 lineErrors.Add(line);
             }
-            //add the last tmp to result;
-            result.Add(extractQuotedStr(tmp, QuoteChar));
-            tmp = "";
+            //add the last field to result;
+            result.Add(extractQuotedStr(currentField, QuoteChar));
             return result;
         }
 
@@ -169,12 +168,11 @@ namespace Bible.Module.Common
 
         public string[] fromCSV(string csvList, char QuoteChar, char Delimiter)
         {
-            StringCollection strColl = new StringCollection();
             // Errors are recorded under line 0 for a single string.
-            strColl = ParseQuotedStrings(csvList, QuoteChar, Delimiter, 0);
+            StringCollection fields = ParseQuotedStrings(csvList, QuoteChar, Delimiter, 0);
 
-            string[] result = new string[strColl.Count];
-            strColl.CopyTo(result, 0);
+            string[] result = new string[fields.Count];
+            fields.CopyTo(result, 0);
 
             return result;
         }

@@ -134,9 +134,9 @@ namespace Bible.Module.Common.Plugin
 
                 return plugins;
             }
-            catch (BadImageFormatException ex0)
+            catch (BadImageFormatException ex)
             {
-                System.Console.WriteLine(ex0.ToString());
+                System.Console.WriteLine(ex.ToString());
                 return new Collection<IPluginInfo>();
             }
         }
