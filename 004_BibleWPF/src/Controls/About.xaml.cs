@@ -15,10 +15,10 @@ namespace BibleWPF.Controls
         {
             InitializeComponent();
 
-            textBlock1.Text = BibleWPF.Properties.Resources.AppAboutSoftwareName;
-            textBlock2.Text = string.Format(BibleWPF.Properties.Resources.AppAboutVersionText, BibleWPF.Properties.Resources.AppAboutSoftwareVersion);
-            textBlock3.Text = BibleWPF.Properties.Resources.AppAboutSoftwareCopyrightShortText;
-            textBlock4.Text = BibleWPF.Properties.Resources.AboutHelpInformationText;
+            SoftwareNameText.Text = BibleWPF.Properties.Resources.AppAboutSoftwareName;
+            VersionText.Text = string.Format(BibleWPF.Properties.Resources.AppAboutVersionText, BibleWPF.Properties.Resources.AppAboutSoftwareVersion);
+            CopyrightText.Text = BibleWPF.Properties.Resources.AppAboutSoftwareCopyrightShortText;
+            HelpInformationText.Text = BibleWPF.Properties.Resources.AboutHelpInformationText;
         }
 
         public string ConfigurationTitle

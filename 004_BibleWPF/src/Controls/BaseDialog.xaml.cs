@@ -49,7 +49,7 @@ namespace BibleWPF.Controls {
             };
         }
 
-        private void button2_Click(object sender, RoutedEventArgs e) {
+        private void ButtonOk_Click(object sender, RoutedEventArgs e) {
             foreach (IConfigurationPage page in _pages) {
                 page.ConfigurationAccept();
             }
@@ -58,7 +58,7 @@ namespace BibleWPF.Controls {
             Close();
         }
 
-        private void button3_Click(object sender, RoutedEventArgs e) {
+        private void ButtonApply_Click(object sender, RoutedEventArgs e) {
             foreach (IConfigurationPage page in _pages) {
                 page.ConfigurationApply();
             }

@@ -22,18 +22,18 @@ namespace BibleWPF.Controls
                 if (value == null) return null;
                 if (parameter == null) return null;
 
-                var cbi = (SolidColorBrush) value;
+                var brush = (SolidColorBrush) value;
 
-                var cv = cbi.Color;
-                HlsColor hsl = RgbToHls(cv);
+                var color = brush.Color;
+                HlsColor hls = RgbToHls(color);
                 // The factor is written with a decimal point (e.g. "0.5") whatever the thread's
                 // culture, so it is parsed with the invariant culture.
-                double l = Double.Parse(parameter.ToString(), CultureInfo.InvariantCulture);
-                hsl.L *= l;
-                Color col = HlsToRgb(hsl);
-                var scb = new SolidColorBrush();
-                scb.Color = col;
-                return scb;
+                double factor = Double.Parse(parameter.ToString(), CultureInfo.InvariantCulture);
+                hls.L *= factor;
+                Color scaledColor = HlsToRgb(hls);
+                var scaledBrush = new SolidColorBrush();
+                scaledBrush.Color = scaledColor;
+                return scaledBrush;
             }
             catch
             {
@@ -119,29 +119,28 @@ namespace BibleWPF.Controls
                 return value;
             }
 
-            double t2;
+            double upper;
 
-            // t2 is the upper channel bound and t1 the lower one.
             if (hlsColor.L < 0.5)
             {
-                t2 = hlsColor.L*(1.0 + hlsColor.S);
+                upper = hlsColor.L*(1.0 + hlsColor.S);
             }
             else
             {
-                t2 = (hlsColor.L + hlsColor.S) - (hlsColor.L*hlsColor.S);
+                upper = (hlsColor.L + hlsColor.S) - (hlsColor.L*hlsColor.S);
             }
 
-            var t1 = 2*hlsColor.L - t2;
+            var lower = 2*hlsColor.L - upper;
 
             double h = hlsColor.H/360;
 
             // Red is offset by one third of a turn and blue by minus one third.
             double tr = h + 0.3333333333333333;
-            double r = SetColor(t2, t1, tr);
+            double r = HueToChannel(upper, lower, tr);
             double tg = h;
-            double g = SetColor(t2, t1, tg);
+            double g = HueToChannel(upper, lower, tg);
             double tb = h - 0.3333333333333333;
-            double b = SetColor(t2, t1, tb);
+            double b = HueToChannel(upper, lower, tb);
 
             value.R = (Byte) (r*255);
             value.G = (Byte) (g*255);
@@ -153,33 +152,33 @@ namespace BibleWPF.Controls
         }
 
         /// <summary>
-        /// Callers pass (t2, t1, hue), so here t1 is the upper bound and t2 the lower one.
+        /// One channel's value, between lower and upper, for the channel's hue.
         /// </summary>
-        private static double SetColor(double t1, double t2, double t3)
+        private static double HueToChannel(double upper, double lower, double hue)
         {
             // Hue arrives between -1/3 and 4/3, so a single wrap brings it into 0 to 1.
-            if (t3 < 0) t3++;
-            if (t3 > 1) t3--;
+            if (hue < 0) hue++;
+            if (hue > 1) hue--;
 
             double value;
 
             // The channel rises over the first sixth, holds at the top until half, falls until two
             // thirds, then stays at the bottom.
-            if (6*t3 < 1)
+            if (6*hue < 1)
             {
-                value = t2 + (t1 - t2)*6*t3;
+                value = lower + (upper - lower)*6*hue;
             }
-            else if (2*t3 < 1)
+            else if (2*hue < 1)
             {
-                value = t1;
+                value = upper;
             }
-            else if (3*t3 < 2)
+            else if (3*hue < 2)
             {
-                value = t2 + (t1 - t2)*(0.6666666666666666 - t3)*6;
+                value = lower + (upper - lower)*(0.6666666666666666 - hue)*6;
             }
             else
             {
-                value = t2;
+                value = lower;
             }
 
             return value;

@@ -16,8 +16,7 @@ namespace BibleWPF.Controls
             {
                 // The value must be an Image whose Source is a BitmapImage; any other type makes
                 // the cast throw.
-                BitmapImage img = (BitmapImage)((Image)value).Source;
-                return img;
+                return (BitmapImage)((Image)value).Source;
             }
             else
                 return null;

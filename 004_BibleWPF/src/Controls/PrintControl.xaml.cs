@@ -38,7 +38,7 @@ namespace BibleWPF.Controls
         {
             InitializeComponent();
 
-            textBlock1.Text = Properties.Resources.PrintButtonHeader;
+            ButtonPrintText.Text = Properties.Resources.PrintButtonHeader;
             this.PrintPreview = new Button();
 
             // The page count is recomputed asynchronously, so the viewer is repositioned in the
@@ -49,7 +49,7 @@ namespace BibleWPF.Controls
         {
             // Printing is disabled when there is no response, or when the shared handler would get
             // no content to print.
-            if (_responseCommandDetails == null || (_responseCommandDetails.UseCommonHandler == true && _responseCommandDetails.Content == null))
+            if (_responseCommandDetails == null || (_responseCommandDetails.UseCommonHandler && _responseCommandDetails.Content == null))
             {
                 this.ButtonPrint.IsEnabled = false;
             }
@@ -58,39 +58,39 @@ namespace BibleWPF.Controls
                 this.ButtonPrint.IsEnabled = true;
             }
 
-            RichTextBox _richTextBoxText;
+            RichTextBox richTextBox;
             if (_responseCommandDetails == null || _responseCommandDetails.Content == null)
             {
-                FlowDocument PreviewPrintDocument = this.DocumentPageViewer.Document as FlowDocument;
-                PreviewPrintDocument.Blocks.Clear();
+                FlowDocument previewDocument = this.DocumentPageViewer.Document as FlowDocument;
+                previewDocument.Blocks.Clear();
             }
             else
             {
-                _richTextBoxText = _responseCommandDetails.Content as RichTextBox;
-                if (_richTextBoxText != null)
+                richTextBox = _responseCommandDetails.Content as RichTextBox;
+                if (richTextBox != null)
                 {
-                    TextRange range = new TextRange(_richTextBoxText.Document.ContentStart, _richTextBoxText.Document.ContentEnd);
+                    TextRange range = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
                     MemoryStream stream = new MemoryStream();
                     // Content is copied by serializing it, because a block can belong to only one
                     // document and moving it would empty the source box.
                     range.Save(stream, DataFormats.XamlPackage);
                     stream.Position = 0;
 
-                    FlowDocument PreviewPrintDocument = this.DocumentPageViewer.Document as FlowDocument;
-                    TextRange previewRange = new TextRange(PreviewPrintDocument.ContentStart, PreviewPrintDocument.ContentEnd);
+                    FlowDocument previewDocument = this.DocumentPageViewer.Document as FlowDocument;
+                    TextRange previewRange = new TextRange(previewDocument.ContentStart, previewDocument.ContentEnd);
                     previewRange.Load(stream, DataFormats.XamlPackage);
 
-                    PreviewPrintDocument.IsOptimalParagraphEnabled = true;
-                    PreviewPrintDocument.IsHyphenationEnabled = true;
+                    previewDocument.IsOptimalParagraphEnabled = true;
+                    previewDocument.IsHyphenationEnabled = true;
 
                     this.DocumentPageViewer.Document.DocumentPaginator.PageSize = new Size(776.44d, 1059.38d);
                     // The column is narrower than the 776.44 page width, so the preview keeps a
                     // single column per page.
-                    PreviewPrintDocument.ColumnWidth = 752d;
+                    previewDocument.ColumnWidth = 752d;
                     
                     // If the viewer is past the first page, it is sent back there; otherwise
                     // pagination is restarted and the completion handler moves to the first page.
-                    if (this.DocumentPageViewer.CanGoToPreviousPage == true)
+                    if (this.DocumentPageViewer.CanGoToPreviousPage)
                     {
                         this.DocumentPageViewer.FirstPage();
                     }
@@ -101,8 +101,8 @@ namespace BibleWPF.Controls
                 }
                 else
                 {
-                    FlowDocument PreviewPrintDocument = this.DocumentPageViewer.Document as FlowDocument;
-                    PreviewPrintDocument.Blocks.Clear();
+                    FlowDocument previewDocument = this.DocumentPageViewer.Document as FlowDocument;
+                    previewDocument.Blocks.Clear();
                 }
             }
         }
@@ -124,35 +124,35 @@ namespace BibleWPF.Controls
             range.Save(stream, DataFormats.XamlPackage);
             stream.Position = 0;
 
-            var _printFlowDocument = new FlowDocument();
-            TextRange _printDocumentRange = new TextRange(_printFlowDocument.ContentStart, _printFlowDocument.ContentEnd);
-            _printDocumentRange.Load(stream, DataFormats.XamlPackage);
+            var printDocument = new FlowDocument();
+            TextRange printRange = new TextRange(printDocument.ContentStart, printDocument.ContentEnd);
+            printRange.Load(stream, DataFormats.XamlPackage);
 
             PrintDocumentImageableArea area = null;
 
             // Get Xps documentWriter. 
-            XpsDocumentWriter xpsdw = PrintQueue.CreateXpsDocumentWriter(ref area);
+            XpsDocumentWriter writer = PrintQueue.CreateXpsDocumentWriter(ref area);
             // The writer and area are null when the user cancels the print dialog, and then
             // nothing is printed.
-            if (xpsdw != null && area != null)
+            if (writer != null && area != null)
             {
                 // Get the paginator for the flow document.
-                DocumentPaginator paginator = ((IDocumentPaginatorSource)_printFlowDocument).DocumentPaginator;
+                DocumentPaginator paginator = ((IDocumentPaginatorSource)printDocument).DocumentPaginator;
                 paginator.PageSize = new Size(area.MediaSizeWidth, area.MediaSizeHeight);
 
                 // Print the document's pages.
-                Thickness t = _printFlowDocument.PagePadding;
+                Thickness padding = printDocument.PagePadding;
                 // Each padding is at least the printer's unprintable margin, e.g. media width 816,
                 // origin 48, extent 720 gives a right margin of 816 - (48 + 720) = 48.
-                _printFlowDocument.PagePadding = new Thickness(
-                    Math.Max(area.OriginWidth, t.Left),
-                    Math.Max(area.OriginHeight, t.Top),
-                    Math.Max(area.MediaSizeWidth - (area.OriginWidth + area.ExtentWidth), t.Right),
-                    Math.Max(area.MediaSizeHeight - (area.OriginHeight + area.ExtentHeight), t.Bottom));
+                printDocument.PagePadding = new Thickness(
+                    Math.Max(area.OriginWidth, padding.Left),
+                    Math.Max(area.OriginHeight, padding.Top),
+                    Math.Max(area.MediaSizeWidth - (area.OriginWidth + area.ExtentWidth), padding.Right),
+                    Math.Max(area.MediaSizeHeight - (area.OriginHeight + area.ExtentHeight), padding.Bottom));
 
                 // An infinite column width makes one column fill the page width.
-                _printFlowDocument.ColumnWidth = double.PositiveInfinity;
-                xpsdw.Write(paginator);
+                printDocument.ColumnWidth = double.PositiveInfinity;
+                writer.Write(paginator);
             }
         }
         /// <summary>
@@ -169,7 +169,7 @@ namespace BibleWPF.Controls
 
             // Only without the shared handler does this control print itself; otherwise
             // subscribers of PrintClicked do the printing.
-            if (_responseCommandDetails.UseCommonHandler == false)
+            if (!_responseCommandDetails.UseCommonHandler)
             {
                 FlowDocument previewDocument = this.DocumentPageViewer.Document as FlowDocument;
                 if (previewDocument != null)
