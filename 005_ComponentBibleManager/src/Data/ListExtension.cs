@@ -14,12 +14,12 @@ namespace Component.BibleManager.Data
       {
         for (int j = 1; j <= i; j++)
         {
-          T o1 = o[j - 1];
-          T o2 = o[j];
-          if (((IComparable)o1).CompareTo(o2) > 0)
+          T left = o[j - 1];
+          T right = o[j];
+          if (((IComparable)left).CompareTo(right) > 0)
           {
             o.RemoveAt(j - 1);
-            o.Insert(j, o1);
+            o.Insert(j, left);
           }
         }
       }

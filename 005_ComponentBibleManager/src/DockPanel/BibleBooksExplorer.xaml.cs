@@ -66,7 +66,7 @@ namespace Component.BibleManager.DockPanel
     /// <summary>
     /// Starts signalled so the first rebuild does not wait.
     /// </summary>
-    ManualResetEvent _bookShowingThread = new ManualResetEvent(true);
+    ManualResetEvent _rebuildFinished = new ManualResetEvent(true);
 
     internal BibleInfo CurrentBible
     {
@@ -116,20 +116,20 @@ namespace Component.BibleManager.DockPanel
     /// Depth-first search. The first node of the same chapter is selected and expanded, and every
     /// ancestor is expanded on the way back up. Returning true stops the search at the first match.
     /// </summary>
-    private bool ExpandParentItems(VerseNumber node, IEnumerable<BibleNode> currentCollectiBranch)
+    private bool ExpandParentItems(VerseNumber verseNumber, IEnumerable<BibleNode> branch)
     {
-      if (node != null && currentCollectiBranch != null)
+      if (verseNumber != null && branch != null)
       {
-        foreach (BibleNode childnode in currentCollectiBranch)
+        foreach (BibleNode childnode in branch)
         {
-          if (node.IsTheSameChapter(childnode.VerseCode))
+          if (verseNumber.IsTheSameChapter(childnode.VerseCode))
           {
             childnode.IsSelected = true;
             childnode.IsExpanded = true;
             return true;
           }
 
-          if (ExpandParentItems(node, childnode.Children))
+          if (ExpandParentItems(verseNumber, childnode.Children))
           {
             childnode.IsExpanded = true;
             return true;
@@ -208,12 +208,11 @@ namespace Component.BibleManager.DockPanel
 
     private void _btnShowGroups_Click(object sender, RoutedEventArgs e)
     {
-      int i = _groupSelectContextMenu.Items.Count;
       // The menu keeps two fixed items at the start (No groups, Default groups) and two at the end
       // (separator, Edit layout). This removes whatever was inserted between them on the last
       // opening, walking backwards so the remaining indices stay valid. With three custom groups
       // Count is 8, so indices 5 down to 2 are removed, leaving 4.
-      for (int index = i-3; index >= 2; index--)
+      for (int index = _groupSelectContextMenu.Items.Count - 3; index >= 2; index--)
       {
 
         _groupSelectContextMenu.Items.RemoveAt(index);
@@ -272,11 +271,11 @@ namespace Component.BibleManager.DockPanel
     /// </summary>
     void GroupSelection_Click(object sender, RoutedEventArgs e)
     {
-      Control i = sender as Control;
+      Control item = sender as Control;
       // Only items with a string Tag switch grouping; that Tag is the group name.
-      if (this._explorerConfiguration != null && i.Tag is string)
+      if (this._explorerConfiguration != null && item.Tag is string)
       {
-        this.ShowBibleBooksWithConfiguredGroupping(i.Tag as string);
+        this.ShowBibleBooksWithConfiguredGroupping(item.Tag as string);
       }
     }
 
@@ -294,7 +293,7 @@ namespace Component.BibleManager.DockPanel
       bool? result = layoutEditor.ShowDialog();
 
       // On OK the current grouping is redrawn so layout edits show up.
-      if (result.HasValue && result.Value == true)
+      if (result.HasValue && result.Value)
       {
         this.ShowBibleBooksWithConfiguredGroupping(_explorerConfiguration.GroupNameToShow);
       } 
@@ -313,7 +312,7 @@ namespace Component.BibleManager.DockPanel
     {
       // Waits up to 10 seconds for an earlier rebuild to signal. The result of the wait is
       // ignored, so the new rebuild is queued either way.
-      _bookShowingThread.WaitOne(10000);
+      _rebuildFinished.WaitOne(10000);
 
       // The rebuild runs later at Background priority, so callers return before the tree changes.
       this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => 
@@ -322,7 +321,7 @@ namespace Component.BibleManager.DockPanel
         {
           // Reset marks a rebuild in progress; the finally block sets it again even when a builder
           // throws.
-          _bookShowingThread.Reset();
+          _rebuildFinished.Reset();
 
           // null, empty and NOGROUPS all give the flat book list.
           switch (groupName)
@@ -374,7 +373,7 @@ namespace Component.BibleManager.DockPanel
         }
         finally
         {
-          this._bookShowingThread.Set();
+          this._rebuildFinished.Set();
         }
       } ));
     }
@@ -400,11 +399,11 @@ namespace Component.BibleManager.DockPanel
         // only if at least one book carries its TypeName, and books keep their BibleBooks order.
         if (_currentBible.BibleBookGroups != null && _currentBible.BibleBookGroups.Count > 0)
         {
-          foreach (BibleBookGroup bbg in _currentBible.BibleBookGroups)
+          foreach (BibleBookGroup bookGroup in _currentBible.BibleBookGroups)
           {
-            BibleNode sectionNode = new BibleNode(null, bbg.Name, _bibleSection);
+            BibleNode sectionNode = new BibleNode(null, bookGroup.Name, _bibleSection);
 
-            IEnumerable<BibleBook> groupBooks = this.BibleBooks.Where(b => !string.IsNullOrEmpty(b.GroupTypeName) && b.GroupTypeName.Equals(bbg.TypeName));
+            IEnumerable<BibleBook> groupBooks = this.BibleBooks.Where(b => !string.IsNullOrEmpty(b.GroupTypeName) && b.GroupTypeName.Equals(bookGroup.TypeName));
 
             foreach (BibleBook groupBook in groupBooks)
             {
@@ -419,43 +418,43 @@ namespace Component.BibleManager.DockPanel
         {
           if (!string.IsNullOrEmpty(_currentBible.OldTestamentName))
           {
-            BibleNode AtNode = new BibleNode(null, _currentBible.OldTestamentName, _bibleSection);
+            BibleNode oldTestamentNode = new BibleNode(null, _currentBible.OldTestamentName, _bibleSection);
             // Testament nodes are added before they are filled, so they appear even with no
             // matching books. Books without a GroupTypeName appear in neither grouping.
-            BibleNodes.Add(AtNode);
+            BibleNodes.Add(oldTestamentNode);
 
             IEnumerable<BibleBook> groupBooks = this.BibleBooks.Where(b => !string.IsNullOrEmpty(b.GroupTypeName) && b.GroupTypeName.Equals(BibleBookGroup.OldTestamentGroupTypeName));
 
             foreach (BibleBook groupBook in groupBooks)
             {
-              this.AddBookToNode(AtNode.Children, groupBook, groupBook.ChapterCount);
+              this.AddBookToNode(oldTestamentNode.Children, groupBook, groupBook.ChapterCount);
             }
           }
 
           if (!string.IsNullOrEmpty(_currentBible.NewTestamentName))
           {
-            BibleNode NtNode = new BibleNode(null, _currentBible.NewTestamentName, _bibleSection);
-            BibleNodes.Add(NtNode);
+            BibleNode newTestamentNode = new BibleNode(null, _currentBible.NewTestamentName, _bibleSection);
+            BibleNodes.Add(newTestamentNode);
 
             IEnumerable<BibleBook> groupBooks = this.BibleBooks.Where(b => !string.IsNullOrEmpty(b.GroupTypeName) && b.GroupTypeName.Equals(BibleBookGroup.NewTestamentGroupTypeName));
 
             foreach (BibleBook groupBook in groupBooks)
             {
-              this.AddBookToNode(NtNode.Children, groupBook, groupBook.ChapterCount);
+              this.AddBookToNode(newTestamentNode.Children, groupBook, groupBook.ChapterCount);
             }
           }
 
 
           if (!string.IsNullOrEmpty(_currentBible.ApocryphaName))
           {
-            BibleNode NtNode = new BibleNode(null, _currentBible.ApocryphaName, _bibleSection);
-            BibleNodes.Add(NtNode);
+            BibleNode apocryphaNode = new BibleNode(null, _currentBible.ApocryphaName, _bibleSection);
+            BibleNodes.Add(apocryphaNode);
 
             IEnumerable<BibleBook> groupBooks = this.BibleBooks.Where(b => !string.IsNullOrEmpty(b.GroupTypeName) && b.GroupTypeName.Equals(BibleBookGroup.ApocryphaGroupTypeName));
 
             foreach (BibleBook groupBook in groupBooks)
             {
-              this.AddBookToNode(NtNode.Children, groupBook, groupBook.ChapterCount);
+              this.AddBookToNode(apocryphaNode.Children, groupBook, groupBook.ChapterCount);
             }
           }
         }
@@ -492,31 +491,31 @@ namespace Component.BibleManager.DockPanel
     /// </summary>
     private void AddBookToNode(ObservableCollection<BibleNode> groupNodes, BibleBook bibleBook, int chapterCount)
     {
-      BibleNode BookNode = new BibleNode(bibleBook, _bibleBook);
+      BibleNode bookNode = new BibleNode(bibleBook, _bibleBook);
 
       for (int i = 0; i < chapterCount; i++)
       {
         // Chapters are numbered from 1 to chapterCount.
-        VerseNumber ChapterCode = new VerseNumber(bibleBook.Code.Book, i + 1);
+        VerseNumber chapterCode = new VerseNumber(bibleBook.Code.Book, i + 1);
 
         BibleNode node;
         // Book code 19 is labelled with PsalmName and every other book with ChapterName, e.g.
         // "<ChapterName> 3" for the third chapter.
         if (bibleBook.Code.Book == 19)
         {
-          node = new BibleNode(ChapterCode, string.Format("{0} {1}", bibleBook.Bible.PsalmName, i + 1), _bibleChapter);
+          node = new BibleNode(chapterCode, string.Format("{0} {1}", bibleBook.Bible.PsalmName, i + 1), _bibleChapter);
         }
         else
         {
-          node = new BibleNode(ChapterCode, string.Format("{0} {1}", bibleBook.Bible.ChapterName, i + 1), _bibleChapter);
+          node = new BibleNode(chapterCode, string.Format("{0} {1}", bibleBook.Bible.ChapterName, i + 1), _bibleChapter);
         }
 
-        BookNode.Children.Add(node);
+        bookNode.Children.Add(node);
       }
 
       // A book with zero chapters is left out.
-      if (BookNode.Children.Count > 0)
-        groupNodes.Add(BookNode);
+      if (bookNode.Children.Count > 0)
+        groupNodes.Add(bookNode);
     }
     /// <summary>
     /// Group entries recurse and are kept only if they end up with children, so empty groups

@@ -174,14 +174,14 @@ namespace Component.BibleManager.Forms
                 string language            = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
                 // New categories are tagged with the current UI language so GetGroupCategories
                 // keeps them in the filtered list.
-                CustomGroupInformation cgi = new CustomGroupInformation { GroupName = nameEditor.LabelName, LanguageFilter = language };
+                CustomGroupInformation category = new CustomGroupInformation { GroupName = nameEditor.LabelName, LanguageFilter = language };
 
-                CustomGroups.Add( cgi );
+                CustomGroups.Add( category );
                 GetGroupCategories();
 
                 // Selecting the new category saves the current tree into the old one through the
                 // selection-changed handler.
-                _cmbCustomGroups.SelectedItem = cgi;
+                _cmbCustomGroups.SelectedItem = category;
 
                 EnableOrDisableCategoryButtons();
                 EnableOrDisableGroupButtons();
@@ -191,11 +191,11 @@ namespace Component.BibleManager.Forms
 
         private void _btnRemoveCategory_Click( object sender, RoutedEventArgs e )
         {
-            CustomGroupInformation CustomGroupInformation = GetCurrentCategoryInformation();
+            CustomGroupInformation category = GetCurrentCategoryInformation();
 
-            if( CustomGroupInformation != null )
+            if( category != null )
             {
-                CustomGroups.Remove( CustomGroupInformation );
+                CustomGroups.Remove( category );
                 GetGroupCategories();
                 EnableOrDisableCategoryButtons();
                 EnableOrDisableGroupButtons();
@@ -255,12 +255,12 @@ namespace Component.BibleManager.Forms
 
         private void btnOK_Click( object sender, RoutedEventArgs e )
         {
-            CustomGroupInformation CustomGroupInformation = GetCurrentCategoryInformation();
+            CustomGroupInformation category = GetCurrentCategoryInformation();
             
-            if( CustomGroupInformation != null )
+            if( category != null )
             {
                 // Writes the on-screen tree back into the selected category before closing.
-                ReadGroupConfiguration( CustomGroupInformation.BibleManagerGroups, MainModel.BibleNodes );
+                ReadGroupConfiguration( category.BibleManagerGroups, MainModel.BibleNodes );
             }
 
             DialogResult = true;
@@ -275,11 +275,11 @@ namespace Component.BibleManager.Forms
             string cultureName = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
             // Categories without a language filter show in every UI language; others only where
             // the two-letter code matches.
-            var Filtered = CustomGroups
+            var filtered = CustomGroups
                            .Where( g => String.IsNullOrEmpty( g.LanguageFilter ) || g.LanguageFilter.Equals( cultureName ) );
-            if( Filtered != null )
+            if( filtered != null )
             {
-                _cmbCustomGroups.ItemsSource = Filtered;
+                _cmbCustomGroups.ItemsSource = filtered;
             }
         }
 
@@ -325,8 +325,8 @@ namespace Component.BibleManager.Forms
             _btnRemoveCategory.IsEnabled = true;
             _btnEditCategory.IsEnabled   = true;
 
-            CustomGroupInformation CustomGroupInformation = GetCurrentCategoryInformation();
-            if( CustomGroupInformation == null )
+            CustomGroupInformation category = GetCurrentCategoryInformation();
+            if( category == null )
             {
                 _btnRemoveCategory.IsEnabled = false;
                 _btnEditCategory.IsEnabled   = false;
@@ -402,14 +402,7 @@ namespace Component.BibleManager.Forms
 
         private CustomGroupInformation GetCurrentCategoryInformation()
         {
-            CustomGroupInformation customGroupInformation = null;
-            
-            if( _cmbCustomGroups.SelectedValue != null )
-            {
-                customGroupInformation = _cmbCustomGroups.SelectedValue as CustomGroupInformation;
-            }
-
-            return customGroupInformation;
+            return _cmbCustomGroups.SelectedValue as CustomGroupInformation;
         }
 
 
