@@ -284,11 +284,7 @@ namespace Component.BibleSearch.Controls
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
             {
                 // Get the selected item.
-                object selectedItem = null;
-                if (_cmbTranslation.SelectedItem != null)
-                {
-                    selectedItem = _cmbTranslation.SelectedItem;
-                }
+                object selectedItem = _cmbTranslation.SelectedItem;
 
                 // Obtain the selected Bibles
                 _selectedBibles = BibleInfo.GetSelectedBibles();
@@ -320,7 +316,7 @@ namespace Component.BibleSearch.Controls
         /// Refills both book lists from the given translation while keeping the earlier From/To
         /// positions where they are still valid.
         /// </summary>
-        void UpdateBooks(int selectedBible, Collection<BibleInfo> selectedBibles)
+        void UpdateBooks(int bibleIndex, Collection<BibleInfo> selectedBibles)
         {
             // Remember the selected items.
             int fromSelectedIndex = 0;
@@ -340,13 +336,13 @@ namespace Component.BibleSearch.Controls
             _cbSearchFrom.Items.Clear();
             _cbSearchTo.Items.Clear();
 
-            // Expects selectedBible to be a valid index into selectedBibles.
-            int booksCount = selectedBibles[selectedBible].BibleBooks.Count;
+            // Expects bibleIndex to be a valid index into selectedBibles.
+            int booksCount = selectedBibles[bibleIndex].BibleBooks.Count;
 
             for (int i = 0; i < booksCount; i++)
             {
-                _cbSearchFrom.Items.Add(selectedBibles[selectedBible].BibleBooks[i]);
-                _cbSearchTo.Items.Add(selectedBibles[selectedBible].BibleBooks[i]);
+                _cbSearchFrom.Items.Add(selectedBibles[bibleIndex].BibleBooks[i]);
+                _cbSearchTo.Items.Add(selectedBibles[bibleIndex].BibleBooks[i]);
             }
 
             // Restore the remembered items.
