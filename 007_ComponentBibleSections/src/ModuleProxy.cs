@@ -134,8 +134,8 @@ namespace Component.BibleSections
 				{
 				// Brings the toggle's checked state back in line when the panel is shown or hidden
 				// other than through the button.
-				var tbi = _panelsShowingButtons.FirstOrDefault(b => b.DynamicButtonDescription.UniqueName.Equals(panelName, StringComparison.Ordinal));
-				if (tbi != null) tbi.IsChecked = isVisible;
+				var toolButton = _panelsShowingButtons.FirstOrDefault(b => b.DynamicButtonDescription.UniqueName.Equals(panelName, StringComparison.Ordinal));
+				if (toolButton != null) toolButton.IsChecked = isVisible;
 				}
 			}
 
@@ -192,14 +192,13 @@ namespace Component.BibleSections
     /// </summary>
     private string PrepareBibleTitle(OpenDocumentEventArgs oa)
       {
-      var result = "???";
       var vn = oa.Document as VerseNumber;
       if (vn != null)
         {
         return vn.ToString();
         }
 
-      return result;
+      return "???";
       }
     /// <summary>
     /// The panel is created once and reused; each later call only re-raises DockPanelShowHide with
@@ -210,7 +209,7 @@ namespace Component.BibleSections
       if (_sectionListPanel == null)
         {
         _sectionListPanel = new SectionList();
-        _sectionListPanel.ShowBibleVerse += _sectionListPanel_ShowBibleBooks;
+        _sectionListPanel.ShowBibleVerse += _sectionListPanel_ShowBibleVerse;
         // NaN is WPF's Auto size, so the dock host decides the panel's size.
         _sectionListPanel.Height = double.NaN;
         _sectionListPanel.Width = double.NaN;
@@ -251,7 +250,7 @@ namespace Component.BibleSections
 				}
 			}
 
-    void _sectionListPanel_ShowBibleBooks(object sender, ShowBibleVerseEventArgs e)
+    void _sectionListPanel_ShowBibleVerse(object sender, ShowBibleVerseEventArgs e)
       {
       // Without a receiver a double-click does nothing, not even the info message.
       if (MessengerOpenDocument.MessageReceiverExist)

@@ -198,8 +198,8 @@ namespace Component.BibleSections.DockPanels
       var result = string.Empty;
       if ( value is VerseNumber)
         {
-        var vln = (value) as VerseNumber;
-        if (vln != null) result = vln.ToString(true);
+        var verseNumber = value as VerseNumber;
+        if (verseNumber != null) result = verseNumber.ToString(true);
         return result;
         }  
 
