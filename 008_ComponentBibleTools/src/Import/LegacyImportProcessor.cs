@@ -21,7 +21,6 @@ namespace Component.BibleTools.Import
             try
             {
                 string text = File.ReadAllText(filePath);
-                string fileName = Path.GetFileNameWithoutExtension(filePath);
                 string sourceFile = "";
                 bible = ParseConfigFile(text, ref sourceFile);
                 string tinFilePath = Path.ChangeExtension(filePath, "tin");
@@ -31,8 +30,7 @@ namespace Component.BibleTools.Import
                     // it.
                     try
                     {
-                        string bibleInfo = File.ReadAllText(tinFilePath);
-                        bible.BibleInfoText = bibleInfo;
+                        bible.BibleInfoText = File.ReadAllText(tinFilePath);
                     }
                     catch
                     { }
@@ -53,7 +51,7 @@ namespace Component.BibleTools.Import
                     ImportTextFile(bible, sourceFilePath);
                 }
                 bible.SaveBibleInformation();
-                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Component.BibleTools.Properties.Resources.ImportedBibleTextFromText, filePath), false));
+                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Properties.Resources.ImportedBibleTextFromText, filePath), false));
             }
             catch (Exception e)
             {
@@ -62,12 +60,11 @@ namespace Component.BibleTools.Import
                 {
                     BibleInfo.DeleteSourceFile(bible.SourcePath);
                 }
-                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Component.BibleTools.Properties.Resources.ImportFailedTextError, filePath), true));
+                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Properties.Resources.ImportFailedTextError, filePath), true));
             }
         }
-        private void ImportTextFile(BibleInfo bible, string source)
+        private void ImportTextFile(BibleInfo bible, string filePath)
         {
-            string filePath = source;
             Collection<VerseText> bibleVerses = new Collection<VerseText>();
             StreamReader sr = null;
             try
@@ -77,7 +74,7 @@ namespace Component.BibleTools.Import
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 sr = new StreamReader(filePath, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage));
                 string txtContent = sr.ReadToEnd();
-                if (Path.GetExtension(source).Equals(".trn"))
+                if (Path.GetExtension(filePath).Equals(".trn"))
                 {
                     // Decoding must happen before splitting, because it produces the line breaks
                     // and '=' separators the loop relies on.
@@ -143,29 +140,29 @@ namespace Component.BibleTools.Import
         private BibleInfo ParseConfigFile(string fileContent, ref string sourceFile)
         {
             fileContent = fileContent.Replace("\r", "");
-            string[] bookList = fileContent.Split('\n');
+            string[] lines = fileContent.Split('\n');
             BibleInfo bible = new BibleInfo();
             bool isOnBookList = false;
             bool isOnTranslationInfo = false;
             bool isOnLanguages = false;
             int bookNumber = -1;
-            foreach (string text in bookList)
+            foreach (string line in lines)
             {
-                if (text.Trim() == "[BOOKS]")
+                if (line.Trim() == "[BOOKS]")
                 {
                     isOnBookList = true;
                     isOnTranslationInfo = false;
                     isOnLanguages = false;
                     continue;
                 }
-                else if (text.Trim() == "[LANG_NAMES]")
+                else if (line.Trim() == "[LANG_NAMES]")
                 {
                     isOnBookList = false;
                     isOnTranslationInfo = false;
                     isOnLanguages = true;
                     continue;
                 }
-                else if (text.Trim() == "[BIBLIA]")
+                else if (line.Trim() == "[BIBLIA]")
                 {
                     isOnBookList = false;
                     isOnTranslationInfo = true;
@@ -175,7 +172,7 @@ namespace Component.BibleTools.Import
                 if (isOnLanguages)
                 {
                     // Text after a second '=' is dropped. A recognised key without '=' throws.
-                    string[] splittedLange = text.Split('=');
+                    string[] splittedLange = line.Split('=');
                     switch (splittedLange[0])
                     {
                         case "LANG_VERSE":
@@ -207,7 +204,7 @@ namespace Component.BibleTools.Import
                 }
                 if (isOnTranslationInfo)
                 {
-                    string[] splittedTi = text.Split('=');
+                    string[] splittedTi = line.Split('=');
                     switch (splittedTi[0])
                     {
                         case "tlumaczenie":
@@ -235,13 +232,13 @@ namespace Component.BibleTools.Import
                 }
                 if (isOnBookList)
                 {
-                    if (text.StartsWith("BOOKCOUNT"))
+                    if (line.StartsWith("BOOKCOUNT"))
                     {
                         continue;
                     }
                     // Fields 1, 2 and 4 of "number=full,short,…" are read, so a book line with
                     // fewer than five fields throws.
-                    string[] splittedBookName = text.Split('=', ',');
+                    string[] splittedBookName = line.Split('=', ',');
                     // A "1" line restarts numbering. Only a line whose number equals the next
                     // expected one is accepted, so after a gap nothing is taken until another "1".
                     if (splittedBookName[0] == "1")

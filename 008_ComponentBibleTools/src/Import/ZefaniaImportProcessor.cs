@@ -63,19 +63,19 @@ namespace Component.BibleTools.Import
                 foreach (XElement bibleBookNode in bibleBookNodes)
                 {
                     BibleBook bibleBook = new BibleBook();
-                    string attributeValue = GetAttributeStringValue(bibleBookNode, "bnumber");
-                    if (!string.IsNullOrEmpty(attributeValue))
-                        bibleBook.Code = new VerseNumber(int.Parse(attributeValue), 0, 0);
+                    string bookNumber = GetAttributeStringValue(bibleBookNode, "bnumber");
+                    if (!string.IsNullOrEmpty(bookNumber))
+                        bibleBook.Code = new VerseNumber(int.Parse(bookNumber), 0, 0);
                     string bookName = GetAttributeStringValue(bibleBookNode, "bname");
                     if (!string.IsNullOrEmpty(bookName))
                         bibleBook.FullName = bookName;
                     else
-                        bibleBook.FullName = attributeValue;
+                        bibleBook.FullName = bookNumber;
                     string shortName = GetAttributeStringValue(bibleBookNode, "bsname");
                     if (!string.IsNullOrEmpty(shortName))
                         bibleBook.ShortName = shortName;
                     else
-                        bibleBook.ShortName = attributeValue;
+                        bibleBook.ShortName = bookNumber;
                     // An integer percentage is reported before each book, so it never reaches 100.
                     // For example, the 4th of 66 books gives 3*100/66 = 4.
                     ImportStep(this, new ImportStepEventArgs(bibleBook.FullName, index * 100 / bookCount, false));
@@ -119,7 +119,7 @@ namespace Component.BibleTools.Import
                     bibleInfo.AddBibleVerses(bibleVerses);
                 }
                 bibleInfo.SaveBibleInformation();
-                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Component.BibleTools.Properties.Resources.ImportedBibleTextFromText, filePath), false));
+                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Properties.Resources.ImportedBibleTextFromText, filePath), false));
             }
             catch (Exception e)
             {
@@ -128,7 +128,7 @@ namespace Component.BibleTools.Import
                 {
                     BibleInfo.DeleteSourceFile(bibleInfo.SourcePath);
                 }
-                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Component.BibleTools.Properties.Resources.ImportFailedTextError, filePath), true));
+                ImportFinished(this, new ImportFinishedEventArgs(string.Format(Properties.Resources.ImportFailedTextError, filePath), true));
             }
         }
         private BibleInfo ReadBibleInformation(XElement informationNode)
@@ -138,27 +138,27 @@ namespace Component.BibleTools.Import
                 throw new ArgumentException("No Bible information available.");
             }
             BibleInfo bibleInfo = new BibleInfo();
-            string attributeValue = GetElementStringValue(informationNode, "publisher");
-            if (!string.IsNullOrEmpty(attributeValue))
-                bibleInfo.BibleInfoText += "publisher: " + attributeValue + "\r\n";
-            attributeValue = GetElementStringValue(informationNode, "date");
-            if (!string.IsNullOrEmpty(attributeValue))
-                bibleInfo.BibleInfoText += "date: " + attributeValue + "\r\n";
-            attributeValue = GetElementStringValue(informationNode, "creator");
-            if (!string.IsNullOrEmpty(attributeValue))
-                bibleInfo.BibleInfoText += "creator: " + attributeValue + "\r\n";
-            attributeValue = GetElementStringValue(informationNode, "contributors");
-            if (!string.IsNullOrEmpty(attributeValue))
-                bibleInfo.BibleInfoText += "contributors: " + attributeValue + "\r\n";
-            attributeValue = GetElementStringValue(informationNode, "description");
-            if (!string.IsNullOrEmpty(attributeValue))
-                bibleInfo.BibleInfoText += "description: " + attributeValue + "\r\n";
-            attributeValue = GetElementStringValue(informationNode, "coverage");
-            if (!string.IsNullOrEmpty(attributeValue))
-                bibleInfo.BibleInfoText += "coverage: " + attributeValue + "\r\n";
-            attributeValue = GetElementStringValue(informationNode, "rights");
-            if (!string.IsNullOrEmpty(attributeValue))
-                bibleInfo.Copyright += attributeValue + "\r\n";
+            string elementValue = GetElementStringValue(informationNode, "publisher");
+            if (!string.IsNullOrEmpty(elementValue))
+                bibleInfo.BibleInfoText += "publisher: " + elementValue + "\r\n";
+            elementValue = GetElementStringValue(informationNode, "date");
+            if (!string.IsNullOrEmpty(elementValue))
+                bibleInfo.BibleInfoText += "date: " + elementValue + "\r\n";
+            elementValue = GetElementStringValue(informationNode, "creator");
+            if (!string.IsNullOrEmpty(elementValue))
+                bibleInfo.BibleInfoText += "creator: " + elementValue + "\r\n";
+            elementValue = GetElementStringValue(informationNode, "contributors");
+            if (!string.IsNullOrEmpty(elementValue))
+                bibleInfo.BibleInfoText += "contributors: " + elementValue + "\r\n";
+            elementValue = GetElementStringValue(informationNode, "description");
+            if (!string.IsNullOrEmpty(elementValue))
+                bibleInfo.BibleInfoText += "description: " + elementValue + "\r\n";
+            elementValue = GetElementStringValue(informationNode, "coverage");
+            if (!string.IsNullOrEmpty(elementValue))
+                bibleInfo.BibleInfoText += "coverage: " + elementValue + "\r\n";
+            elementValue = GetElementStringValue(informationNode, "rights");
+            if (!string.IsNullOrEmpty(elementValue))
+                bibleInfo.Copyright += elementValue + "\r\n";
             // Trim drops the trailing CRLF. For example, publisher "A" and date "B" give
             // "publisher: A\r\ndate: B".
             if (!string.IsNullOrEmpty(bibleInfo.BibleInfoText))
@@ -315,9 +315,9 @@ namespace Component.BibleTools.Import
             XElement childNode = informationNode.Element(childNodeName);
             return childNode == null ? null : childNode.Value;
         }
-        private string GetAttributeStringValue(XElement informationNode, string attributeName)
+        private string GetAttributeStringValue(XElement element, string attributeName)
         {
-            XAttribute attribute = informationNode.Attribute(attributeName);
+            XAttribute attribute = element.Attribute(attributeName);
             return attribute == null ? null : attribute.Value;
         }
     }
