@@ -307,7 +307,7 @@ namespace Component.BibleView
             foreach (IPluginInfo viewPlugin in _viewPlugins)
             {
                 // Check if the window has been the current view type
-                if (((BibleViewBase)viewPlugin).GetType() == ((ViewContainer)window).CurrentView.GetType())
+                if (viewPlugin.GetType() == ((ViewContainer)window).CurrentView.GetType())
                 {
                     // Uncheck button
                     if (((BibleViewBase)viewPlugin).ActivatingButton.HasControls)
@@ -390,10 +390,10 @@ namespace Component.BibleView
 
                 // The panel name is fixed, so every view container is offered to the host under
                 // the same panel name.
-                PanelCreationEventArgs pa = new PanelCreationEventArgs(userControl, makeVisible, Properties.Resources.TabName,
+                PanelCreationEventArgs panelArgs = new PanelCreationEventArgs(userControl, makeVisible, Properties.Resources.TabName,
                     panelImage, AllowDockType.Center, VIEW_MANAGER_PANEL_NAME, true);
 
-                DockPanelShowHide(this, pa);
+                DockPanelShowHide(this, panelArgs);
              }
         }
 
@@ -419,7 +419,7 @@ namespace Component.BibleView
                     {
                         // set this button unchecked
                         ((BibleViewBase)viewPlugin).ActivatingButton.IsChecked = false;
-                        if (((BibleViewBase)viewPlugin).GetType() == ((ViewContainer)control).CurrentView.GetType())
+                        if (viewPlugin.GetType() == ((ViewContainer)control).CurrentView.GetType())
                         {
                             // Make the button checked, do this after update to get toggle to work
                             ((BibleViewBase)viewPlugin).ActivatingButton.IsChecked = isVisible;
@@ -728,8 +728,8 @@ namespace Component.BibleView
             }
             // The previous and next buttons are enabled only when a target exists. This method is
             // the single place that turns them on; the other handlers only switch them off.
-            _prevChapterCommandDef.IsEnabled = ((_calculatedPreviousChapterToNavigate != null) ? true : false);
-            _nextChapterCommandDef.IsEnabled = ((_calculatedNextChapterToNavigate != null) ? true : false);
+            _prevChapterCommandDef.IsEnabled = _calculatedPreviousChapterToNavigate != null;
+            _nextChapterCommandDef.IsEnabled = _calculatedNextChapterToNavigate != null;
         }
         #endregion
 
@@ -987,8 +987,8 @@ namespace Component.BibleView
                 // reported and turned into a false return value, so closing continues.
                 using (TextWriter sw = new StreamWriter(filename))
                 {
-                    XmlSerializer ms = new XmlSerializer(this.BibleViewConfiguration.GetType());
-                    ms.Serialize(sw, this.BibleViewConfiguration);
+                    XmlSerializer serializer = new XmlSerializer(this.BibleViewConfiguration.GetType());
+                    serializer.Serialize(sw, this.BibleViewConfiguration);
                     sw.Flush();
                 }
             }
@@ -1013,19 +1013,16 @@ namespace Component.BibleView
                 // settings.
                 using (FileStream fs = new FileStream(filename, FileMode.Open))
                 {
-                    XmlSerializer ms = new XmlSerializer(typeof(ViewConfiguration));
+                    XmlSerializer serializer = new XmlSerializer(typeof(ViewConfiguration));
 
-                    this.BibleViewConfiguration = (ViewConfiguration)ms.Deserialize(fs);
+                    this.BibleViewConfiguration = (ViewConfiguration)serializer.Deserialize(fs);
                 }
             }
             catch (Exception exc)
             {
                 // A new empty configuration keeps BibleViewConfiguration non-null for the rest of
                 // the constructor.
-                this.BibleViewConfiguration = new ViewConfiguration
-                                              {
-
-                                              };
+                this.BibleViewConfiguration = new ViewConfiguration();
 
                 MessengerInfoMessage.SendExceptionMessage(this, Properties.Resources.FailedToReadConfigMessageText, exc);
             }

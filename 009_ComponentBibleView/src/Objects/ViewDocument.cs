@@ -116,20 +116,20 @@ namespace Component.BibleView.Objects
         /// Removes the container; when it was the current one, the last remaining container
         /// becomes current.
         /// </summary>
-        internal void RemoveViewContainer(ViewContainer contaier)
+        internal void RemoveViewContainer(ViewContainer container)
         {
-            ViewContainers.Remove(contaier);
-            if (contaier == _currentContainer)
+            ViewContainers.Remove(container);
+            if (container == _currentContainer)
             {
                 _currentContainer = ViewContainers.LastOrDefault();
             }
         }
 
-        internal void SetActiveViewContainer(ViewContainer contaier)
+        internal void SetActiveViewContainer(ViewContainer container)
         {
-            if (ViewContainers.Contains(contaier))
+            if (ViewContainers.Contains(container))
             {
-                _currentContainer = contaier;
+                _currentContainer = container;
             }
             else
             {
