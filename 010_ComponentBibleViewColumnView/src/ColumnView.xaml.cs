@@ -45,7 +45,7 @@ namespace Component.BibleView.ColumnView
         /// </summary>
         static Regex _numberChackinRegEx = new Regex(@"^[0-9:]*$");
 
-        private ViewDisplayArguments _chaptersInTranslations = null;
+        private ViewDisplayArguments _viewDisplayArgs = null;
 
         #endregion Members
 
@@ -123,7 +123,7 @@ namespace Component.BibleView.ColumnView
         /// </summary>
         public override void OnRefreshView()
         {
-            this.ShowBibleText(this._chaptersInTranslations);
+            this.ShowBibleText(this._viewDisplayArgs);
         }
 
         public override void ShowBibleText(ViewDisplayArguments viewDisplayArgs)
@@ -146,25 +146,24 @@ namespace Component.BibleView.ColumnView
 
                     // Stored before building, so OnRefreshView and the context menu title can use
                     // the current arguments.
-                    this._chaptersInTranslations = viewDisplayArgs;
+                    this._viewDisplayArgs = viewDisplayArgs;
                     Collection<Chapter> chaptersInTranslations = viewDisplayArgs.ChaptersInTranslations;
 
                     // The collection must hold at least one chapter. An empty one throws inside
                     // the dispatched action.
                     VerseNumber fromVerse = chaptersInTranslations[0].Code;
-                    int forDisplay = chaptersInTranslations.Count();
 
                     string chapterVerseSeparator = (string)SettingsBucket.DataBucket["ChapterVerseSeparator"];
 
-                    BibleBook currentBibleInfo = chaptersInTranslations[0].BibleBook;
-                    currentBibleInfo.Bible = chaptersInTranslations[0].BibleBook.Bible;
+                    BibleBook leadingBook = chaptersInTranslations[0].BibleBook;
+                    leadingBook.Bible = chaptersInTranslations[0].BibleBook.Bible;
 
                     int gridSplitterWidth = 5;
 
                     // defining the Grid Layout //
                     ////////////////////////////////
 
-                    int totalCols = forDisplay;
+                    int totalCols = chaptersInTranslations.Count();
 
                     this._layoutGrid.BeginInit();
 
@@ -178,12 +177,8 @@ namespace Component.BibleView.ColumnView
 
                     Collection<BibleRichTextBox> rtboxesCollection = new Collection<BibleRichTextBox>();
 
-                    // cIndex always equals i.
-                    int cIndex = -1;
                     for (int i = 0; i < totalCols; i++)
                     {
-                        cIndex++;
-
                         // create the new column element
                         if (totalCols != this._layoutGrid.ColumnDefinitions.Count)
                         {
@@ -249,9 +244,9 @@ namespace Component.BibleView.ColumnView
                         rtboxesCollection.Add(rtf);
 
                         // Show book title
-                        if (chaptersInTranslations[cIndex].BibleBook == null) continue;
+                        if (chaptersInTranslations[i].BibleBook == null) continue;
                         
-                        BibleInfo bibleTranslation = chaptersInTranslations[cIndex].BibleBook.Bible;                        
+                        BibleInfo bibleTranslation = chaptersInTranslations[i].BibleBook.Bible;                        
                         
                         // The context menu handler reads the translation back from this tag.
                         rtf.Tag = bibleTranslation; // used as reference when calling insert info context menu. 
@@ -263,7 +258,7 @@ namespace Component.BibleView.ColumnView
 
 
                         Paragraph p = new Paragraph(PrepareRun(
-                            string.Format("{0} {1} - {2}", chaptersInTranslations[cIndex].BibleBook.FullName, chaptersInTranslations[cIndex].ChapterNumber, chaptersInTranslations[cIndex].BibleBook.Bible.Title),
+                            string.Format("{0} {1} - {2}", chaptersInTranslations[i].BibleBook.FullName, chaptersInTranslations[i].ChapterNumber, chaptersInTranslations[i].BibleBook.Bible.Title),
                             this.DisplayConfiguration.HeaderFont,
                             bibleTranslation.AlternativeFontName));
                        
@@ -275,7 +270,7 @@ namespace Component.BibleView.ColumnView
                         // show the verses in all the books
                         ///////////////////////////////////////////////////////
 
-                        Collection<VerseText> verses = chaptersInTranslations[cIndex].Verses;
+                        Collection<VerseText> verses = chaptersInTranslations[i].Verses;
 
                         if (verses != null)
                         {
@@ -322,8 +317,8 @@ namespace Component.BibleView.ColumnView
                                 bool startNewParagraph = false;
                                 foreach (TextPart vp in v.TextParts)
                                 {
-                                    // This flag latches to true at the first Normal, Quote or
-                                    // IntrinsicWordOfJesus part and stays true for the rest of the
+                                    // This flag latches to true at the first Text, Quote or
+                                    // JesusWords part and stays true for the rest of the
                                     // verse. Titles and extra info that come before it were
                                     // already drawn by ShowPreliminaryInformationText. The switch
                                     // below skips them so they are not drawn twice.
@@ -343,7 +338,7 @@ namespace Component.BibleView.ColumnView
                                                 rtf.Document.Blocks.Add(currentParagraph);
                                                 currentParagraph = null;
 
-                                                Paragraph midTitleParagraph = CreateMidTileParagraph(vp, bibleTranslation.AlternativeFontName);
+                                                Paragraph midTitleParagraph = CreateMidTextTitleParagraph(vp, bibleTranslation.AlternativeFontName);
 
                                                 rtf.Document.Blocks.Add(midTitleParagraph);
 
@@ -521,7 +516,7 @@ namespace Component.BibleView.ColumnView
 
                     if (verse.TextParts[i].TextType == TextPartType.MidTextTitle)
                     {
-                        Paragraph midTitleParagraph = this.CreateMidTileParagraph(verse.TextParts[i], currentBibleInfo.AlternativeFontName);
+                        Paragraph midTitleParagraph = this.CreateMidTextTitleParagraph(verse.TextParts[i], currentBibleInfo.AlternativeFontName);
                         richTextBox.Document.Blocks.Add(midTitleParagraph);
                     }
                 }
@@ -543,12 +538,8 @@ namespace Component.BibleView.ColumnView
             {
                 rtfView.ScrollToVerticalOffset(0);
 
-                int blockCount = 0;
-
                 foreach (Block b in rtfView.Document.Blocks)
                 {
-                    blockCount++;
-
                     Paragraph p = b as Paragraph;
                     if (p != null)
                     {
@@ -559,7 +550,7 @@ namespace Component.BibleView.ColumnView
                             {
                                 // Only runs tagged with a VerseText match. Indent runs tagged with
                                 // a location and paragraph tags are ignored.
-                                if (r.Tag != null && r.Tag is VerseText)
+                                if (r.Tag is VerseText)
                                 {
                                     VerseText v = r.Tag as VerseText;
 
@@ -585,7 +576,7 @@ namespace Component.BibleView.ColumnView
             }), null);
         }
 
-        private Paragraph CreateMidTileParagraph(TextPart versePart, string alternativeFontName)
+        private Paragraph CreateMidTextTitleParagraph(TextPart versePart, string alternativeFontName)
         {
             int topBottomPadding = 7;
             // The top padding is half the font size, truncated, and defaults to 7. A size of 15
@@ -788,7 +779,7 @@ namespace Component.BibleView.ColumnView
             {
                 if (string.IsNullOrEmpty(title))
                 {
-                    title = this._chaptersInTranslations.ChaptersInTranslations[0].BibleBook.FullName + " " + this._chaptersInTranslations.VerseNumber.Chapter.ToString();
+                    title = this._viewDisplayArgs.ChaptersInTranslations[0].BibleBook.FullName + " " + this._viewDisplayArgs.VerseNumber.Chapter.ToString();
                 }
 
                 ExtendCommandEventArgs extendCommandEventArgs = new ExtendCommandEventArgs(
