@@ -18,8 +18,7 @@ namespace Component.BibleView.InterlinearView
   using Bible.Controls.RTFtools;
   using System.Windows.Controls;
   using System.Collections.ObjectModel;
-  using Plugin = Bible.Module.Common.Plugin;
-  using System.Text.RegularExpressions;
+    using System.Text.RegularExpressions;
   using System.Windows.Input;
   using Bible.Module.Common.Plugin.CommonCommands;
   using Component.BibleView.Objects;
@@ -92,9 +91,7 @@ namespace Component.BibleView.InterlinearView
           _viewPanelShowHide.DynamicButtonDescription.IsToggleable = true;
           _viewPanelShowHide.DynamicButtonDescription.Header = Properties.Resources.ButtonViewName;
           _viewPanelShowHide.ToolTipText = Properties.Resources.ButtonViewToolTip;
-          // This name matches INTERLINEAR_BUTTON_NAME. Keep the two the same if either one
-          // changes.
-          _viewPanelShowHide.DynamicButtonDescription.UniqueName = "btnInterlinearView";
+          _viewPanelShowHide.DynamicButtonDescription.UniqueName = INTERLINEAR_BUTTON_NAME;
           _viewPanelShowHide.DynamicButtonDescription.Image = new System.Windows.Controls.Image();
           _viewPanelShowHide.DynamicButtonDescription.Image.BeginInit();
           _viewPanelShowHide.DynamicButtonDescription.Image.Source = CommonFunctions.GetImage(Properties.Resources.RowView16);
@@ -121,10 +118,10 @@ namespace Component.BibleView.InterlinearView
       InitializeComponent();
     }
 
-    private ViewDisplayArguments _chaptersInTranslations;
+    private ViewDisplayArguments _viewDisplayArgs;
     public override void OnRefreshView()
     {
-      ShowBibleText(_chaptersInTranslations);
+      ShowBibleText(_viewDisplayArgs);
     }
 
     private void ScrollToverse(VerseNumber verse)
@@ -148,9 +145,9 @@ namespace Component.BibleView.InterlinearView
         {
           foreach (var row in table.RowGroups[0].Rows)
           {
-            foreach (var block2 in row.Cells[0].Blocks)
+            foreach (var cellBlock in row.Cells[0].Blocks)
             {
-              var paragraph = block2 as Paragraph;
+              var paragraph = cellBlock as Paragraph;
               if (paragraph != null)
               {
                 foreach (var inline in paragraph.Inlines)
@@ -165,8 +162,8 @@ namespace Component.BibleView.InterlinearView
                         var verseText = run.Tag as VerseText;
                         if (verse == verseText.Location)
                         {
-                          var side = run.ElementStart.GetCharacterRect(LogicalDirection.Forward);
-                          double posFromTop = side.Top + _rtfRowView.VerticalOffset;
+                          var rect = run.ElementStart.GetCharacterRect(LogicalDirection.Forward);
+                          double posFromTop = rect.Top + _rtfRowView.VerticalOffset;
                           // Scroll so the verse's first run sits in the middle of the viewport.
                           // The run's top is made absolute by adding the current offset, and then
                           // half the visible height is taken away.
@@ -199,26 +196,19 @@ namespace Component.BibleView.InterlinearView
           return;
         }
 
-        TextPartType[] specialTextTypes = new TextPartType[]
-        {
-         TextPartType.MidTextTitle,
-         TextPartType.ExtraInfoText,
-        };
-
         // Clear the offset unless the flag is set and the new arguments stay in the same chapter.
         // So after a double-click that opens a verse, the view keeps its place and is not reset to
         // the top.
-        if ((_disableScrollingtoSelectedVerse == false) || (_chaptersInTranslations==null) ||
-          (!_chaptersInTranslations.VerseNumber.IsTheSameChapter(viewDisplayArgs.VerseNumber)))
+        if ((!_disableScrollingtoSelectedVerse) || (_viewDisplayArgs==null) ||
+          (!_viewDisplayArgs.VerseNumber.IsTheSameChapter(viewDisplayArgs.VerseNumber)))
         {
           _disableScrollingtoSelectedVerse = false;
           _rtfRowView.ScrollToVerticalOffset(0);
         }
 
-        _chaptersInTranslations = viewDisplayArgs;
+        _viewDisplayArgs = viewDisplayArgs;
 
         Collection<Chapter> currentChapters = viewDisplayArgs.ChaptersInTranslations;  //list of bible translations
-        VerseNumber currentVerseNumber = viewDisplayArgs.VerseNumber;
         string currentChapterVerseSeparator = (string)SettingsBucket.DataBucket["ChapterVerseSeparator"];
         // The header, number font and title fonts all come from the first translation's book. An
         // empty ChaptersInTranslations throws here.
@@ -237,7 +227,7 @@ namespace Component.BibleView.InterlinearView
         Paragraph paragraph = new Paragraph();
         paragraph.Margin = new Thickness(2, 2, 2, 10);
 
-        Run headerRun = PrepareRun(currentBibleBook.FullName + " " + _chaptersInTranslations.VerseNumber.Chapter.ToString(), DisplayConfiguration.HeaderFont, currentBibleBook.Bible.AlternativeFontName);
+        Run headerRun = PrepareRun(currentBibleBook.FullName + " " + _viewDisplayArgs.VerseNumber.Chapter.ToString(), DisplayConfiguration.HeaderFont, currentBibleBook.Bible.AlternativeFontName);
         paragraph.Inlines.Add(headerRun);
         _rtfRowView.Document.Blocks.Add(paragraph);
 
@@ -357,14 +347,14 @@ namespace Component.BibleView.InterlinearView
             if (chapter.Verses.Count > verseNo)
             {
               //verse for chapter.BibleBook.Bible.Code
-              Paragraph chapterVerseNumberParagraph = new Paragraph();
-              Run chapterVerseNumberRun = PrepareRun(chapter.BibleBook.Bible.Code, DisplayConfiguration.TranslationFont, currentBibleBook.Bible.AlternativeFontName);
-              chapterVerseNumberRun.Tag = chapter.Verses[verseNo];
-              chapterVerseNumberParagraph.Inlines.Add(chapterVerseNumberRun);
+              Paragraph translationCodeParagraph = new Paragraph();
+              Run translationCodeRun = PrepareRun(chapter.BibleBook.Bible.Code, DisplayConfiguration.TranslationFont, currentBibleBook.Bible.AlternativeFontName);
+              translationCodeRun.Tag = chapter.Verses[verseNo];
+              translationCodeParagraph.Inlines.Add(translationCodeRun);
 
               tableCell = new System.Windows.Documents.TableCell();
               tableCell.Padding = noBorder;
-              tableCell.Blocks.Add(chapterVerseNumberParagraph);
+              tableCell.Blocks.Add(translationCodeParagraph);
               tableRow.Cells.Add(tableCell);
 
               Paragraph textForChapterVerseParagraph = new Paragraph();
@@ -393,8 +383,8 @@ namespace Component.BibleView.InterlinearView
               bool titleApplied = false;
               foreach (var versePart in chapter.Verses[verseNo].TextParts)
               {
-                // titleApplied becomes true at the first Normal or Quote part and stays true. A
-                // JesusWord part also forces it true. Title and ExtraInfo parts before any text go
+                // titleApplied becomes true at the first Text or Quote part and stays true. A
+                // JesusWords part also forces it true. Title and ExtraInfo parts before any text go
                 // into the header row's extraInfoParagraph. Parts after text split the verse cell
                 // instead.
                 titleApplied = !((titleApplied == false) && (versePart.TextType != TextPartType.Text) && (versePart.TextType != TextPartType.Quote)) || (versePart.TextType == TextPartType.JesusWords);
@@ -409,9 +399,9 @@ namespace Component.BibleView.InterlinearView
                         // that follows is added after the parts.
                         tableCell.Blocks.Add(textForChapterVerseParagraph);  //finish paragraph
 
-                        Paragraph midTileParagraph = CreateMidTileParagraph(versePart, alternativeFontName);
-                        midTileParagraph.Margin = new Thickness(0, (DisplayConfiguration.MidTextTitleFont.FontSize ?? 12) / 2, 0, (DisplayConfiguration.MidTextTitleFont.FontSize ?? 12) / 2);
-                        tableCell.Blocks.Add(midTileParagraph);
+                        Paragraph midTitleParagraph = CreateMidTextTitleParagraph(versePart, alternativeFontName);
+                        midTitleParagraph.Margin = new Thickness(0, (DisplayConfiguration.MidTextTitleFont.FontSize ?? 12) / 2, 0, (DisplayConfiguration.MidTextTitleFont.FontSize ?? 12) / 2);
+                        tableCell.Blocks.Add(midTitleParagraph);
 
                         textForChapterVerseParagraph = new Paragraph();
                         textForChapterVerseParagraph.Margin = new Thickness(0);
@@ -511,27 +501,27 @@ namespace Component.BibleView.InterlinearView
     /// </summary>
     private void ApplyTextSelection(BibleRichTextBox control, string regExString, bool selCaseSensitive)
     {
-      if (String.IsNullOrEmpty(regExString) == false && control != null)
+      if (!String.IsNullOrEmpty(regExString) && control != null)
       {
         RegexOptions options = RegexOptions.Compiled;
-        if (selCaseSensitive == false)
+        if (!selCaseSensitive)
         {
           options |= RegexOptions.IgnoreCase;
         }
         Regex searchedRegExExpression = new Regex(regExString, options);
-        RtfFindAndReplaceManager rtf = new RtfFindAndReplaceManager(control.Document);
-        TextRange tr = rtf.FindNext(searchedRegExExpression);
+        RtfFindAndReplaceManager finder = new RtfFindAndReplaceManager(control.Document);
+        TextRange tr = finder.FindNext(searchedRegExExpression);
         while (tr != null)
         {
           // Apply selection
           tr.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.SelectionColour));
-          tr = rtf.FindNext(searchedRegExExpression);
+          tr = finder.FindNext(searchedRegExExpression);
         }
       }
     }
 
     /// <summary>
-    /// Works only on the leading run of Title and ExtraInfo parts in a verse, and stops at the
+    /// Works only on the leading run of MidTextTitle and ExtraInfoText parts in a verse, and stops at the
     /// first part of any other type. Notes are added only when the verse has text.
     /// </summary>
     private void ShowPreliminaryInformationText(Source.BibleData.TextPartType[] specialTextTypes, VerseText verse, TableCell tableCell, BibleInfo currentBibleInfo)
@@ -544,7 +534,7 @@ namespace Component.BibleView.InterlinearView
           {
             if (verse.TextParts[versePartIndex].TextType == TextPartType.ExtraInfoText)
             {
-              if (String.IsNullOrEmpty(verse.Text) == false)  //display extra information only when text exists
+              if (!String.IsNullOrEmpty(verse.Text))  //display extra information only when text exists
               {
                 Paragraph extraInfoParagraph = CreateExtraInfoParagraph(verse.TextParts[versePartIndex], currentBibleInfo.AlternativeFontName);
                 tableCell.Blocks.Add(extraInfoParagraph);
@@ -553,7 +543,7 @@ namespace Component.BibleView.InterlinearView
 
             if (verse.TextParts[versePartIndex].TextType == TextPartType.MidTextTitle)
             {
-              Paragraph titleParagraph = CreateMidTileParagraph(verse.TextParts[versePartIndex], currentBibleInfo.AlternativeFontName);
+              Paragraph titleParagraph = CreateMidTextTitleParagraph(verse.TextParts[versePartIndex], currentBibleInfo.AlternativeFontName);
               tableCell.Blocks.Add(titleParagraph);
             }
           }
@@ -589,7 +579,7 @@ namespace Component.BibleView.InterlinearView
     /// <summary>
     /// Same spacing rule as extra info: half of MidTextTitleFont's size, or 7 when no size is set.
     /// </summary>
-    private Paragraph CreateMidTileParagraph(TextPart versePart, string alternativeFontName)
+    private Paragraph CreateMidTextTitleParagraph(TextPart versePart, string alternativeFontName)
     {
       int midTitleBorder = 7;
       if (DisplayConfiguration.MidTextTitleFont.FontSize.HasValue)
@@ -614,7 +604,7 @@ namespace Component.BibleView.InterlinearView
     private Run PrepareRun(string text, ExFont fontDef, string alternativeFontName)
     {
       Run run = new Run(text);
-      if (String.IsNullOrEmpty(alternativeFontName) == false)
+      if (!String.IsNullOrEmpty(alternativeFontName))
       {
         try
         {
@@ -622,7 +612,7 @@ namespace Component.BibleView.InterlinearView
         }
         catch
         {
-          if ((fontDef != null) && (String.IsNullOrEmpty(fontDef.FontName) == false))
+          if ((fontDef != null) && !String.IsNullOrEmpty(fontDef.FontName))
           {
             run.FontFamily = new FontFamily(fontDef.FontName);
           }
@@ -630,7 +620,7 @@ namespace Component.BibleView.InterlinearView
       }
       else
       {
-        if ((fontDef != null) && (String.IsNullOrEmpty(fontDef.FontName) == false))
+        if ((fontDef != null) && !String.IsNullOrEmpty(fontDef.FontName))
         {
           run.FontFamily = new FontFamily(fontDef.FontName);
         }
@@ -683,12 +673,12 @@ namespace Component.BibleView.InterlinearView
           if (run != null)
             if (run.Tag != null)
             {
-              var text = run.Tag as VerseText;
-              if (text != null)
+              var verseText = run.Tag as VerseText;
+              if (verseText != null)
               {
                 _disableScrollingtoSelectedVerse = true;
-                MessengerOpenDocument.Open(this, new OpenBibleDocumentEventArgs(text.Location
-                , ModuleName, DocumentType.Bible, text.Location.ToString(true), ModuleImage, null, new VerseRangeCollection() { new VerseRange(text.Location) }));
+                MessengerOpenDocument.Open(this, new OpenBibleDocumentEventArgs(verseText.Location
+                , ModuleName, DocumentType.Bible, verseText.Location.ToString(true), ModuleImage, null, new VerseRangeCollection() { new VerseRange(verseText.Location) }));
               }
             }
         }
@@ -718,7 +708,7 @@ namespace Component.BibleView.InterlinearView
         TextElement startTextElement = _rtfRowView.CaretPosition.Parent as Run; //default for context menu parent
 
         TextElement endTextElement = null;
-        if (String.IsNullOrEmpty(selection.Text) == false)
+        if (!String.IsNullOrEmpty(selection.Text))
         {
           startTextElement = selection.Start.Parent as TextElement;
           endTextElement = selection.End.Parent as TextElement;
@@ -752,7 +742,7 @@ namespace Component.BibleView.InterlinearView
       }
       if (verseRange == null)
       {
-        if (String.IsNullOrEmpty(selection.Text) == false)
+        if (!String.IsNullOrEmpty(selection.Text))
         {
           documentType = DocumentType.EditorPad;
           simpleSelectedText = selection.Text;
@@ -769,7 +759,7 @@ namespace Component.BibleView.InterlinearView
         // that string is empty.
         if (String.IsNullOrEmpty(simpleText))
         {
-          simpleText = _chaptersInTranslations.ChaptersInTranslations[0].BibleBook.FullName + " " + _chaptersInTranslations.VerseNumber.Chapter.ToString();
+          simpleText = _viewDisplayArgs.ChaptersInTranslations[0].BibleBook.FullName + " " + _viewDisplayArgs.VerseNumber.Chapter.ToString();
         }
         var extentCommandArgs = new ExtendCommandEventArgs(
           verseRange
@@ -836,13 +826,13 @@ namespace Component.BibleView.InterlinearView
     private ExecuteCommandResponse SaveCallbackFunction()
     {
       // The file name comes from the current verse number, for example "<reference>.rtf". This
-      // needs _chaptersInTranslations, which is set only after a non-null display.
-      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfControl, _chaptersInTranslations.VerseNumber.ToString(true) + ".rtf");
+      // needs _viewDisplayArgs, which is set only after a non-null display.
+      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfControl, _viewDisplayArgs.VerseNumber.ToString(true) + ".rtf");
     }
 
     private ExecuteCommandResponse PrintCallbackFunction()
     {
-      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfControl, String.IsNullOrEmpty(_rtfRowView.FileName) ? _chaptersInTranslations.VerseNumber.ToString(true) : _rtfRowView.FileName);
+      return new ExecuteCommandResponse(true, _rtfRowView, ContentType.RtfControl, String.IsNullOrEmpty(_rtfRowView.FileName) ? _viewDisplayArgs.VerseNumber.ToString(true) : _rtfRowView.FileName);
     }
 
     /// <summary>
@@ -857,7 +847,7 @@ namespace Component.BibleView.InterlinearView
           case CommandType.Save:
           case CommandType.SaveAs:
           case CommandType.Print:
-            return _rtfRowView.IsEnabled && _chaptersInTranslations != null && _chaptersInTranslations.VerseNumber != null;
+            return _rtfRowView.IsEnabled && _viewDisplayArgs != null && _viewDisplayArgs.VerseNumber != null;
           default:
             return false;
         }
