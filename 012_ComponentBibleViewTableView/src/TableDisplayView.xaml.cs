@@ -31,9 +31,9 @@ namespace Component.BibleView.TableView
     public partial class TableDisplayView : BibleViewBase, IPluginInfo, ISupportedCommonCommands
     {
         private const int LINENOWRAPWIDTH = 2000;
-        private const string INTERLINEAR_BUTTON_NAME = "btnTableView";
+        private const string TABLE_BUTTON_NAME = "btnTableView";
         private CommandToolItem _viewPanelShowHide;
-        private ViewDisplayArguments _chaptersInTranslations;
+        private ViewDisplayArguments _viewDisplayArgs;
         private Collection<SupportedCommand> _commonCommands;
         private static Regex _numberChackinRegEx = new Regex("^[0-9:]*$");
 
@@ -101,7 +101,7 @@ namespace Component.BibleView.TableView
                     this._viewPanelShowHide.DynamicButtonDescription.IsToggleable = true;
                     this._viewPanelShowHide.DynamicButtonDescription.Header = Properties.Resources.ButtonViewName;
                     this._viewPanelShowHide.ToolTipText = Properties.Resources.ButtonViewToolTip;
-                    this._viewPanelShowHide.DynamicButtonDescription.UniqueName = INTERLINEAR_BUTTON_NAME;
+                    this._viewPanelShowHide.DynamicButtonDescription.UniqueName = TABLE_BUTTON_NAME;
                     
                     // Create Button Images:
                     this._viewPanelShowHide.DynamicButtonDescription.Image = new System.Windows.Controls.Image();
@@ -125,7 +125,7 @@ namespace Component.BibleView.TableView
 
         public override void OnRefreshView()
         {
-            this.ShowBibleText(this._chaptersInTranslations);
+            this.ShowBibleText(this._viewDisplayArgs);
         }
 
         private void ScrollToverse(VerseNumber verse)
@@ -158,7 +158,7 @@ namespace Component.BibleView.TableView
                                         Run run = i as Run;
                                         if (run != null)
                                         {
-                                            if (run.Tag != null && run.Tag is VerseText)
+                                            if (run.Tag is VerseText)
                                             {
                                                 VerseText v = run.Tag as VerseText;
                                                 if (verse == v.Location)
@@ -199,14 +199,14 @@ namespace Component.BibleView.TableView
                     return;
                 }
 
-                // if _disableScrollingtoSelectedSelector (following) is true, we are inside previous if and we want to skip scrolling to the verse 
+                // if _disableScrollingtoSelectedVerse (following) is true, we are inside previous if and we want to skip scrolling to the verse 
                 // and display it on the current position (otherwise it would jump to new location).
-                if (_disableScrollingtoSelectedVerse==false || _chaptersInTranslations == null || !_chaptersInTranslations.VerseNumber.IsTheSameChapter(viewDisplayArgs.VerseNumber))
+                if (!_disableScrollingtoSelectedVerse || _viewDisplayArgs == null || !_viewDisplayArgs.VerseNumber.IsTheSameChapter(viewDisplayArgs.VerseNumber))
                 {
                     _disableScrollingtoSelectedVerse = false;
                     this._rtfTableDisplayView.ScrollToVerticalOffset(0);
                 }
-                this._chaptersInTranslations = viewDisplayArgs;
+                this._viewDisplayArgs = viewDisplayArgs;
                 Collection<Chapter> chaptersInTranslations = viewDisplayArgs.ChaptersInTranslations;
                 string chapterVerseSeparator = (string)SettingsBucket.DataBucket["ChapterVerseSeparator"];
 
@@ -226,7 +226,7 @@ namespace Component.BibleView.TableView
 
                 Paragraph bookTitle = new Paragraph();
                 bookTitle.Margin = new System.Windows.Thickness(2, 2, 2, 10);
-                Run title = PrepareRun(book.FullName + " " + this._chaptersInTranslations.VerseNumber.Chapter.ToString(), DisplayConfiguration.HeaderFont, book.Bible.AlternativeFontName);
+                Run title = PrepareRun(book.FullName + " " + this._viewDisplayArgs.VerseNumber.Chapter.ToString(), DisplayConfiguration.HeaderFont, book.Bible.AlternativeFontName);
                 bookTitle.Inlines.Add(title);
                 this._rtfTableDisplayView.Document.Blocks.Add(bookTitle);
 
@@ -238,21 +238,21 @@ namespace Component.BibleView.TableView
                 // The number column width is a multiple of the numbering font size, falling back
                 // to 12. At size 12 the factors give 39.6, 49.2 or 58.8 pixels, widening for
                 // three-digit chapters and most for chapter 119.
-                float numberWidth = 3.3f;
+                float numberWidthFactor = 3.3f;
                 if (viewDisplayArgs.VerseNumber.Chapter.Value > 100)
                 {
                     if (viewDisplayArgs.VerseNumber.Chapter.Value == 119)
                     {
                         // psalm 119 needs more
-                        numberWidth = 4.9f;
+                        numberWidthFactor = 4.9f;
                     }
                     else
                     {
-                        numberWidth = 4.1f;
+                        numberWidthFactor = 4.1f;
                     }
                 }
                 // add columns for verse numbers
-                table.Columns.Add(new TableColumn() { Name = "colNumbers", Width = new GridLength((DisplayConfiguration.NumberingFont.FontSize ?? 12) * numberWidth, System.Windows.GridUnitType.Pixel) });
+                table.Columns.Add(new TableColumn() { Name = "colNumbers", Width = new GridLength((DisplayConfiguration.NumberingFont.FontSize ?? 12) * numberWidthFactor, System.Windows.GridUnitType.Pixel) });
 
                 // add column per translation
                 int maxVerses = 0;
@@ -297,15 +297,15 @@ namespace Component.BibleView.TableView
                         r.Background = new SolidColorBrush(new Color { R = 245, G = 245, B = 245, A = 170 });
                     }
                     table.RowGroups[0].Rows.Add(r);
-                    Paragraph chapter = new Paragraph();
+                    Paragraph numberParagraph = new Paragraph();
                     // The number is that of the first translation's verse in this row (past its
                     // last verse, the row index plus one); the translations are lined up by row.
-                    Run numbers = PrepareRun(MakeNumbering(chaptersInTranslations[0].ChapterNumber, chaptersInTranslations[0].Verses.Count > i ? chaptersInTranslations[0].Verses[i].Location.Verse.Value : i + 1, chapterVerseSeparator), DisplayConfiguration.NumberingFont, book.Bible.AlternativeFontName);
-                    chapter.Inlines.Add(numbers);
-                    TableCell c = new System.Windows.Documents.TableCell();
-                    c.Padding = paddingForRows;
-                    c.Blocks.Add(chapter);
-                    r.Cells.Add(c);
+                    Run numberRun = PrepareRun(MakeNumbering(chaptersInTranslations[0].ChapterNumber, chaptersInTranslations[0].Verses.Count > i ? chaptersInTranslations[0].Verses[i].Location.Verse.Value : i + 1, chapterVerseSeparator), DisplayConfiguration.NumberingFont, book.Bible.AlternativeFontName);
+                    numberParagraph.Inlines.Add(numberRun);
+                    TableCell numberCell = new System.Windows.Documents.TableCell();
+                    numberCell.Padding = paddingForRows;
+                    numberCell.Blocks.Add(numberParagraph);
+                    r.Cells.Add(numberCell);
 
                     foreach (Chapter translation in chaptersInTranslations)
                     {
@@ -343,7 +343,7 @@ namespace Component.BibleView.TableView
                                 }
                             }                            
 
-                            // This turns true at the first Normal, Quote or Jesus part and then
+                            // This turns true at the first Text, Quote or JesusWords part and then
                             // stays true; titles and info met before any verse text are placed
                             // above the verse paragraph, later ones break it into a new paragraph.
                             bool prelimIsProcessed = false;
@@ -353,7 +353,7 @@ namespace Component.BibleView.TableView
                                 // The number run is tagged with this row's verse so scrolling and
                                 // double-click can find it; with several translations the last one
                                 // to have parts sets the tag.
-                                numbers.Tag = translation.Verses[i];
+                                numberRun.Tag = translation.Verses[i];
 
                                 Run run = null;
                                 switch (vp.TextType)
@@ -367,7 +367,7 @@ namespace Component.BibleView.TableView
                                             // paragraph then takes the text that follows.
                                             cell.Blocks.Add(verse);
                                             // show new line only
-                                            Paragraph midTitle = CreateMidTileParagraph(vp, alternativeFontName);
+                                            Paragraph midTitle = CreateMidTextTitleParagraph(vp, alternativeFontName);
                                             // The title gets half the title font size (default 12)
                                             // as top and bottom margin, for example 6 pixels each
                                             // at size 12.
@@ -380,7 +380,7 @@ namespace Component.BibleView.TableView
                                         else
                                         {
                                             // these are processed separatey:
-                                            Paragraph midTitle = CreateMidTileParagraph(vp, alternativeFontName);
+                                            Paragraph midTitle = CreateMidTextTitleParagraph(vp, alternativeFontName);
                                             cell.Blocks.Add(midTitle);
                                         }
 
@@ -491,7 +491,7 @@ namespace Component.BibleView.TableView
 
         private void ApplyTextSelection(BibleRichTextBox control, string regExString, bool selCaseSensitive)
         {
-            if (!(string.IsNullOrEmpty(regExString)) && control != null)
+            if (!string.IsNullOrEmpty(regExString) && control != null)
             {
                 // A new compiled regex is built on every render; matching ignores case unless the
                 // caller asks for case sensitivity.
@@ -502,14 +502,14 @@ namespace Component.BibleView.TableView
                     options = options | RegexOptions.IgnoreCase;
                 }
                 var regEx = new Regex(regExString, options);
-                RtfFindAndReplaceManager finMan = new RtfFindAndReplaceManager(control.Document);
-                TextRange range = finMan.FindNext(regEx);
+                RtfFindAndReplaceManager finder = new RtfFindAndReplaceManager(control.Document);
+                TextRange range = finder.FindNext(regEx);
                 // Each match found by the manager gets the configured selection colour as
                 // background; the loop ends when no further match is returned.
                 while (range != null)
                 {
                     range.ApplyPropertyValue(TextElement.BackgroundProperty, new System.Windows.Media.SolidColorBrush(DisplayConfiguration.SelectionColour));
-                    range = finMan.FindNext(regEx);
+                    range = finder.FindNext(regEx);
                 }
             }
         }
@@ -537,9 +537,9 @@ namespace Component.BibleView.TableView
                         else if (verse.TextParts[j].TextType == TextPartType.MidTextTitle)
                         {
                             // Mid titles
-                            Paragraph verseExtraInfo =
-                                this.CreateMidTileParagraph(verse.TextParts[j], currentBibleInfo.AlternativeFontName);
-                            tableCell.Blocks.Add(verseExtraInfo);
+                            Paragraph titleParagraph =
+                                this.CreateMidTextTitleParagraph(verse.TextParts[j], currentBibleInfo.AlternativeFontName);
+                            tableCell.Blocks.Add(titleParagraph);
                         }
                     }
                     else
@@ -567,18 +567,18 @@ namespace Component.BibleView.TableView
             return verseExtraInfo;
         }
 
-        private Paragraph CreateMidTileParagraph(TextPart versePart, string alternativeFontName)
+        private Paragraph CreateMidTextTitleParagraph(TextPart versePart, string alternativeFontName)
         {
             int padding = 7;
             if (DisplayConfiguration.MidTextTitleFont.FontSize.HasValue)
             {
                 padding = (int)DisplayConfiguration.MidTextTitleFont.FontSize.Value / 2;
             }
-            Paragraph verseExtraInfo = new Paragraph();
-            verseExtraInfo.Padding = new Thickness(0, 0, 0, padding);
-            verseExtraInfo.Margin = new System.Windows.Thickness(0); 
-            verseExtraInfo.Inlines.Add(this.PrepareRun(versePart.Text, DisplayConfiguration.MidTextTitleFont, alternativeFontName));
-            return verseExtraInfo;
+            Paragraph titleParagraph = new Paragraph();
+            titleParagraph.Padding = new Thickness(0, 0, 0, padding);
+            titleParagraph.Margin = new System.Windows.Thickness(0); 
+            titleParagraph.Inlines.Add(this.PrepareRun(versePart.Text, DisplayConfiguration.MidTextTitleFont, alternativeFontName));
+            return titleParagraph;
         }
 
         /// <param name="alternativeFontName">
@@ -677,10 +677,10 @@ namespace Component.BibleView.TableView
                 this._rtfTableDisplayView.ContextMenu.Items.RemoveAt(this._rtfTableDisplayView.ContextMenu.Items.Count - 1);
             }
 
-            string text = null;
-            string doc = null;
+            string title = null;
+            string selectedText = null;
             string language = String.Empty;
-            BibleInfo b = null;
+            BibleInfo selectedBible = null;
             VerseRange verseRange = null;
             DocumentType docType = DocumentType.BibleVerse;
 
@@ -712,8 +712,8 @@ namespace Component.BibleView.TableView
                         if (v.Bible != null)
                         {
                             language = v.Bible.Language;
-                            b = v.Bible;
-                            doc = selection.Text;
+                            selectedBible = v.Bible;
+                            selectedText = selection.Text;
                         }
                     }
                 }
@@ -737,29 +737,29 @@ namespace Component.BibleView.TableView
                 if (!string.IsNullOrEmpty(selection.Text))
                 {
                     docType = DocumentType.TextSelection;
-                    doc = selection.Text;
+                    selectedText = selection.Text;
                 }
             }
             else
             {
-                text = verseRange.ToString(false);
+                title = verseRange.ToString(false);
             }
 
             if (verseRange != null)
             {
-                if (string.IsNullOrEmpty(text))
+                if (string.IsNullOrEmpty(title))
                 {
                     // The book and chapter from the first translation are used as a fallback label
                     // when the range gives no text.
-                    text = this._chaptersInTranslations.ChaptersInTranslations[0].BibleBook.FullName + " " + this._chaptersInTranslations.VerseNumber.Chapter.ToString();
+                    title = this._viewDisplayArgs.ChaptersInTranslations[0].BibleBook.FullName + " " + this._viewDisplayArgs.VerseNumber.Chapter.ToString();
                 }
 
-                ExtendCommandEventArgs eeca = new ExtendCommandEventArgs(verseRange, text, doc, docType, language, b);
-                MessengerExtendCommand.SendExtendCommand("InterlinearView", eeca);
+                ExtendCommandEventArgs extendCommandArgs = new ExtendCommandEventArgs(verseRange, title, selectedText, docType, language, selectedBible);
+                MessengerExtendCommand.SendExtendCommand("InterlinearView", extendCommandArgs);
 
-                if (eeca.ExtensionCommands != null)
+                if (extendCommandArgs.ExtensionCommands != null)
                 {
-                    foreach (Collection<object> commandCollection in eeca.ExtensionCommands)
+                    foreach (Collection<object> commandCollection in extendCommandArgs.ExtensionCommands)
                     {
                         // Each command group returned by the extensions is preceded by a
                         // separator.
@@ -787,23 +787,23 @@ namespace Component.BibleView.TableView
                 if (this._commonCommands == null)
                 {
                     this._commonCommands = new Collection<SupportedCommand>();
-                    SupportedCommand supCommand1 = new SupportedCommand();
-                    supCommand1.SupportedCommandType = CommandType.Save;
-                    supCommand1.QueryEnableCommmand = QueryEnableCommmand;
-                    supCommand1.ExecuteCommand = SaveCallbackFunction;
-                    this._commonCommands.Add(supCommand1);
+                    SupportedCommand saveCommand = new SupportedCommand();
+                    saveCommand.SupportedCommandType = CommandType.Save;
+                    saveCommand.QueryEnableCommmand = QueryEnableCommmand;
+                    saveCommand.ExecuteCommand = SaveCallbackFunction;
+                    this._commonCommands.Add(saveCommand);
 
-                    SupportedCommand supCommand2 = new SupportedCommand();
-                    supCommand2.SupportedCommandType = CommandType.SaveAs;
-                    supCommand2.QueryEnableCommmand = QueryEnableCommmand;
-                    supCommand2.ExecuteCommand = SaveCallbackFunction;
-                    this._commonCommands.Add(supCommand2);
+                    SupportedCommand saveAsCommand = new SupportedCommand();
+                    saveAsCommand.SupportedCommandType = CommandType.SaveAs;
+                    saveAsCommand.QueryEnableCommmand = QueryEnableCommmand;
+                    saveAsCommand.ExecuteCommand = SaveCallbackFunction;
+                    this._commonCommands.Add(saveAsCommand);
 
-                    SupportedCommand supCommand3 = new SupportedCommand();
-                    supCommand3.SupportedCommandType = CommandType.Print;
-                    supCommand3.QueryEnableCommmand = QueryEnableCommmand;
-                    supCommand3.ExecuteCommand = PrintCallbackFunction;
-                    this._commonCommands.Add(supCommand3);
+                    SupportedCommand printCommand = new SupportedCommand();
+                    printCommand.SupportedCommandType = CommandType.Print;
+                    printCommand.QueryEnableCommmand = QueryEnableCommmand;
+                    printCommand.ExecuteCommand = PrintCallbackFunction;
+                    this._commonCommands.Add(printCommand);
                 }
                 return this._commonCommands;
             }
@@ -812,13 +812,13 @@ namespace Component.BibleView.TableView
         private ExecuteCommandResponse SaveCallbackFunction()
         {
             // The file name is the current verse reference with an .rtf extension.
-            return new ExecuteCommandResponse(true, _rtfTableDisplayView, ContentType.RtfControl, _chaptersInTranslations.VerseNumber.ToString(true) + ".rtf");
+            return new ExecuteCommandResponse(true, _rtfTableDisplayView, ContentType.RtfControl, _viewDisplayArgs.VerseNumber.ToString(true) + ".rtf");
         }
 
         private ExecuteCommandResponse PrintCallbackFunction()
         {
             return new ExecuteCommandResponse(true, _rtfTableDisplayView, ContentType.RtfControl, 
-                string.IsNullOrEmpty(_rtfTableDisplayView.FileName)?this._chaptersInTranslations.VerseNumber.ToString(true): this._rtfTableDisplayView.FileName);
+                string.IsNullOrEmpty(_rtfTableDisplayView.FileName)?this._viewDisplayArgs.VerseNumber.ToString(true): this._rtfTableDisplayView.FileName);
         }
 
         private bool QueryEnableCommmand(CommandType type)
@@ -832,7 +832,7 @@ namespace Component.BibleView.TableView
                     case CommandType.Print:
                         // Save, save as and print are enabled only with an enabled control and a
                         // current chapter with a verse number.
-                        return this._rtfTableDisplayView.IsEnabled && this._chaptersInTranslations != null && this._chaptersInTranslations.VerseNumber != null;
+                        return this._rtfTableDisplayView.IsEnabled && this._viewDisplayArgs != null && this._viewDisplayArgs.VerseNumber != null;
                     default:
                         return false;
                 }
