@@ -17,7 +17,7 @@ namespace Component.BookCommentary.Creator
     /// </summary>
     public class ComponentProxy : IPluginModule, IPluginInfo, IToolCommands
     {
-        private const string BOOK_IMPORTER_NAME = "commentaryCreator";
+        private const string COMMENTARY_CREATOR_NAME = "commentaryCreator";
         /// <summary>
         /// Filled once in the constructor and never rebuilt, so every read of ToolStrips returns
         /// the same collection.
@@ -130,7 +130,7 @@ namespace Component.BookCommentary.Creator
             toolItem.DynamicButtonDescription.Header = Properties.Resources.BooksConverterButtonHeader;
             toolItem.ToolTipText = Properties.Resources.BooksConverterButtonTooltipText;
             // Unique name under which the host identifies this button.
-            toolItem.DynamicButtonDescription.UniqueName = BOOK_IMPORTER_NAME;
+            toolItem.DynamicButtonDescription.UniqueName = COMMENTARY_CREATOR_NAME;
             
             toolItem.DynamicButtonDescription.Image = new Image();
             toolItem.DynamicButtonDescription.Image.BeginInit();
@@ -156,10 +156,10 @@ namespace Component.BookCommentary.Creator
         {
             try
             {
-                CommentaryCreator wndImporter = new CommentaryCreator();
-                wndImporter.Owner = MainApplication;
+                CommentaryCreator wndCreator = new CommentaryCreator();
+                wndCreator.Owner = MainApplication;
                 // Modal, so this handler returns only after the dialog closes.
-                wndImporter.ShowDialog();
+                wndCreator.ShowDialog();
             }
             catch (Exception ex)
             {

@@ -95,16 +95,16 @@ namespace Component.BookCommentary.Creator.DockPanel
                                 // The book part ("John" of "John 3:16") goes before the next
                                 // bare numbers.
                                 lastMatchedValue = matchValue.TrimEnd("0123456789:,-–. ".ToCharArray());
-                                VerseRangeCollection vrc = BibleInfo.ParseTypedVerseText(matchValue);
+                                VerseRangeCollection verseRanges = BibleInfo.ParseTypedVerseText(matchValue);
                                 // Text that does not parse to at least one verse range is ignored
                                 // rather than saved as an empty comment.
-                                if (vrc != null && vrc.Count > 0)
+                                if (verseRanges != null && verseRanges.Count > 0)
                                 {
                                     Comment comment = new Comment();
                                     // The comment links the verses back to the passage where the
                                     // reference was found.
                                     comment.CommentText = chapterText.ResourceLocation.ToString();
-                                    comment.Location = vrc;
+                                    comment.Location = verseRanges;
                                     commentary.AddComment(comment);
                                 }
                             }
