@@ -51,20 +51,20 @@ namespace Component.Bookmarks.Controls
                     case BookmarkType.BibleLocation:
                         if (!String.IsNullOrEmpty(Bookmark.Location))
                         {
-                            Source.BibleData.VerseRangeCollection vr =
+                            Source.BibleData.VerseRangeCollection verseRanges =
                                 new Source.BibleData.VerseRangeCollection(
                                 Bookmark.Location);
-                            _bookmarkLocation.Content = vr.ToString(false);
+                            _bookmarkLocation.Content = verseRanges.ToString(false);
                         }
                         break;
                     case BookmarkType.BookLocation:
                         if (!String.IsNullOrEmpty(Bookmark.Location))
                         {
-                            Source.BookData.BookLocation bl =
+                            Source.BookData.BookLocation bookLocation =
                                    new Source.BookData.BookLocation(
                                                     Bookmark.Location);
 
-                            _bookmarkLocation.Content = bl.GetReadableLocation(true);
+                            _bookmarkLocation.Content = bookLocation.GetReadableLocation(true);
                         }
                         break;
                 }

@@ -33,10 +33,10 @@ namespace Component.Bookmarks.Controls
             InitializeComponent();
             Title = Properties.Resources.TitleBookmarkGroup;
             Loaded +=
-                new RoutedEventHandler(EditBookmark_Loaded);
+                new RoutedEventHandler(EditBookmarkGroup_Loaded);
         }
 
-        private void EditBookmark_Loaded(object sender, RoutedEventArgs e)
+        private void EditBookmarkGroup_Loaded(object sender, RoutedEventArgs e)
         {
             if (BookmarkGroup != null)
             {
@@ -77,15 +77,15 @@ namespace Component.Bookmarks.Controls
 
         private void _btnSelectImage_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog d = new OpenFileDialog();
-            d.Filter = Properties.Resources.SelectImageForBookmarkFilter;
-            d.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = Properties.Resources.SelectImageForBookmarkFilter;
+            openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            if (d.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                _txtImagePath.Text = d.FileName;
+                _txtImagePath.Text = openFileDialog.FileName;
                 // Previews the picked file right away, before OK is pressed.
-                _imagePreview.Source = new BitmapImage(new Uri(d.FileName));
+                _imagePreview.Source = new BitmapImage(new Uri(openFileDialog.FileName));
             }
 
             

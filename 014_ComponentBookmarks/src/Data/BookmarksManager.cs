@@ -347,11 +347,11 @@ namespace Component.Bookmarks.Data
         /// </summary>
         private static string CreateLocalConnectionString()
         {
-            DoesDbExist();
+            EnsureDatabaseExists();
             return SqlCeDataManagerSupport.CreateConnectionString(
                 Path.Combine(
                 CommonFunctions.GetUserLocalSettingsFolder(),
-                "Bookmarks",
+                BookmarkGroup.BOOKMARKSFOLDER,
                 BOOKMARKSFILENAME));
         }
 
@@ -359,11 +359,11 @@ namespace Component.Bookmarks.Data
         /// Creates the Bookmarks and Images folders and a new database when the file is missing,
         /// then returns the connection string for it.
         /// </summary>
-        private static string DoesDbExist()
+        private static string EnsureDatabaseExists()
         {
             string sourcePath = Path.Combine(
                 CommonFunctions.GetUserLocalSettingsFolder(),
-                "Bookmarks",
+                BookmarkGroup.BOOKMARKSFOLDER,
                 BOOKMARKSFILENAME);
 
             if (String.IsNullOrEmpty(sourcePath))
@@ -375,7 +375,7 @@ namespace Component.Bookmarks.Data
             {
                 Directory.CreateDirectory(Path.Combine(
                     CommonFunctions.GetUserLocalSettingsFolder(),
-                    "Bookmarks", "Images"));
+                    BookmarkGroup.BOOKMARKSFOLDER, BookmarkGroup.BOOKMARKSIMAGESFOLDER));
 
                 CreateNewDatabase(SqlCeDataManagerSupport.CreateConnectionString(sourcePath));
             }

@@ -62,7 +62,7 @@ namespace Component.Bookmarks.DockPanels
                     BookmarkGroup bookmarkGroup = _treeBookmarks.SelectedItem as BookmarkGroup;
                     if (bookmarkGroup != null)
                     {
-                        // Remove the bookmark.
+                        // Remove the group.
                         bookmarkGroup.RemoveBookamrkGroup();
                         ((ObservableCollection<BookmarkGroup>)_treeBookmarks.ItemsSource).Remove(bookmarkGroup);
                     }
@@ -325,7 +325,7 @@ namespace Component.Bookmarks.DockPanels
                 BookmarkGroup bookmarkGroup = _treeBookmarks.SelectedItem as BookmarkGroup;
                 if (bookmarkGroup != null)
                 {
-                    // Remove the bookmark.
+                    // Remove the group.
                     bookmarkGroup.RemoveBookamrkGroup();
                     ((ObservableCollection<BookmarkGroup>)_treeBookmarks.ItemsSource).Remove(bookmarkGroup);
                 }
@@ -443,7 +443,7 @@ namespace Component.Bookmarks.DockPanels
             EditBookmark editBookmarkItem = new EditBookmark();
             editBookmarkItem.Owner = Window.GetWindow(this);
             // The editor works on the selected bookmark in place; Update then saves it.
-            editBookmarkItem.Bookmark = _treeBookmarks.SelectedItem as Bookmark; ;
+            editBookmarkItem.Bookmark = _treeBookmarks.SelectedItem as Bookmark;
 
             if (editBookmarkItem.ShowDialog() == true)
             {
