@@ -10,7 +10,7 @@ using Component.BookSearch.Properties;
 namespace Component.BookSearch
 {
     /// <summary>
-    /// Bible reader, title search module
+    /// Book search module: searches the text of the chosen books.
     /// </summary>
     public class ModuleProxy : IPluginModule, IPluginInfo, ISearchControl
     {

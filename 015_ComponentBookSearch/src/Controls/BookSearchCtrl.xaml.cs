@@ -67,8 +67,7 @@ namespace Component.BookSearch.Controls
                     arg.CaseSensitiveSearch = this._chkCaseSensitive.IsChecked.Value;
                     // All books start selected, so with no changes every available book is
                     // searched.
-                    Collection<BookInfo> selectedBooks = GetSelectedBooks();
-                    arg.BooksToSearch = selectedBooks;
+                    arg.BooksToSearch = GetSelectedBooks();
                     arg.FindWhat = this._cbSearchParam.Text;
                 }
 
@@ -207,14 +206,14 @@ namespace Component.BookSearch.Controls
             if (!string.IsNullOrEmpty(this._cbSearchParam.Text))
             {
                 // remove items that was searched before in search history, except latest item
-                if ((this._historySearchPhrases.Count > 0) && !(this._cbSearchParam.Text.Equals(this._historySearchPhrases[0]))
+                if ((this._historySearchPhrases.Count > 0) && !this._cbSearchParam.Text.Equals(this._historySearchPhrases[0])
                     && this._historySearchPhrases.Contains(this._cbSearchParam.Text))
                 {
                     this._historySearchPhrases.Remove(this._cbSearchParam.Text);
                 }
 
                 // only MaxHistoryItems can be stored in search history
-                while (!(this._historySearchPhrases.Count < MaxHistoryItems))
+                while (this._historySearchPhrases.Count >= MaxHistoryItems)
                 {
                     // remove the latest item in collection, because text is inserted in the beginning of collection
                     this._historySearchPhrases.RemoveAt(this._historySearchPhrases.Count - 1);
@@ -229,7 +228,7 @@ namespace Component.BookSearch.Controls
                 }
                 else
                 {
-                    if (!(this._cbSearchParam.Text.Equals(this._historySearchPhrases[0])))
+                    if (!this._cbSearchParam.Text.Equals(this._historySearchPhrases[0]))
                     {
                         // the latest text typed in goes to the beginning of the collection.
                         this._historySearchPhrases.Insert(0, this._cbSearchParam.Text);
