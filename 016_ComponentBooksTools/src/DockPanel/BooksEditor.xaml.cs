@@ -108,7 +108,7 @@ namespace Component.BooksTools.DockPanel
 
 		private void cmbChapters_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			if (cmbChapters.SelectedItem != null && cmbChapters.SelectedItem is BookChapter)
+			if (cmbChapters.SelectedItem is BookChapter)
 			{
 				ButtonAddChapterSection.IsEnabled = true;
 			}
@@ -139,7 +139,7 @@ namespace Component.BooksTools.DockPanel
 				_removedObjects.Clear();
 		}
 
-		private void BtnDeleteVerseType_Click(object sender, RoutedEventArgs e)
+		private void BtnDeleteChapterText_Click(object sender, RoutedEventArgs e)
 		{
 			Button btn = sender as Button;
 			if (btn != null && btn.Tag != null)
@@ -149,14 +149,14 @@ namespace Component.BooksTools.DockPanel
 				ChapterTextCollection chapterTexts = LbChapterTexts.ItemsSource as ChapterTextCollection;
 				if(chapterTexts != null)
 				{
-					ChapterText selectedVerseType = btn.Tag as ChapterText;
-					chapterTexts.Remove(selectedVerseType);
-					AddChangedObject(selectedVerseType.ParentChapter);
+					ChapterText selectedText = btn.Tag as ChapterText;
+					chapterTexts.Remove(selectedText);
+					AddChangedObject(selectedText.ParentChapter);
 				}
 			}
 		}
 		
-		private void BtnVerseTypeMoveUp_Click(object sender, RoutedEventArgs e)
+		private void BtnChapterTextMoveUp_Click(object sender, RoutedEventArgs e)
 		{
 			Button btn = sender as Button;
 			if (btn != null && btn.Tag != null)
@@ -164,23 +164,23 @@ namespace Component.BooksTools.DockPanel
 				ChapterTextCollection chapterTexts = LbChapterTexts.ItemsSource as ChapterTextCollection;
 				if(chapterTexts != null)
 				{
-					ChapterText selectedVerseType = btn.Tag as ChapterText;
-					Int32 locationIndex = chapterTexts.IndexOf(selectedVerseType);
+					ChapterText selectedText = btn.Tag as ChapterText;
+					Int32 locationIndex = chapterTexts.IndexOf(selectedText);
 					// Index 0 is already at the top. An item not in the list gives -1 and is also
 					// skipped.
 					if (locationIndex > 0 && chapterTexts.Count > 1)
 					{
 						// The item is removed and then reinserted at the neighbouring index.
 						// Example: moving index 2 up removes it and inserts it at 1.
-						chapterTexts.Remove(selectedVerseType);
-						chapterTexts.Insert(locationIndex - 1, selectedVerseType);
-						AddChangedObject(selectedVerseType.ParentChapter);
+						chapterTexts.Remove(selectedText);
+						chapterTexts.Insert(locationIndex - 1, selectedText);
+						AddChangedObject(selectedText.ParentChapter);
 					}
 				}
 			}
 		}
 		
-		private void BtnVerseTypeMoveDown_Click(object sender, RoutedEventArgs e)
+		private void BtnChapterTextMoveDown_Click(object sender, RoutedEventArgs e)
 		{
 			Button btn = sender as Button;
 			if (btn != null && btn.Tag != null)
@@ -188,15 +188,15 @@ namespace Component.BooksTools.DockPanel
 				ChapterTextCollection chapterTexts = LbChapterTexts.ItemsSource as ChapterTextCollection;
 				if(chapterTexts != null)
 				{
-					ChapterText selectedVerseType = btn.Tag as ChapterText;
-					Int32 locationIndex = chapterTexts.IndexOf(selectedVerseType);
+					ChapterText selectedText = btn.Tag as ChapterText;
+					Int32 locationIndex = chapterTexts.IndexOf(selectedText);
 					// Example: with 4 items, an item at index 3 is already last and stays in
 					// place.
 					if (locationIndex < chapterTexts.Count -1 && chapterTexts.Count > 1)
 					{
-						chapterTexts.Remove(selectedVerseType);
-						chapterTexts.Insert(locationIndex + 1, selectedVerseType);
-						AddChangedObject(selectedVerseType.ParentChapter);
+						chapterTexts.Remove(selectedText);
+						chapterTexts.Insert(locationIndex + 1, selectedText);
+						AddChangedObject(selectedText.ParentChapter);
 					}
 				}
 			}
@@ -216,16 +216,16 @@ namespace Component.BooksTools.DockPanel
 			{
 				// Chapter sections are saved through their chapter, so any separate entries for
 				// those sections are removed from the changed list.
-				foreach (ChapterText ct in changedChapter.TextItems)
+				foreach (ChapterText chapterText in changedChapter.TextItems)
 				{
 					//remove any changes if existing
-					while(_changedObjects.Contains(ct))
+					while(_changedObjects.Contains(chapterText))
 					{
-						_changedObjects.Remove(ct);
+						_changedObjects.Remove(chapterText);
 					}
-					while(_removedObjects.Contains(ct))
+					while(_removedObjects.Contains(chapterText))
 					{
-						_removedObjects.Add(ct);
+						_removedObjects.Add(chapterText);
 					}
 				}
 			}
@@ -262,7 +262,7 @@ namespace Component.BooksTools.DockPanel
 			AddChangedObject(this.cmbChapters.SelectedItem);
 		}
 
-		private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		private void TextType_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			AddChangedObject(cmbChapters.SelectedItem);
 		}

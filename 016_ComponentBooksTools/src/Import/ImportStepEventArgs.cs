@@ -1,8 +1,7 @@
 namespace Component.BooksTools.Import
 {
     /// <summary>
-    /// Carries progress on a 0–100 scale. Message may be null, as in per-line steps from the legacy
-    /// import.
+    /// Carries progress on a 0–100 scale. Message is the title of the chapter just saved.
     /// </summary>
     public class ImportStepEventArgs
     {
