@@ -244,10 +244,10 @@ namespace Component.BookView
                     }
                 }
 
-                PanelCreationEventArgs pa = new PanelCreationEventArgs(userControl, makeVisible, Properties.Resources.TabName,
+                PanelCreationEventArgs panelArgs = new PanelCreationEventArgs(userControl, makeVisible, Properties.Resources.TabName,
                     panelImage, AllowDockType.Center, VIEW_MANAGER_PANEL_NAME, true);
 
-                DockPanelShowHide(this, pa);
+                DockPanelShowHide(this, panelArgs);
             }
         }
 

@@ -93,7 +93,7 @@ namespace Component.BookView.Controls
             // working copy.
             if (e.Property.Name.Equals("IsVisible"))
             {
-                if ((bool)e.NewValue == true)
+                if ((bool)e.NewValue)
                 {
                     ShowPreview();
                 }
@@ -144,7 +144,7 @@ namespace Component.BookView.Controls
             {
                 return;
             }
-            _rtfRowView.Document.Blocks.Clear();
+            _rtfPreview.Document.Blocks.Clear();
 
             // Looks for a sample file named by the UI language's two-letter code first, e.g.
             // BookViewExample with the code appended, then falls back to BookViewExample.xml; with
@@ -165,13 +165,12 @@ namespace Component.BookView.Controls
             {
                 bool isSelected = false;
                 string textType = text.Attribute("type").Value;
-                string value = text.Value;
                 // The type attribute must match a BookTextType name exactly, or Enum.Parse throws.
-                BookTextType ttype = (BookTextType)Enum.Parse(typeof(BookTextType), textType);
+                BookTextType bookTextType = (BookTextType)Enum.Parse(typeof(BookTextType), textType);
                 Paragraph p = new Paragraph();
                 p.Margin = new Thickness(1, 12, 1, 1);
                 p.Padding = new Thickness(0);
-                switch (ttype)
+                switch (bookTextType)
                 {
                     case BookTextType.ChapterFooter:
                         p.Inlines.Add(PrepareRun(text.Value, _tempDisplayConfiguration.ChapterFooterFont));
@@ -206,7 +205,7 @@ namespace Component.BookView.Controls
                 }
                 if (p != null)
                 {
-                    this._rtfRowView.Document.Blocks.Add(p);
+                    this._rtfPreview.Document.Blocks.Add(p);
                 }
             }
         }
@@ -280,77 +279,77 @@ namespace Component.BookView.Controls
             switch (button.Name)
             {
                 case nameof(ButtonParagraphText):
-                    var d3 = SetValuesForFontDialog(_tempDisplayConfiguration.StandardTextFont);
-                    if (d3.ShowDialog() == true)
+                    var paragraphTextDialog = SetValuesForFontDialog(_tempDisplayConfiguration.StandardTextFont);
+                    if (paragraphTextDialog.ShowDialog() == true)
                     {
                         // A font entry is created only when the dialog is confirmed, so cancelling
                         // never adds an empty font.
                         if (_tempDisplayConfiguration.StandardTextFont == null) _tempDisplayConfiguration.StandardTextFont = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.StandardTextFont, d3);
+                        GetFontDialogValues(_tempDisplayConfiguration.StandardTextFont, paragraphTextDialog);
                     }
                     break;
                 case nameof(ButtonInfoText):
-                    var d4 = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterInfoTextFont);
-                    if (d4.ShowDialog() == true)
+                    var infoTextDialog = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterInfoTextFont);
+                    if (infoTextDialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.ChapterInfoTextFont == null) _tempDisplayConfiguration.ChapterInfoTextFont = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.ChapterInfoTextFont, d4);
+                        GetFontDialogValues(_tempDisplayConfiguration.ChapterInfoTextFont, infoTextDialog);
                     }
                     break;
                 case nameof(ButtonChapterTitle):
-                    var d5 = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterTitleFont);
-                    if (d5.ShowDialog() == true)
+                    var chapterTitleDialog = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterTitleFont);
+                    if (chapterTitleDialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.ChapterTitleFont == null) _tempDisplayConfiguration.ChapterTitleFont = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.ChapterTitleFont, d5);
+                        GetFontDialogValues(_tempDisplayConfiguration.ChapterTitleFont, chapterTitleDialog);
                     }
                     break;
                 case nameof(ButtonChapterHeader):
-                    var d6 = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterHeaderFont);
-                    if (d6.ShowDialog() == true)
+                    var chapterHeaderDialog = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterHeaderFont);
+                    if (chapterHeaderDialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.ChapterHeaderFont == null) _tempDisplayConfiguration.ChapterHeaderFont = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.ChapterHeaderFont, d6);
+                        GetFontDialogValues(_tempDisplayConfiguration.ChapterHeaderFont, chapterHeaderDialog);
                     }
                     break;
                 case nameof(ButtonChapterFooter):
-                    var d7 = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterFooterFont);
-                    if (d7.ShowDialog() == true)
+                    var chapterFooterDialog = SetValuesForFontDialog(_tempDisplayConfiguration.ChapterFooterFont);
+                    if (chapterFooterDialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.ChapterFooterFont == null) _tempDisplayConfiguration.ChapterFooterFont = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.ChapterFooterFont, d7);
+                        GetFontDialogValues(_tempDisplayConfiguration.ChapterFooterFont, chapterFooterDialog);
                     }
                     break;
                 case nameof(ButtonSelectionFont):
-                    var d8 = SetValuesForFontDialog(_tempDisplayConfiguration.SelectedTextFont);
-                    if (d8.ShowDialog() == true)
+                    var selectionFontDialog = SetValuesForFontDialog(_tempDisplayConfiguration.SelectedTextFont);
+                    if (selectionFontDialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.SelectedTextFont == null) _tempDisplayConfiguration.SelectedTextFont = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.SelectedTextFont, d8);
+                        GetFontDialogValues(_tempDisplayConfiguration.SelectedTextFont, selectionFontDialog);
                     }
                     break;
                 case nameof(ButtonParagraphTitleLevel2):
-                    var d1 = SetValuesForFontDialog(_tempDisplayConfiguration.ParagraphTitleLevel2Font);
-                    if (d1.ShowDialog() == true)
+                    var paragraphTitleLevel2Dialog = SetValuesForFontDialog(_tempDisplayConfiguration.ParagraphTitleLevel2Font);
+                    if (paragraphTitleLevel2Dialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.ParagraphTitleLevel2Font == null) _tempDisplayConfiguration.ParagraphTitleLevel2Font = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.ParagraphTitleLevel2Font, d1);
+                        GetFontDialogValues(_tempDisplayConfiguration.ParagraphTitleLevel2Font, paragraphTitleLevel2Dialog);
                     }
                     break;
                 case nameof(ButtonParagraphTitleLevel1):
-                    var d2 = SetValuesForFontDialog(_tempDisplayConfiguration.ParagraphTitleLevel1Font);
-                    if (d2.ShowDialog() == true)
+                    var paragraphTitleLevel1Dialog = SetValuesForFontDialog(_tempDisplayConfiguration.ParagraphTitleLevel1Font);
+                    if (paragraphTitleLevel1Dialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.ParagraphTitleLevel1Font == null) _tempDisplayConfiguration.ParagraphTitleLevel1Font = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.ParagraphTitleLevel1Font, d2);
+                        GetFontDialogValues(_tempDisplayConfiguration.ParagraphTitleLevel1Font, paragraphTitleLevel1Dialog);
                     }
                     break;
                 case nameof(ButtonQuotedText):
-                    var df = SetValuesForFontDialog(_tempDisplayConfiguration.QuoteFont);
-                    if (df.ShowDialog() == true)
+                    var quotedTextDialog = SetValuesForFontDialog(_tempDisplayConfiguration.QuoteFont);
+                    if (quotedTextDialog.ShowDialog() == true)
                     {
                         if (_tempDisplayConfiguration.QuoteFont == null) _tempDisplayConfiguration.QuoteFont = new ExFont();
-                        GetFontDialogValues(_tempDisplayConfiguration.QuoteFont, df);
+                        GetFontDialogValues(_tempDisplayConfiguration.QuoteFont, quotedTextDialog);
                     }
                     break;
             }

@@ -44,7 +44,7 @@ namespace Component.BookView.Controls
                 if (((Grid)this.Content).Children.Count == 0)
                     return null;
                 else
-                    return (BookViewBase)(object)((Grid)Content).Children[0];
+                    return (BookViewBase)((Grid)Content).Children[0];
             }
         }
 

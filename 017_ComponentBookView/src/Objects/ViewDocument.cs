@@ -18,7 +18,7 @@ namespace Component.BookView.Objects
     public class ViewDocument
     {
         private ViewDisplayArguments _contentToDisplay;
-        private BookLocation _bookLocaation;
+        private BookLocation _bookLocation;
         private OpenDocumentEventArgs _openDocArgs;
         private ViewContainer _currentContainer;
         private DisplayConfiguration _displayConfiguration;
@@ -31,7 +31,7 @@ namespace Component.BookView.Objects
         {
             get
             {
-                return _bookLocaation;
+                return _bookLocation;
             }
         }
         public DisplayConfiguration DisplayConfiguration
@@ -97,9 +97,9 @@ namespace Component.BookView.Objects
             return _currentContainer;
         }
 
-        internal void RemoveViewContainer(ViewContainer contaier)
+        internal void RemoveViewContainer(ViewContainer container)
         {
-            ViewContainers.Remove(contaier);
+            ViewContainers.Remove(container);
             // Only clears the current container when the last one goes; removing the current one
             // while others remain leaves _currentContainer pointing at the removed container.
             if (ViewContainers.Count == 0)
@@ -108,11 +108,11 @@ namespace Component.BookView.Objects
             }
         }
 
-        internal void SetActiveViewContainer(ViewContainer contaier)
+        internal void SetActiveViewContainer(ViewContainer container)
         {
-            if (ViewContainers.Contains(contaier))
+            if (ViewContainers.Contains(container))
             {
-                _currentContainer = contaier;
+                _currentContainer = container;
             }
             else
             {
@@ -133,11 +133,11 @@ namespace Component.BookView.Objects
             if (currentBookLocation != null)
             {
                 _openDocArgs = openDocArgs;
-                _bookLocaation = currentBookLocation;
+                _bookLocation = currentBookLocation;
                 // Kept in a field so SwitchViewForCurrentContainer can show the same text and
                 // selection in a newly chosen view.
                 _contentToDisplay = new ViewDisplayArguments();
-                _contentToDisplay.TheBookLocation = _bookLocaation;
+                _contentToDisplay.TheBookLocation = _bookLocation;
                 _contentToDisplay.RegExTextSelection = openDocArgs.RegExTextSelection;
                 OpenBookDocumentEventArgs specBookOpenArgs = openDocArgs as OpenBookDocumentEventArgs;
                 if (specBookOpenArgs != null && specBookOpenArgs.SomethingToSelect != null)
@@ -145,16 +145,16 @@ namespace Component.BookView.Objects
                     _contentToDisplay.SomethingToSelect = specBookOpenArgs.SomethingToSelect;
                 }
 
-                foreach (Controls.ViewContainer container in ViewContainers)
+                foreach (ViewContainer container in ViewContainers)
                 {
                     container.CurrentView.ShowBookText(_contentToDisplay);
 
                     //set tab title
-                    Type viewContainterType = container.Parent.GetType();
+                    Type parentType = container.Parent.GetType();
                     // The parent is looked up by reflection, so any parent type with a writable
                     // Title property gets the book title; parents without one are skipped by the
                     // null-conditional call.
-                    var propInfo = viewContainterType.GetProperty("Title");
+                    var propInfo = parentType.GetProperty("Title");
                     propInfo?.SetValue(container.Parent, currentBookLocation.GetBookInfo().Title, null);
                 }
             }
@@ -178,7 +178,7 @@ namespace Component.BookView.Objects
 
         internal void RefreshViews()
         {
-            foreach (Controls.ViewContainer container in this.ViewContainers)
+            foreach (ViewContainer container in this.ViewContainers)
             {
                 // Each configuration change is wrapped in BeginInit/EndInit so the view applies it
                 // as one batch.
