@@ -31,7 +31,7 @@ namespace Component.BookView.StandardView
 	public partial class BookView : BookViewBase, IPluginInfo, ISupportedCommonCommands
 	{
 		private const int LINENOWRAPWIDTH = 2000;
-		private const string INTERLINEAR_BUTTON_NAME = "btnStandardView";
+		private const string STANDARD_VIEW_BUTTON_NAME = "btnStandardView";
 		private CommandToolItem _viewPanelShowHide = null;
 		private ManualResetEvent _textFormattingSync = new ManualResetEvent(true);
 		private ManualResetEvent _textQuoteFormattingSync = new ManualResetEvent(true);
@@ -117,7 +117,7 @@ namespace Component.BookView.StandardView
 					_viewPanelShowHide.DynamicButtonDescription.IsToggleable = true;
 					_viewPanelShowHide.DynamicButtonDescription.Header = Properties.Resources.ButtonViewName;
 					_viewPanelShowHide.ToolTipText = Properties.Resources.ButtonViewTooltip;
-					_viewPanelShowHide.DynamicButtonDescription.UniqueName = INTERLINEAR_BUTTON_NAME;
+					_viewPanelShowHide.DynamicButtonDescription.UniqueName = STANDARD_VIEW_BUTTON_NAME;
 					_viewPanelShowHide.DynamicButtonDescription.Image = new Image();
 					// The image source is set between BeginInit and EndInit so it is applied as
 					// part of initialisation.
@@ -147,10 +147,9 @@ namespace Component.BookView.StandardView
 		/// Scrolls so that the run whose tagged location equals the requested one sits in the
 		/// vertical middle of the view. If no run matches, the view is left at the top.
 		/// </summary>
-		private void ScrollToverse(Source.BookData.BookLocation locationInBook)
+		private void ScrollToLocation(Source.BookData.BookLocation locationInBook)
 		{
 			_rtfBookView.ScrollToVerticalOffset(0); //reset scroll to 0
-			int paragraphCount = 0;
 
 			foreach (Block block in _rtfBookView.Document.Blocks)
 			{
@@ -164,8 +163,8 @@ namespace Component.BookView.StandardView
 						{
 							if (currentRun.Tag != null && currentRun.Tag is Source.BookData.ChapterText)
 							{
-								Source.BookData.ChapterText cmData = currentRun.Tag as Source.BookData.ChapterText;
-								if (locationInBook == cmData.ResourceLocation)
+								Source.BookData.ChapterText textItem = currentRun.Tag as Source.BookData.ChapterText;
+								if (locationInBook == textItem.ResourceLocation)
 								{
 									// The character rect is relative to the current viewport, so
 									// the current offset is added to get a document offset. Half
@@ -181,7 +180,6 @@ namespace Component.BookView.StandardView
 						}
 					}
 				}
-				paragraphCount++;
 			}
 		}
 
@@ -195,8 +193,7 @@ namespace Component.BookView.StandardView
 			_requestQueue.Enqueue(viewDisplayArgs);
 			if (_newThread == null || !_newThread.IsAlive)
 			{
-				ThreadStart starter = new ThreadStart(ProcessTask);
-				_newThread = new Thread(starter);
+				_newThread = new Thread(new ThreadStart(ProcessTask));
 				_newThread.Start();
 			}
 		}
@@ -236,18 +233,18 @@ namespace Component.BookView.StandardView
 						// ChapterHeader so quote formatting skips it.
 						if (_viewDisplayArgs.TheBookLocation != null && _viewDisplayArgs.TheBookLocation.IsValid())
 						{
-							Paragraph paragraphTitle = new Paragraph();
-							paragraphTitle.Name = "headerParagraph";
-							paragraphTitle.Margin = new System.Windows.Thickness(0, 2, 0, 10);
+							Paragraph headerParagraph = new Paragraph();
+							headerParagraph.Name = "headerParagraph";
+							headerParagraph.Margin = new System.Windows.Thickness(0, 2, 0, 10);
 
 							Source.BookData.ChapterText chapterTextData = new Source.BookData.ChapterText();
 							chapterTextData.Text = String.Format("{0} - {1}", _viewDisplayArgs.TheBookLocation.GetBookInfo().Authors, _viewDisplayArgs.TheBookLocation.GetBookInfo().Title);
 							chapterTextData.Type = BookTextType.ChapterHeader;
-							Run paragraphTitleRun = PrepareRun(chapterTextData.Text, DisplayConfiguration.ChapterHeaderFont);
-							paragraphTitleRun.Tag = chapterTextData;
-							paragraphTitle.Inlines.Add(paragraphTitleRun);
+							Run headerRun = PrepareRun(chapterTextData.Text, DisplayConfiguration.ChapterHeaderFont);
+							headerRun.Tag = chapterTextData;
+							headerParagraph.Inlines.Add(headerRun);
 
-							_rtfBookView.Document.Blocks.Add(paragraphTitle);
+							_rtfBookView.Document.Blocks.Add(headerParagraph);
 						}
 
 						Paragraph titleParagraph = new Paragraph();
@@ -262,7 +259,7 @@ namespace Component.BookView.StandardView
 						_rtfBookView.Document.Blocks.Add(titleParagraph);
 
 						int paragraphNumber = 0;
-						foreach (Source.BookData.ChapterText cmData in _viewDisplayArgs.TheBookLocation.GetBookChapter().TextItems)
+						foreach (Source.BookData.ChapterText textItem in _viewDisplayArgs.TheBookLocation.GetBookChapter().TextItems)
 						{
 							Paragraph paragraphText = new Paragraph();
 							paragraphText.Name = "textParagraph";
@@ -271,27 +268,27 @@ namespace Component.BookView.StandardView
 
 							Run textRun = null;
 
-							switch (cmData.Type)
+							switch (textItem.Type)
 							{
 								case BookTextType.ChapterFooter:
-									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterFooterFont);
+									textRun = PrepareRun(textItem.Text, DisplayConfiguration.ChapterFooterFont);
 									break;
 								case BookTextType.ChapterHeader:
-									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterHeaderFont);
+									textRun = PrepareRun(textItem.Text, DisplayConfiguration.ChapterHeaderFont);
 									break;
 								case BookTextType.ChapterTitle:
-									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterTitleFont);
+									textRun = PrepareRun(textItem.Text, DisplayConfiguration.ChapterTitleFont);
 									paragraphText.Padding = new System.Windows.Thickness(0, 10, 0, 10);
 									break;
 								case BookTextType.InfoText:
-									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ChapterInfoTextFont);
+									textRun = PrepareRun(textItem.Text, DisplayConfiguration.ChapterInfoTextFont);
 									break;
 								case Source.BookData.BookTextType.ParagraphTitleLevel1:
-									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ParagraphTitleLevel1Font);
+									textRun = PrepareRun(textItem.Text, DisplayConfiguration.ParagraphTitleLevel1Font);
 									paragraphText.Padding = new System.Windows.Thickness(0, 10, 0, 5);
 									break;
 								case Source.BookData.BookTextType.ParagraphTitleLevel2:
-									textRun = PrepareRun(cmData.Text, DisplayConfiguration.ParagraphTitleLevel2Font);
+									textRun = PrepareRun(textItem.Text, DisplayConfiguration.ParagraphTitleLevel2Font);
 									paragraphText.Padding = new System.Windows.Thickness(0, 7, 0, 5);
 									break;
 								case Source.BookData.BookTextType.ParagraphText:
@@ -300,11 +297,11 @@ namespace Component.BookView.StandardView
 									// selected font. A space is appended so adjacent paragraph
 									// text does not run together when the text is copied or
 									// searched.
-									if(_viewDisplayArgs.TheBookLocation == cmData.ResourceLocation )
+									if(_viewDisplayArgs.TheBookLocation == textItem.ResourceLocation )
 									{
-										textRun = PrepareRun(cmData.Text + " ", DisplayConfiguration.SelectedTextFont);
+										textRun = PrepareRun(textItem.Text + " ", DisplayConfiguration.SelectedTextFont);
 									}else{
-										textRun = PrepareRun(cmData.Text + " ", DisplayConfiguration.StandardTextFont);
+										textRun = PrepareRun(textItem.Text + " ", DisplayConfiguration.StandardTextFont);
 									}
 									// Counts body paragraphs only; title, header and footer items
 									// are not counted.
@@ -315,7 +312,7 @@ namespace Component.BookView.StandardView
 
 							if (textRun != null)
 							{
-								textRun.Tag = cmData;
+								textRun.Tag = textItem;
 								paragraphText.Inlines.Add(textRun);
 							}
 							_rtfBookView.Document.Blocks.Add(paragraphText);
@@ -325,17 +322,17 @@ namespace Component.BookView.StandardView
 
 						if (_viewDisplayArgs.TheBookLocation.IsValid())
 						{
-							Paragraph paragraphTitle = new Paragraph();
-							paragraphTitle.Margin = new System.Windows.Thickness(0, 10, 0, 10);
+							Paragraph footerParagraph = new Paragraph();
+							footerParagraph.Margin = new System.Windows.Thickness(0, 10, 0, 10);
 
 							Source.BookData.ChapterText chapterTextData = new Source.BookData.ChapterText();
 							chapterTextData.Text = _viewDisplayArgs.TheBookLocation.GetBookInfo().Copyright;
 							chapterTextData.Type = Source.BookData.BookTextType.ChapterFooter;
-							Run paragraphTitleRun = PrepareRun(chapterTextData.Text, DisplayConfiguration.ChapterFooterFont);
-							paragraphTitleRun.Tag = chapterTextData;
-							paragraphTitle.Inlines.Add(paragraphTitleRun);
+							Run footerRun = PrepareRun(chapterTextData.Text, DisplayConfiguration.ChapterFooterFont);
+							footerRun.Tag = chapterTextData;
+							footerParagraph.Inlines.Add(footerRun);
 
-							_rtfBookView.Document.Blocks.Add(paragraphTitle);
+							_rtfBookView.Document.Blocks.Add(footerParagraph);
 						}
 
 						ApplyTextSelection(_viewDisplayArgs.RegExTextSelection, _viewDisplayArgs.RegExSelectionCaseSensitive);
@@ -354,7 +351,7 @@ namespace Component.BookView.StandardView
 							// Scrolled once the new document is laid out: before that its
 							// characters have no place to scroll to.
 							Source.BookData.BookLocation scrollLocation = _viewDisplayArgs.TheBookLocation;
-							Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, new Action(() => ScrollToverse(scrollLocation)));
+							Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, new Action(() => ScrollToLocation(scrollLocation)));
 						}
 						_rtfBookView.EndInit();
 
@@ -398,15 +395,15 @@ namespace Component.BookView.StandardView
 						}
 
 						Regex regEx = new System.Text.RegularExpressions.Regex(regExString, opt);
-						RtfFindAndReplaceManager robj = new RtfFindAndReplaceManager(this._rtfBookView.Document);
-						TextRange textRange = robj.FindNext(regEx);
+						RtfFindAndReplaceManager finder = new RtfFindAndReplaceManager(this._rtfBookView.Document);
+						TextRange textRange = finder.FindNext(regEx);
 						while (textRange != null)
 						{
 							if (DisplayConfiguration != null)
 							{
 								if (DisplayConfiguration.SelectionColour != null) textRange.ApplyPropertyValue(TextElement.BackgroundProperty, new SolidColorBrush(DisplayConfiguration.SelectionColour));
 							}
-							textRange = robj.FindNext(regEx);
+							textRange = finder.FindNext(regEx);
 						}
 					}
 					finally
@@ -433,11 +430,11 @@ namespace Component.BookView.StandardView
 					_textQuoteFormattingSync.WaitOne(10000);
 					_textQuoteFormattingSync.Reset();
 
-					RtfFindAndReplaceManager robj = new RtfFindAndReplaceManager(this._rtfBookView.Document);
+					RtfFindAndReplaceManager finder = new RtfFindAndReplaceManager(this._rtfBookView.Document);
 					TextRange textRange = null;
 					do
 					{
-						textRange = robj.FindNext(_quoteMatchingRegEx);
+						textRange = finder.FindNext(_quoteMatchingRegEx);
 						if (textRange == null)
 						{
 							break;
@@ -551,39 +548,39 @@ namespace Component.BookView.StandardView
 		/// <returns>Run Element</returns>
 		private Run PrepareRun(string text, ExFont fontDef)
 		{
-			Run rn = new Run(text);
-			rn.Name = "run";
+			Run run = new Run(text);
+			run.Name = "run";
 
 			if (fontDef != null && !string.IsNullOrEmpty(fontDef.FontName)){
-				rn.FontFamily = new FontFamily(fontDef.FontName);
+				run.FontFamily = new FontFamily(fontDef.FontName);
 			}
 
 			if(fontDef!= null && fontDef.BacgroundColour != null)
 			{
-				rn.Background = new SolidColorBrush(fontDef.BacgroundColour.Value);
+				run.Background = new SolidColorBrush(fontDef.BacgroundColour.Value);
 			}
 
 			if (fontDef != null && fontDef.FontColour != null )
 			{
-				rn.Foreground = new SolidColorBrush(fontDef.FontColour.Value);
+				run.Foreground = new SolidColorBrush(fontDef.FontColour.Value);
 			}
 
 			if (fontDef != null && fontDef.FontSize != null)
 			{
-				rn.FontSize = fontDef.FontSize.Value;
+				run.FontSize = fontDef.FontSize.Value;
 			}
 
 			if (fontDef != null && fontDef.FontWeightValue != null )
 			{
-				rn.FontWeight = fontDef.FontWeightValue.Value;
+				run.FontWeight = fontDef.FontWeightValue.Value;
 			}
 
 			if (fontDef != null && fontDef.FontStyle != null )
 			{
-				rn.FontStyle = fontDef.FontStyle.Value;
+				run.FontStyle = fontDef.FontStyle.Value;
 			}
 
-			return rn;
+			return run;
 		}
 
 		private void _rtfBookView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -592,8 +589,7 @@ namespace Component.BookView.StandardView
 			// double-clicking across a large selection does nothing.
 			if(_rtfBookView.Selection.Text.Length < 100)
 			{
-				var ev = new OpenDocumentEventArgs(_rtfBookView.Selection.Text, ModuleName, DocumentType.Search, _rtfBookView.Selection.Text, ModuleImage);
-				MessengerOpenDocument.Open(this, ev);
+				MessengerOpenDocument.Open(this, new OpenDocumentEventArgs(_rtfBookView.Selection.Text, ModuleName, DocumentType.Search, _rtfBookView.Selection.Text, ModuleImage));
 			}
 		}
 
@@ -609,9 +605,9 @@ namespace Component.BookView.StandardView
 			string textLocation = null;
 			string language = string.Empty;
 			BookInfo moduleInfo = null;
-			object sender2 = null;
+			object document = null;
 			string searchText = null;
-			DocumentType commandToExtendType = DocumentType.Book;
+			DocumentType documentType = DocumentType.Book;
 
 			TextSelection selection = _rtfBookView.Selection;
 			if (_rtfBookView.CaretPosition.Parent != null)
@@ -622,14 +618,14 @@ namespace Component.BookView.StandardView
 					// A caret inside a tagged run whose chapter has a parent book gives that
 					// paragraph's place as the document. The selection text becomes the search
 					// text, even if it is empty.
-					Source.BookData.ChapterText currentCmData = currentRun.Tag as Source.BookData.ChapterText;
-					if (currentCmData != null)
+					Source.BookData.ChapterText currentTextItem = currentRun.Tag as Source.BookData.ChapterText;
+					if (currentTextItem != null)
 					{
-						if (currentCmData.ParentChapter != null && currentCmData.ParentChapter.ParentBook != null)
+						if (currentTextItem.ParentChapter != null && currentTextItem.ParentChapter.ParentBook != null)
 						{
-							language = currentCmData.ParentChapter.ParentBook.Language;
-							moduleInfo = currentCmData.ParentChapter.ParentBook;
-							sender2 = currentCmData.ResourceLocation;
+							language = currentTextItem.ParentChapter.ParentBook.Language;
+							moduleInfo = currentTextItem.ParentChapter.ParentBook;
+							document = currentTextItem.ResourceLocation;
 							searchText = selection.Text;
 						}
 					}
@@ -638,30 +634,30 @@ namespace Component.BookView.StandardView
 
 
 			// Falls back to the current location, but only when some text is selected. Otherwise no extension commands are requested.
-			if (sender2 == null)
+			if (document == null)
 			{
 				if (!string.IsNullOrEmpty(selection.Text))
 				{
 					moduleInfo = _viewDisplayArguments.TheBookLocation.GetBookInfo();
 					language = moduleInfo.Language;
-					sender2 = _viewDisplayArguments.TheBookLocation;
+					document = _viewDisplayArguments.TheBookLocation;
 					searchText = selection.Text;
 				}
 			}
 
-			if (sender2 != null)
+			if (document != null)
 			{
 				if(string.IsNullOrEmpty(textLocation) && _viewDisplayArguments != null)
 				{
 					textLocation = _viewDisplayArguments.TheBookLocation.GetReadableLocation(false);
 				}
 
-				ExtendCommandEventArgs val = new ExtendCommandEventArgs(sender2, textLocation, searchText, commandToExtendType, language, moduleInfo);
-				MessengerExtendCommand.SendExtendCommand("StandardView", val);
+				ExtendCommandEventArgs extendCommandArgs = new ExtendCommandEventArgs(document, textLocation, searchText, documentType, language, moduleInfo);
+				MessengerExtendCommand.SendExtendCommand("StandardView", extendCommandArgs);
 				// Each group of extension commands is preceded by its own separator.
-				if (val.ExtensionCommands != null)
+				if (extendCommandArgs.ExtensionCommands != null)
 				{
-					foreach (Collection<object> extensionCommands in val.ExtensionCommands)
+					foreach (Collection<object> extensionCommands in extendCommandArgs.ExtensionCommands)
 					{
 						Separator separator = new Separator();
 						_rtfBookView.ContextMenu.Items.Add(separator);
