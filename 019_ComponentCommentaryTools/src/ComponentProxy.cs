@@ -153,12 +153,12 @@ namespace Component.CommentaryTools
         /// </summary>
         void CommentaryEditor_Click(object sender, EventArgs e)
         {
-            ShowWindow(new Func<Window>(() => new CommentaryEditor()));
+            ShowWindow(() => new CommentaryEditor());
         }
 
         void CommentaryImport_Click(object sender, EventArgs e)
         {
-            ShowWindow(new Func<Window>(() => new CommentaryImport()));
+            ShowWindow(() => new CommentaryImport());
         }
 
         private void ShowWindow(Func<Window> createWindow)

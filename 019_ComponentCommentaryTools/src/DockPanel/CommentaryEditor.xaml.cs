@@ -235,7 +235,7 @@ namespace Component.CommentaryTools.DockPanel
                 var currentBook = cmbBook.SelectedItem as BibleBook;
                 // Chapters are numbered from 1, which is why 1 is added to the zero-based
                 // SelectedIndex.
-                Collection<VerseText> verses = currentBook.ReadChapterVerses((cmbChapter.SelectedIndex + 1));
+                Collection<VerseText> verses = currentBook.ReadChapterVerses(cmbChapter.SelectedIndex + 1);
                 if (verses != null)
                 {
                     cmbVerse.ItemsSource = verses;
@@ -360,9 +360,9 @@ namespace Component.CommentaryTools.DockPanel
 
         }
 
-        private void SetStateOfCommentButtons(Collection<Comment> newComments)
+        private void SetStateOfCommentButtons(Collection<Comment> comments)
         {
-            btnDeleteComment.IsEnabled = newComments != null && newComments.Count > 0;
+            btnDeleteComment.IsEnabled = comments != null && comments.Count > 0;
         }
 
         private void CommentaryInfoChanged(object sender, System.Windows.Input.KeyEventArgs e)

@@ -36,24 +36,23 @@ namespace Component.CommentaryTools.Import
                 // The text is decoded before anything is split. The header lines, the '='
                 // separators and the entry line breaks only appear after DeCodeString.
                 content = DeCodeString(content);
-                var singleLine = content;
-                var posContentStart = singleLine.IndexOf("\r\n");
-                var singleRow = singleLine.Substring(0, posContentStart + 2);
+                var lineBreakIndex = content.IndexOf("\r\n");
+                var headerLine = content.Substring(0, lineBreakIndex + 2);
                 // This drops a six-character prefix from the first line. A shorter line throws
                 // ArgumentOutOfRangeException.
-                var commentaryTitle = singleRow.Trim().Substring(6);
+                var commentaryTitle = headerLine.Trim().Substring(6);
 
-                singleLine = singleLine.Substring(posContentStart + 2);
-                posContentStart = singleLine.IndexOf("\r\n");
-                singleRow = singleLine.Substring(0, posContentStart + 2);
+                content = content.Substring(lineBreakIndex + 2);
+                lineBreakIndex = content.IndexOf("\r\n");
+                headerLine = content.Substring(0, lineBreakIndex + 2);
                 // This drops a seven-character prefix from the second line.
-                var code = singleRow.Trim().Substring(7);
+                var code = headerLine.Trim().Substring(7);
 
-                singleLine = singleLine.Substring(posContentStart + 2);
-                posContentStart = singleLine.IndexOf("\r\n");
-                singleRow = singleLine.Substring(0, posContentStart + 2);
+                content = content.Substring(lineBreakIndex + 2);
+                lineBreakIndex = content.IndexOf("\r\n");
+                headerLine = content.Substring(0, lineBreakIndex + 2);
                 // This drops a nine-character prefix from the third line.
-                var language = singleRow.Trim().Substring(9);
+                var language = headerLine.Trim().Substring(9);
 
                 var commentary = new CommentaryInfo {Title = commentaryTitle, Code = code, Language = language};
                 // The commentary is saved before any comment is parsed. A failure later in the
@@ -61,7 +60,7 @@ namespace Component.CommentaryTools.Import
                 commentary.SaveCommentaryInfo();
 
 
-                singleLine = singleLine.Substring(posContentStart + 2);
+                content = content.Substring(lineBreakIndex + 2);
 
                 if (ImportStep != null)
                 {
@@ -69,7 +68,7 @@ namespace Component.CommentaryTools.Import
                     ImportStep(this, new ImportStepEventArgs(firstStepInfoText, 0.0, false));
                 }
 
-                ImportTextFile(commentary, singleLine, grouppedNumbering);
+                ImportTextFile(commentary, content, grouppedNumbering);
 
                 if (ImportFinished != null)
                 {
@@ -148,59 +147,59 @@ namespace Component.CommentaryTools.Import
                         iCount++;
                     }
 
-                    var sAllComments = lines[iLineCount].Split('=');
+                    var entryParts = lines[iLineCount].Split('=');
 
                     // The split is on the literal four characters backslash, r, backslash, n, not
                     // on a real line break. The real breaks were already removed when the line was
                     // split.
-                    var substr = sAllComments[1].Split(new[] {"\\r\\n"}, StringSplitOptions.RemoveEmptyEntries);
+                    var pieces = entryParts[1].Split(new[] {"\\r\\n"}, StringSplitOptions.RemoveEmptyEntries);
 
-                    var tList = new List<string>();
-                    tList.AddRange(substr);
+                    var commentTexts = new List<string>();
+                    commentTexts.AddRange(pieces);
                     int x = 0;
 
                     // Pieces that start with '0' are dropped. Pieces with no leading digit are
                     // joined to the previous piece with a blank line between them, so that each
                     // remaining piece begins with a verse reference. The first piece is kept as it
                     // is, even if it starts with no digit.
-                    while (x < tList.Count)
+                    while (x < commentTexts.Count)
                     {
-                        if (tList[x].StartsWith("0"))
+                        if (commentTexts[x].StartsWith("0"))
                         {
-                            tList.RemoveAt(x);
+                            commentTexts.RemoveAt(x);
                             x--;
                         }
                         else if (
-                            !tList[x].StartsWith("0") && !tList[x].StartsWith("1") &&
-                            !tList[x].StartsWith("2") && !tList[x].StartsWith("3") &&
-                            !tList[x].StartsWith("4") && !tList[x].StartsWith("5") &&
-                            !tList[x].StartsWith("6") && !tList[x].StartsWith("7") &&
-                            !tList[x].StartsWith("8") && !tList[x].StartsWith("9") && x > 0
+                            !commentTexts[x].StartsWith("0") && !commentTexts[x].StartsWith("1") &&
+                            !commentTexts[x].StartsWith("2") && !commentTexts[x].StartsWith("3") &&
+                            !commentTexts[x].StartsWith("4") && !commentTexts[x].StartsWith("5") &&
+                            !commentTexts[x].StartsWith("6") && !commentTexts[x].StartsWith("7") &&
+                            !commentTexts[x].StartsWith("8") && !commentTexts[x].StartsWith("9") && x > 0
                             )
                         {
-                            tList[x - 1] = tList[x - 1] + "\r\n\r\n" + tList[x];
-                            tList.RemoveAt(x);
+                            commentTexts[x - 1] = commentTexts[x - 1] + "\r\n\r\n" + commentTexts[x];
+                            commentTexts.RemoveAt(x);
                             x--;
                         }
                         x++;
                     }
 
-                    foreach (var singleComment in tList)
+                    foreach (var singleComment in commentTexts)
                     {
                         var comment = new Comment();
                         comment.CommentText = singleComment;
-                        ParseLocation(sAllComments[0], singleComment, comment, grouppedNumbering);
+                        ParseLocation(entryParts[0], singleComment, comment, grouppedNumbering);
                         commentary.AddComment(comment);
                     }
                 }
 
-                // Progress is reported every 50 lines. It uses integer division before the cast,
-                // so it counts in whole percent, for example 150 * 100 / 400 = 37.
+                // Progress is reported every 50 lines. It uses integer division, so it counts in
+                // whole percent, for example 150 * 100 / 400 = 37.
                 if (iLineCount%50 == 0)
                 {
                     if (ImportStep != null)
                     {
-                        ImportStep(this, new ImportStepEventArgs(null, (double) (iLineCount*100/iLineMax), false));
+                        ImportStep(this, new ImportStepEventArgs(null, iLineCount*100/iLineMax, false));
                     }
                     // Pumping the message loop keeps the UI responsive, because the import runs on
                     // the calling thread.
@@ -227,8 +226,8 @@ namespace Component.CommentaryTools.Import
             }
             else
             {
-                var sSecondPart = singleComment.Substring(0, iPosFirstSpace);
-                var sFragments = sSecondPart.Split('-');
+                var sReference = singleComment.Substring(0, iPosFirstSpace);
+                var sFragments = sReference.Split('-');
 
                 if (sFragments.Length == 2)
                 {
@@ -335,8 +334,7 @@ namespace Component.CommentaryTools.Import
                 // title. The width of the dash plus its spaces is 3.
                 if (CurrentCommentaryFilePath.IndexOf("7A", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    int iPosDash = 0;
-                    iPosDash = singleComment.IndexOf(" – ");
+                    int iPosDash = singleComment.IndexOf(" – ");
                     if (iPosDash == -1) iPosDash = singleComment.IndexOf(" - ");
                     if (iPosDash > 0 && iPosDash < 200)
                     {
