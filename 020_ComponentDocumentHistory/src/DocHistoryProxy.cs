@@ -84,8 +84,8 @@ namespace Component.DocumentHistory
 							IsToggleable = true,
 							Header = Resources.TabButtonHistory,
 							UniqueName = DOC_HISTORY_PANEL_NAME,
-							Image = new System.Windows.Controls.Image() { Source = Resources.History16.GetImage() },
-							LargeImage = new System.Windows.Controls.Image() { Source = Resources.History32.GetImage() },
+							Image = new Image() { Source = Resources.History16.GetImage() },
+							LargeImage = new Image() { Source = Resources.History32.GetImage() },
 							Click = ButtonShowHideViewPanel_Click,
 						},
 						ToolTipText = Resources.TabButtonHistoryToolTip,
@@ -127,10 +127,10 @@ namespace Component.DocumentHistory
 		{
 			if (DOC_HISTORY_PANEL_NAME.Equals(panelName))
 			{
-				var but = _panelsShowingButtons.FirstOrDefault(b => b.DynamicButtonDescription.UniqueName.Equals(panelName, StringComparison.Ordinal));
-				if (but != null)
+				var button = _panelsShowingButtons.FirstOrDefault(b => b.DynamicButtonDescription.UniqueName.Equals(panelName, StringComparison.Ordinal));
+				if (button != null)
 				{
-					but.IsChecked = isVisible;
+					button.IsChecked = isVisible;
 				}
 			}
 		}
@@ -274,7 +274,7 @@ namespace Component.DocumentHistory
 										// shown; for example, C:\docs\notes.csv becomes notes.csv.
 										// A non-string document makes the cast throw, and the
 										// catch reports it.
-										_historyItems.Add(new HistoryItem(oa, System.IO.Path.GetFileName((string)oa.Document), oa.Type));
+										_historyItems.Add(new HistoryItem(oa, Path.GetFileName((string)oa.Document), oa.Type));
 										break;
 
 									case DocumentType.Text:

@@ -28,9 +28,9 @@ namespace Component.DocumentHistory.Data
 		/// <summary>
 		/// Keeps the original open arguments so the entry reopens exactly as it was first opened.
 		/// </summary>
-		public HistoryItem(OpenDocumentEventArgs item, string name, DocumentType type)
+		public HistoryItem(OpenDocumentEventArgs openItemArgs, string name, DocumentType type)
 		{
-			OpenItemArgs = item;
+			OpenItemArgs = openItemArgs;
 			Name = name;
 			Type = type;
 		}
