@@ -273,8 +273,8 @@ namespace Component.Images
             {
                 // The checked state of the button that raised the click decides whether the panel
                 // is shown or hidden.
-                var ci = _panelsShowingButtons.FirstOrDefault(p => p.ContainsControl(sender));
-                CreateOrShowHideView(ci.IsChecked);
+                var button = _panelsShowingButtons.FirstOrDefault(p => p.ContainsControl(sender));
+                CreateOrShowHideView(button.IsChecked);
             }
         }
 

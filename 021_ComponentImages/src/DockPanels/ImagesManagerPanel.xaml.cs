@@ -108,11 +108,11 @@ namespace Component.Images.DockPanels
             // for  merged local files UI
             foreach (var sourceFile in LocalFiles)
             {
-                foreach (var files in sourceFile.LocalImagesGroups)
+                foreach (var item in sourceFile.LocalImagesGroups)
                 {
                     // Joins top-level groups by name, so subfolder trees sharing a top-level name
                     // become one node.
-                    MergeGroups(ImagesGroups, files);
+                    MergeGroups(ImagesGroups, item);
                 }
             }
             ImagesTreeItems.ItemsSource = ImagesGroups;
@@ -238,19 +238,19 @@ namespace Component.Images.DockPanels
         /// <summary>
         /// Merges the groups.
         /// </summary>
-        /// <param name="ImagesGroups">The images groups.</param>
+        /// <param name="groups">The images groups.</param>
         /// <param name="mediaItem">The media item.</param>
-        private void MergeGroups(Collection<BaseFileItem> ImagesGroups, BaseFileItem mediaItem)
+        private void MergeGroups(Collection<BaseFileItem> groups, BaseFileItem mediaItem)
         {
-            if (ImagesGroups != null)
+            if (groups != null)
             {
                 // Names match case-sensitively at each level.
-                var item = ImagesGroups.FirstOrDefault(i => i.Name.Equals(mediaItem.Name));
+                var item = groups.FirstOrDefault(i => i.Name.Equals(mediaItem.Name));
                 if (item == null)
                 {
                     // Added by reference, so the displayed tree shares objects with the LocalFiles
                     // trees: a subfolder's tree is merged into its folder's and saved with it.
-                    ImagesGroups.Add(mediaItem);
+                    groups.Add(mediaItem);
                 }
                 else
                 {
