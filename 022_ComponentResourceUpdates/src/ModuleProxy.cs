@@ -53,7 +53,7 @@ namespace Component.ResourceUpdates
 
         public String ModuleName
         {
-            get { return Component.ResourceUpdates.Properties.Resources.ModuleName; }
+            get { return Properties.Resources.ModuleName; }
         }
 
         public String ModuleVersion
@@ -63,22 +63,22 @@ namespace Component.ResourceUpdates
 
         public String Author
         {
-            get { return Component.ResourceUpdates.Properties.Resources.ModuleAuthor; }
+            get { return Properties.Resources.ModuleAuthor; }
         }
 
         public String Description
         {
-            get { return Component.ResourceUpdates.Properties.Resources.ModuleDescription; }
+            get { return Properties.Resources.ModuleDescription; }
         }
 
         public BitmapImage ModuleImage
         {
-            get { return Bible.Common.CommonFunctions.GetImage(Properties.Resources.ResourceUpdates16); }
+            get { return CommonFunctions.GetImage(Properties.Resources.ResourceUpdates16); }
         }
 
         public BitmapImage ModuleImageBig
         {
-            get { return Bible.Common.CommonFunctions.GetImage(Properties.Resources.ResourceUpdates32); }
+            get { return CommonFunctions.GetImage(Properties.Resources.ResourceUpdates32); }
         }
 
         public int LoadSequence
@@ -102,7 +102,7 @@ namespace Component.ResourceUpdates
                     _panelsShowingButtons = new Collection<CommandToolItem>();
 
                     //Add button that shows/hides resource updates panel
-                    var btnShowHideAddinViewPanel = new CommandToolItem
+                    var btnShowHideResourceUpdatesPanel = new CommandToolItem
                     {
                         DynamicButtonDescription = new ToolButtonDefinition
                         {
@@ -110,21 +110,21 @@ namespace Component.ResourceUpdates
                             ImagePosition = ButtonImagePosition.Top,
                             PartVisibility = ButtonPartVisibility.ImageAndText,
                             IsToggleable = true,
-                            Header = Component.ResourceUpdates.Properties.Resources.ButtonHeader,
+                            Header = Properties.Resources.ButtonHeader,
                             UniqueName = RES_UPDATE_PANEL_NAME,
                             Image = new Image(),
                             LargeImage = new Image()
                         },
-                        ToolTipText = Component.ResourceUpdates.Properties.Resources.ButtonToolTip
+                        ToolTipText = Properties.Resources.ButtonToolTip
                     };
-                    btnShowHideAddinViewPanel.DynamicButtonDescription.Image.BeginInit();
-                    btnShowHideAddinViewPanel.DynamicButtonDescription.Image.Source = Bible.Common.CommonFunctions.GetImage(Properties.Resources.ResourceUpdates16);
-                    btnShowHideAddinViewPanel.DynamicButtonDescription.Image.EndInit();
-                    btnShowHideAddinViewPanel.DynamicButtonDescription.LargeImage.BeginInit();
-                    btnShowHideAddinViewPanel.DynamicButtonDescription.LargeImage.Source = Bible.Common.CommonFunctions.GetImage(Properties.Resources.ResourceUpdates32);
-                    btnShowHideAddinViewPanel.DynamicButtonDescription.LargeImage.EndInit();
-                    btnShowHideAddinViewPanel.DynamicButtonDescription.Click = new System.Windows.RoutedEventHandler(ButtonShowHideViewPanel_Click);
-                    _panelsShowingButtons.Add(btnShowHideAddinViewPanel);
+                    btnShowHideResourceUpdatesPanel.DynamicButtonDescription.Image.BeginInit();
+                    btnShowHideResourceUpdatesPanel.DynamicButtonDescription.Image.Source = CommonFunctions.GetImage(Properties.Resources.ResourceUpdates16);
+                    btnShowHideResourceUpdatesPanel.DynamicButtonDescription.Image.EndInit();
+                    btnShowHideResourceUpdatesPanel.DynamicButtonDescription.LargeImage.BeginInit();
+                    btnShowHideResourceUpdatesPanel.DynamicButtonDescription.LargeImage.Source = CommonFunctions.GetImage(Properties.Resources.ResourceUpdates32);
+                    btnShowHideResourceUpdatesPanel.DynamicButtonDescription.LargeImage.EndInit();
+                    btnShowHideResourceUpdatesPanel.DynamicButtonDescription.Click = new System.Windows.RoutedEventHandler(ButtonShowHideViewPanel_Click);
+                    _panelsShowingButtons.Add(btnShowHideResourceUpdatesPanel);
                 }
                 return _panelsShowingButtons;
             }
@@ -167,9 +167,9 @@ namespace Component.ResourceUpdates
                 //If user has updated resources during this session, run update manager to apply updates.
                 if (_resourceUpdatesPanel.HasRunUpdate)
                 {
-                    String dowManagerFolder = Path.Combine(CommonFunctions.GetApplicationRootFolder(), DOWNLOAD_FOLDER);
+                    String downloadFolder = Path.Combine(CommonFunctions.GetApplicationRootFolder(), DOWNLOAD_FOLDER);
                     // Only zip files count as waiting packages.
-                    String[] files = Directory.GetFiles(dowManagerFolder, "*.zip");
+                    String[] files = Directory.GetFiles(downloadFolder, "*.zip");
                     if (files.Length > 0)
                     {
                         //Yes, there are files to be updated, so run update manager
@@ -177,7 +177,7 @@ namespace Component.ResourceUpdates
                         updateProcess.StartInfo.FileName = Path.Combine(CommonFunctions.GetApplicationRootFolder(), UPDATEMANAGER_NAME);
                         // The path is quoted so a root folder with spaces reaches the updater as
                         // one argument.
-                        updateProcess.StartInfo.Arguments = String.Format("\"{0}\"", dowManagerFolder);
+                        updateProcess.StartInfo.Arguments = String.Format("\"{0}\"", downloadFolder);
                         updateProcess.StartInfo.WorkingDirectory = CommonFunctions.GetApplicationRootFolder();
                         // The process is not waited on, so the host keeps closing while the
                         // updater runs.
@@ -197,17 +197,17 @@ namespace Component.ResourceUpdates
         public void Initialized()
         {
             //Store configuration
-            LocalConfigurationLocation = Path.Combine(CommonFunctions.GetApplicationRootFolder(), Component.ResourceUpdates.ModuleProxy.LOCAL_CONFIG_FILE);
+            LocalConfigurationLocation = Path.Combine(CommonFunctions.GetApplicationRootFolder(), LOCAL_CONFIG_FILE);
 
             //Clean update manager folder and delete all there
             try
             {
-                String dowManagerFolder = Path.Combine(CommonFunctions.GetApplicationRootFolder(), DOWNLOAD_FOLDER);
-                if (Directory.Exists(dowManagerFolder))
+                String downloadFolder = Path.Combine(CommonFunctions.GetApplicationRootFolder(), DOWNLOAD_FOLDER);
+                if (Directory.Exists(downloadFolder))
                 {
                     // Packages left from an earlier session are removed. Any failure, such as a
                     // locked file, is swallowed so startup carries on.
-                    Directory.Delete(dowManagerFolder, true);
+                    Directory.Delete(downloadFolder, true);
                 }
             }
             catch { }
@@ -271,13 +271,13 @@ namespace Component.ResourceUpdates
             {
                 var image = new Image();
                 image.BeginInit();
-                image.Source = Bible.Common.CommonFunctions.GetImage(Properties.Resources.ResourceUpdates16);
+                image.Source = CommonFunctions.GetImage(Properties.Resources.ResourceUpdates16);
                 // Shows the icon at its native size.
                 image.Stretch = System.Windows.Media.Stretch.None;
                 image.EndInit();
                 DockPanelShowHide(this, new PanelCreationEventArgs(_resourceUpdatesPanel,
                                                                      makeVisible,
-                                                                     Component.ResourceUpdates.Properties.Resources.TabNameResourceUpdates,
+                                                                     Properties.Resources.TabNameResourceUpdates,
                                                                      image,
                                                                      AllowDockType.Center,
                                                                      RES_UPDATE_PANEL_NAME));
@@ -337,7 +337,7 @@ namespace Component.ResourceUpdates
             {
                 // Fallback settings with the default provider location. They are written out on
                 // close only if the panel was opened.
-                ResourceUpdateConfiguration = new Data.UpdatesConfiguration();
+                ResourceUpdateConfiguration = new UpdatesConfiguration();
                 ResourceUpdateConfiguration.UpdateProviderLocation = "https://updates.example/updates";
             }
             
