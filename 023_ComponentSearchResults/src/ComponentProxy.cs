@@ -299,8 +299,7 @@ namespace Component.SearchResults
         // A new page and definition are built on every read, and the setter discards any assigned
         // value.
         Collection<IConfigurationPage> configs = new Collection<IConfigurationPage>();
-        SearchPanelConfig searchPanelConfigurationPage = new SearchPanelConfig();
-        configs.Add(searchPanelConfigurationPage);
+        configs.Add(new SearchPanelConfig());
         
         LocalConfigurationDefinition retVal = new LocalConfigurationDefinition();
         retVal.DialogTitle = Resources.SearchConfigurationDialogHeader;
@@ -384,8 +383,7 @@ namespace Component.SearchResults
       {
         if (_searchResultPanel != null) // Only update values if user have opened the panel
         {
-          int newCount = (int)SettingsBucket.DataBucket["SearchResultPanelCount"];
-          _searchResultPanel.PanelCount = newCount;
+          _searchResultPanel.PanelCount = (int)SettingsBucket.DataBucket["SearchResultPanelCount"];
         }
       }
     }

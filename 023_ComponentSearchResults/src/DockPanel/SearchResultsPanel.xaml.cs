@@ -164,17 +164,17 @@ namespace Component.SearchResults.DockPanel
 
           // Every tab's context menu starts with this Open item. ContextMenuOpening keeps item 0
           // and rebuilds the rest.
-          ContextMenu cm = new ContextMenu();
+          ContextMenu contextMenu = new ContextMenu();
           MenuItem menuItem = new MenuItem();
           menuItem.Header = Properties.Resources.MenuHeaderOpenText;
           AutoGreyableImage image = new AutoGreyableImage();
-          ((System.Windows.Controls.Image)image).Source = CommonFunctions.GetImage(Properties.Resources.Open16);
+          image.Source = CommonFunctions.GetImage(Properties.Resources.Open16);
           menuItem.Icon = image;
           menuItem.Click += new RoutedEventHandler(openMenuItem_Click);
-          cm.Items.Add(menuItem);
-          newSearchResult.ContextMenu = cm;
+          contextMenu.Items.Add(menuItem);
+          newSearchResult.ContextMenu = contextMenu;
 
-          tabItem.Content = (object)newSearchResult;
+          tabItem.Content = newSearchResult;
           _tabResults.Items.Add(tabItem);
         }
       }
