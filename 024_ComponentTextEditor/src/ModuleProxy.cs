@@ -24,7 +24,7 @@ namespace Component.TextEditor
 	    const string EDITOR_PANEL_NAME = "editorContainer";
 	    const string EDITOR_BUTTON_NEW_VIEW = "buttonNewView";
 
-        Collection<Bible.Module.Common.Plugin.Commands.CommandStrip> _toolStrips;
+        Collection<CommandStrip> _toolStrips;
         Collection<SupportedCommand> _commonCommands;
         BibleRichTextBox _currentEditor;
         // Every open editor, so that none is closed with its text unsaved.
@@ -95,7 +95,7 @@ namespace Component.TextEditor
             this.CreateOrShowHideView(true);
         }
 
-        public Collection<Bible.Module.Common.Plugin.Commands.CommandStrip> ToolStrips
+        public Collection<CommandStrip> ToolStrips
         {
             get
             {
@@ -103,7 +103,7 @@ namespace Component.TextEditor
                 {
                     this.CreateToolStrips();
                 }
-                return _toolStrips; ;
+                return _toolStrips;
             }
         }
 
@@ -114,7 +114,7 @@ namespace Component.TextEditor
             MessengerExtendCommand.Results += new ExtendCommandEventHandler(MessengerExtendCommand_Results);
         }
 
-        public void Initialize(Bible.Module.Common.Plugin.PluginInitData initData)
+        public void Initialize(PluginInitData initData)
         {
         }
 
@@ -188,7 +188,7 @@ namespace Component.TextEditor
         /// </summary>
         private void CreateToolStrips()
         {
-            _toolStrips = new System.Collections.ObjectModel.Collection<Bible.Module.Common.Plugin.Commands.CommandStrip>();
+            _toolStrips = new Collection<CommandStrip>();
 
             CommandToolItem newEditorItem = new CommandToolItem()
             {
@@ -252,14 +252,14 @@ namespace Component.TextEditor
 
                 Collection<object> commands = new Collection<object>();
 
-                System.Windows.Controls.MenuItem menuItem = new System.Windows.Controls.MenuItem();
+                MenuItem menuItem = new MenuItem();
                 menuItem.Tag = e;
                 menuItem.Click += new RoutedEventHandler(menuItem_Click);
                 menuItem.Header = Resources.MoveToEditText + " " + e.DocumentTitle;
 
-                AutoGreyableImage b = new AutoGreyableImage();
-                b.Source = CommonFunctions.GetImage(Resources.Edit16);
-                menuItem.Icon = b;
+                AutoGreyableImage icon = new AutoGreyableImage();
+                icon.Source = CommonFunctions.GetImage(Resources.Edit16);
+                menuItem.Icon = icon;
                 commands.Add(menuItem);
 
                 e.AddCommands(commands);
