@@ -77,7 +77,7 @@ namespace Component.TextReader
         #region private
 
 
-        private ExtendCommandEventArgs _documentToBeEdited;
+        private ExtendCommandEventArgs _documentToRead;
 
         public ModuleProxy()
         {
@@ -125,33 +125,33 @@ namespace Component.TextReader
         /// </summary>
         private string GetBibleTextToRead()
         {
-            var docToCompare = string.Empty;
-            var bible = _documentToBeEdited.DocumentSource as BibleInfo;
+            var textToRead = string.Empty;
+            var bible = _documentToRead.DocumentSource as BibleInfo;
 
             if (bible != null)
             {
-                var vn = _documentToBeEdited.Document as VerseNumber;
-                if (vn != null)
+                var verse = _documentToRead.Document as VerseNumber;
+                if (verse != null)
                 {
-                    var verseText = bible.ReadBibleText(vn);
+                    var verseText = bible.ReadBibleText(verse);
                     if (verseText != null)
-                        docToCompare = verseText.Text;
+                        textToRead = verseText.Text;
                 }
                 else
                 {
-                    var vr = _documentToBeEdited.Document as VerseRange;
-                    System.Collections.ObjectModel.Collection<VerseText> verseTextCollection = null;
+                    var verseRange = _documentToRead.Document as VerseRange;
+                    Collection<VerseText> verseTextCollection = null;
 
-                    if (vr != null)
+                    if (verseRange != null)
                     {
-                        verseTextCollection = bible.ReadBibleText(vr);
+                        verseTextCollection = bible.ReadBibleText(verseRange);
                     }
                     else
                     {
-                        var vrc = _documentToBeEdited.Document as VerseRangeCollection;
-                        if (vrc != null)
+                        var verseRangeCollection = _documentToRead.Document as VerseRangeCollection;
+                        if (verseRangeCollection != null)
                         {
-                            verseTextCollection = bible.ReadBibleText(vrc);
+                            verseTextCollection = bible.ReadBibleText(verseRangeCollection);
                         }
                     }
 
@@ -164,15 +164,15 @@ namespace Component.TextReader
                             // Each verse is followed by a space so that neighbouring verses do not
                             // run together when spoken. The trailing space is trimmed by the
                             // caller.
-                            docToCompare += item.Text + " ";
+                            textToRead += item.Text + " ";
                         }
                     }
                 }
             }
-            return docToCompare;
+            return textToRead;
         }
 
-        private void ReadText(string textToAdd, string language)
+        private void ReadText(string text, string language)
         {
             // Cancelling queued and playing speech first means a new read replaces the current one
             // instead of queuing behind it.
@@ -187,7 +187,7 @@ namespace Component.TextReader
                     break;
                 }
             }
-            _synthesizer.SpeakAsync(textToAdd);
+            _synthesizer.SpeakAsync(text);
         }
 
         private void menuItemStopRead_Click(object sender, RoutedEventArgs e)
@@ -197,36 +197,35 @@ namespace Component.TextReader
 
         private void menuItemRead_Click(object sender, RoutedEventArgs e)
         {
-            var mi = sender as MenuItem;
-            var t = string.Empty;
+            var text = string.Empty;
 
             // Selected text takes precedence over the document. Verse references are resolved only
             // when no text is selected.
-            if (!string.IsNullOrEmpty(_documentToBeEdited.Text))
+            if (!string.IsNullOrEmpty(_documentToRead.Text))
             {
-                t = _documentToBeEdited.Text;
+                text = _documentToRead.Text;
             }
-            else if (_documentToBeEdited.Document is VerseNumber || _documentToBeEdited.Document is VerseRange ||
-                    _documentToBeEdited.Document is VerseRangeCollection)
+            else if (_documentToRead.Document is VerseNumber || _documentToRead.Document is VerseRange ||
+                    _documentToRead.Document is VerseRangeCollection)
             {
-                t = GetBibleTextToRead();
+                text = GetBibleTextToRead();
 
             }
-            else if (_documentToBeEdited.Document is string)
+            else if (_documentToRead.Document is string)
             {
-                t = (string)_documentToBeEdited.Document;
+                text = (string)_documentToRead.Document;
             }
 
             // Trimming removes the separator left after the last verse and any surrounding
             // whitespace in selected text.
-            ReadText(t.Trim(), _documentToBeEdited.DocumentLanguage);
+            ReadText(text.Trim(), _documentToRead.DocumentLanguage);
         }
 
         void MessengerExtendCommand_Results(string senderName, ExtendCommandEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.DocumentLanguage))
             {
-                bool isVoice = false;
+                bool hasVoice = false;
                 foreach (var item in _systemSpeachVoices)
                 {
                     if (item.Enabled)
@@ -237,13 +236,13 @@ namespace Component.TextReader
                         if (item.VoiceInfo.Culture.Name.StartsWith(e.DocumentLanguage, StringComparison.OrdinalIgnoreCase) ||
                             item.VoiceInfo.Culture.Name.Equals(e.DocumentLanguage, StringComparison.OrdinalIgnoreCase))
                         {
-                            isVoice = true;
+                            hasVoice = true;
                         }
                     }
                 }
 
-                var commands = new System.Collections.ObjectModel.Collection<object>();
-                if (isVoice)
+                var commands = new Collection<object>();
+                if (hasVoice)
                 {
                     if (e.CommandTypeToExtend == CommandToExtendType.ContextMenu && e.Document != null)
                     {
@@ -252,24 +251,24 @@ namespace Component.TextReader
                         {
                             // The click handler reads these arguments later, so the most recent
                             // request that offered a read command decides what gets spoken.
-                            _documentToBeEdited = e;
-                            var miReadBible = new MenuItem();
-                            miReadBible.Click += menuItemRead_Click;
+                            _documentToRead = e;
+                            var readMenuItem = new MenuItem();
+                            readMenuItem.Click += menuItemRead_Click;
                             // The header says "read text" when there is a selection, and otherwise
                             // names the document through its title.
                             if (!string.IsNullOrEmpty(e.Text))
                             {
-                                miReadBible.Header = String.Format(Resources.CommandReadText, e.DocumentTitle);
+                                readMenuItem.Header = String.Format(Resources.CommandReadText, e.DocumentTitle);
                             }
                             else
                             {
-                                miReadBible.Header = String.Format(Resources.CommandRead, e.DocumentTitle);
+                                readMenuItem.Header = String.Format(Resources.CommandRead, e.DocumentTitle);
                             }
-                            var aiUnhashtag = new AutoGreyableImage();
-                            aiUnhashtag.Source = CommonFunctions.GetImage(Resources.Speak16);
-                            miReadBible.Icon = aiUnhashtag;
+                            var readIcon = new AutoGreyableImage();
+                            readIcon.Source = CommonFunctions.GetImage(Resources.Speak16);
+                            readMenuItem.Icon = readIcon;
 
-                            commands.Add(miReadBible);
+                            commands.Add(readMenuItem);
                         }
                     }
                 }
@@ -278,15 +277,15 @@ namespace Component.TextReader
                 // voice exists. It still needs a non-empty document language to reach this point.
                 if (_synthesizer.State == SynthesizerState.Speaking)
                 {
-                    var mi = new MenuItem();
-                    mi.Click += menuItemStopRead_Click;
-                    mi.Header = Resources.StopReading;
+                    var stopMenuItem = new MenuItem();
+                    stopMenuItem.Click += menuItemStopRead_Click;
+                    stopMenuItem.Header = Resources.StopReading;
 
-                    var ai = new AutoGreyableImage();
-                    ai.Source = CommonFunctions.GetImage(Resources.Stop16);
-                    mi.Icon = ai;
+                    var stopIcon = new AutoGreyableImage();
+                    stopIcon.Source = CommonFunctions.GetImage(Resources.Stop16);
+                    stopMenuItem.Icon = stopIcon;
 
-                    commands.Add(mi);
+                    commands.Add(stopMenuItem);
                 }
 
                 // Commands are passed to the host only when at least one was built, so a request
