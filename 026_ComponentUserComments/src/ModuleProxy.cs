@@ -87,7 +87,7 @@ namespace Component.UserComments
                 if (_panelsShowingButtons == null) {
                     _panelsShowingButtons = new Collection<CommandToolItem>();
 
-                    CommandToolItem one = new CommandToolItem {
+                    CommandToolItem button = new CommandToolItem {
                         DynamicButtonDescription = new ToolButtonDefinition {
                             Width = 50,
                             PartVisibility = ButtonPartVisibility.TextOnly,
@@ -101,16 +101,16 @@ namespace Component.UserComments
                     };
                     // Each image source is set between BeginInit and EndInit, so the Image takes
                     // the source as one initialization.
-                    one.DynamicButtonDescription.Image.BeginInit();
-                    one.DynamicButtonDescription.Image.Source = Bible.Common.CommonFunctions.GetImage(Properties.Resources.UserComment16);
-                    one.DynamicButtonDescription.Image.EndInit();
-                    one.DynamicButtonDescription.LargeImage.BeginInit();
-                    one.DynamicButtonDescription.LargeImage.Source = Bible.Common.CommonFunctions.GetImage(Properties.Resources.UserComment32);
-                    one.DynamicButtonDescription.LargeImage.EndInit();
+                    button.DynamicButtonDescription.Image.BeginInit();
+                    button.DynamicButtonDescription.Image.Source = Bible.Common.CommonFunctions.GetImage(Properties.Resources.UserComment16);
+                    button.DynamicButtonDescription.Image.EndInit();
+                    button.DynamicButtonDescription.LargeImage.BeginInit();
+                    button.DynamicButtonDescription.LargeImage.Source = Bible.Common.CommonFunctions.GetImage(Properties.Resources.UserComment32);
+                    button.DynamicButtonDescription.LargeImage.EndInit();
                     // The click handler finds this item again by checking which item contains the
                     // sender.
-                    one.DynamicButtonDescription.Click = ButtonShowHideViewPanel_Click;
-                    _panelsShowingButtons.Add(one);
+                    button.DynamicButtonDescription.Click = ButtonShowHideViewPanel_Click;
+                    _panelsShowingButtons.Add(button);
                 }
                 return _panelsShowingButtons;
             }
@@ -251,22 +251,22 @@ namespace Component.UserComments
         /// Data from a document request from some other object. (e.g. Bible <=> Commentary link)
         /// </summary>
         /// <param name="sender">The object requesting the document.</param>
-        /// <param name="oa">The document data we need to display.</param>
-        public void MessengerOpenDocument_OpenDocument(object sender, OpenDocumentEventArgs oa) {
+        /// <param name="e">The document data we need to display.</param>
+        public void MessengerOpenDocument_OpenDocument(object sender, OpenDocumentEventArgs e) {
             // A null request, or one that arrives before the panel is created, is dropped.
-            if (null != oa && null != _userCommentsPanel) {
+            if (null != e && null != _userCommentsPanel) {
 
                 //If documentType is Commentary we were probably called from the detail portion of a Bible - Commentary Link Information request.
-                if (DocumentType.Bible == oa.Type) {
-                    // Verse names here come from vn.ToString(false), not from the selected Bible's
+                if (DocumentType.Bible == e.Type) {
+                    // Verse names here come from verseNumber.ToString(false), not from the selected Bible's
                     // book names as in ActiveDocumentChange.
-                    VerseNumber vn = oa.Document as VerseNumber;
-                    if (null != vn) {
-                        _userCommentsPanel.ShowCommentFor(vn, DocumentType.Bible, vn.ToString(false), true);
+                    VerseNumber verseNumber = e.Document as VerseNumber;
+                    if (null != verseNumber) {
+                        _userCommentsPanel.ShowCommentFor(verseNumber, DocumentType.Bible, verseNumber.ToString(false), true);
                     }
                 } else {
                     //If we are called from a non-bible source we get the name from the document. We will use this to look up all commmon info in the database.
-                    _userCommentsPanel.ShowCommentFor(oa.Document, oa.Type, oa.Name, true);
+                    _userCommentsPanel.ShowCommentFor(e.Document, e.Type, e.Name, true);
                 }
             }
         }
@@ -297,24 +297,24 @@ namespace Component.UserComments
                 // name with ".rtf". Print uses the editor's FileName.
                 if (_commonCommands == null) {
                     _commonCommands = new Collection<SupportedCommand>();
-                    SupportedCommand one = new SupportedCommand {
+                    SupportedCommand saveCommand = new SupportedCommand {
                         SupportedCommandType = CommandType.Save,
                         QueryEnableCommmand = QueryEnableCommmand,
                         ExecuteCommand = SaveCallbackFunction
                     };
-                    _commonCommands.Add(one);
-                    SupportedCommand two = new SupportedCommand {
+                    _commonCommands.Add(saveCommand);
+                    SupportedCommand saveAsCommand = new SupportedCommand {
                         SupportedCommandType = CommandType.SaveAs,
                         QueryEnableCommmand = QueryEnableCommmand,
                         ExecuteCommand = SaveCallbackFunction
                     };
-                    _commonCommands.Add(two);
-                    SupportedCommand three = new SupportedCommand {
+                    _commonCommands.Add(saveAsCommand);
+                    SupportedCommand printCommand = new SupportedCommand {
                         SupportedCommandType = CommandType.Print,
                         QueryEnableCommmand = QueryEnableCommmand,
                         ExecuteCommand = PrintCallbackFunction
                     };
-                    _commonCommands.Add(three);
+                    _commonCommands.Add(printCommand);
                 }
                 return _commonCommands;
             }

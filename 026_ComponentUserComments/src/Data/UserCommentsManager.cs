@@ -24,7 +24,7 @@ namespace Component.UserComments.Data
                 throw new ArgumentNullException(nameof(comment));
             }
             string connectionStr = CreateLocalConnectionString();
-            using (TransactionScope txs = new TransactionScope()) {
+            using (TransactionScope scope = new TransactionScope()) {
                 using (SqlCeConnection connection = new SqlCeConnection(connectionStr)) {
                     string deleteStatement = "DELETE UserComment WHERE Location=@1";
                     SqlCeCommand command = new SqlCeCommand(deleteStatement, connection);
@@ -33,7 +33,7 @@ namespace Component.UserComments.Data
                     command.ExecuteNonQuery();
 
                     //If we have some text to insert we need to do it now.
-                    if (false == string.IsNullOrEmpty(comment.Text)) {
+                    if (!string.IsNullOrEmpty(comment.Text)) {
                         command.CommandText = "INSERT INTO UserComment (Location, Type, FormattedComment, TextComment) VALUES ( @1, @2, @3, @4)";
                         command.Parameters.Clear();
                         command.Parameters.AddWithValue("@1", comment.Location);
@@ -45,7 +45,7 @@ namespace Component.UserComments.Data
 
                     // Complete must be called before the scope is disposed. Without it, the delete
                     // and the insert are rolled back.
-                    txs.Complete();
+                    scope.Complete();
                     connection.Close();
                 }
             }
@@ -92,14 +92,14 @@ namespace Component.UserComments.Data
         {
             // Called for its side effect: it creates the database file on first use. Its return
             // value is not used.
-            DoesDbExist();
+            EnsureDatabaseExists();
            return Bible.Common.Data.SqlCeDataManagerSupport.CreateConnectionString(Path.Combine(Bible.Common.CommonFunctions.GetUserLocalSettingsFolder(), USERCOMMENSFILENAME));
         }
 
         /// <summary>
         /// Makes sure the database exists, creating it when missing, and returns its connection string.
         /// </summary>
-        private static string DoesDbExist()
+        private static string EnsureDatabaseExists()
         {
             string path = Path.Combine(Bible.Common.CommonFunctions.GetUserLocalSettingsFolder(), USERCOMMENSFILENAME);
             if (string.IsNullOrEmpty(path)) {
@@ -137,7 +137,7 @@ namespace Component.UserComments.Data
                 Bible.Common.Data.SqlCeDataManagerSupport.RunNonQuerySQL(connectionString, createStatements);
             } catch (Exception e) {
                 // The file already exists after CreateDatabase. A failed table creation is
-                // therefore not retried on the next call, because DoesDbExist only checks
+                // therefore not retried on the next call, because EnsureDatabaseExists only checks
                 // File.Exists.
                 throw new Bible.Data.Common.SourceReadingException("Bookmarks source creation error", e);
             }

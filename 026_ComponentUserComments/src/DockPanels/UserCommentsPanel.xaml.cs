@@ -64,11 +64,11 @@ namespace Component.UserComments.DockPanels
                     // Documents are compared by case-insensitive ToString. Reselecting the same
                     // document keeps the editor as it is. The save must run before the assignment,
                     // or the old text would be stored under the new location.
-                    if ((null != document && null == DocumentToShowCommentFor) || document.ToString().Equals(DocumentToShowCommentFor.ToString(), StringComparison.OrdinalIgnoreCase) == false) {
+                    if ((null != document && null == DocumentToShowCommentFor) || !document.ToString().Equals(DocumentToShowCommentFor.ToString(), StringComparison.OrdinalIgnoreCase)) {
                         SaveCurrentComment();
                         DocumentToShowCommentFor = document;
                         try {
-                            GetCommentaryFor(document, docType, docName);
+                            LoadCommentFor(document, docType, docName);
                         } catch (Bible.Data.Common.SourceReadingException) {
                             // A stored comment that cannot be read is not shown, and nothing is
                             // saved over it.
@@ -102,7 +102,7 @@ namespace Component.UserComments.DockPanels
             }
         }
 
-        private void GetCommentaryFor(object document, DocumentType docType, string docName) {
+        private void LoadCommentFor(object document, DocumentType docType, string docName) {
             rtfComment.IsEnabled = true;
             // Cleared first, so a document with no stored comment shows an empty editor.
             rtfComment.Document.Blocks.Clear();
