@@ -33,10 +33,10 @@ namespace Source.BibleData
       // Zip archives are unpacked into the Bibles folder under the application root; any other
       // file is copied there as is, overwriting a file of the same name.
       if (fromPath.EndsWith("zip", StringComparison.OrdinalIgnoreCase)) {
-        ZipCompression.ExtractZipFile(fromPath, null, Path.Combine(CommonFunctions.GetApplicationRootFolder(), "Bibles"));
+        ZipCompression.ExtractZipFile(fromPath, null, Path.Combine(CommonFunctions.GetApplicationRootFolder(), BibleInfo.BIBLESFOLDER));
       } else {
         string fileName = Path.GetFileName(fromPath);
-        string toPath = Path.Combine(CommonFunctions.GetApplicationRootFolder(), "Bibles", fileName);
+        string toPath = Path.Combine(CommonFunctions.GetApplicationRootFolder(), BibleInfo.BIBLESFOLDER, fileName);
         File.Copy(fromPath, toPath, true);
       }
       //inform that new Bible is available

@@ -41,8 +41,7 @@ namespace Source.BibleData
       BibleInfo bible = BibleInfo.GetLeadingTranslation();
       // Null rather than empty when no leading translation is set.
       if (bible != null) {
-    	  Collection<VerseText> result = bible.ReadBibleText(this);
-    	  return result;
+    	  return bible.ReadBibleText(this);
     	}
     	return null;
     }
@@ -93,29 +92,29 @@ namespace Source.BibleData
       if (VerseFrom == VerseTo) {
         return VerseFrom.ToString(books, shortName, chapterVerseSeparator);
       } else {
-        string translationString = string.Empty;
+        string referenceText = string.Empty;
         // Books are found by their numbers, as a Bible may lack books.
         BibleBook fromBook = books == null ? null : books.FirstOrDefault(b => b.Code != null && b.Code.Book == VerseFrom.Book);
         BibleBook toBook = books == null ? null : books.FirstOrDefault(b => b.Code != null && b.Code.Book == VerseTo.Book);
         if (fromBook != null) {
           if (shortName) {
-            translationString = fromBook.ShortName;
+            referenceText = fromBook.ShortName;
           } else {
-            translationString = fromBook.FullName;
+            referenceText = fromBook.FullName;
           }
           if (VerseFrom.Chapter.HasValue) {
-            translationString += " " + VerseFrom.Chapter.ToString();
+            referenceText += " " + VerseFrom.Chapter.ToString();
             if (VerseFrom.Verse.HasValue) {
-              translationString += chapterVerseSeparator + VerseFrom.Verse.ToString();
+              referenceText += chapterVerseSeparator + VerseFrom.Verse.ToString();
             }
           }
-          translationString += " - ";
+          referenceText += " - ";
           if (toBook != null) {
             if (VerseFrom.Book != VerseTo.Book) {
               if (shortName) {
-                translationString += toBook.ShortName;
+                referenceText += toBook.ShortName;
               } else {
-                translationString += toBook.FullName;
+                referenceText += toBook.FullName;
               }
             }
             if (VerseTo.Chapter.HasValue) {
@@ -123,15 +122,15 @@ namespace Source.BibleData
               // 18" but "John 3:16 - 4:2".
               bool otherChapter = VerseFrom.Book != VerseTo.Book || VerseFrom.Chapter != VerseTo.Chapter;
               if (otherChapter) {
-                translationString += " " + VerseTo.Chapter.ToString() + (VerseTo.Verse.HasValue ? chapterVerseSeparator : string.Empty);
+                referenceText += " " + VerseTo.Chapter.ToString() + (VerseTo.Verse.HasValue ? chapterVerseSeparator : string.Empty);
               }
               if (VerseTo.Verse.HasValue && (otherChapter || VerseFrom.Verse != VerseTo.Verse)) {
-                translationString += VerseTo.Verse.ToString();
+                referenceText += VerseTo.Verse.ToString();
               }
             }
           }
         }
-        return translationString;
+        return referenceText;
       }
     }
   }

@@ -351,9 +351,8 @@ namespace Source.BibleData.Resource
     /// <returns>Search results.</returns>
     internal static Collection<VerseText> Search(BibleSearchParameters searchParameters)
     {
-      string sourcePath = searchParameters.TheBible.SourcePath;
       string findWhat = searchParameters.FindWhat;
-      sourcePath = SqlCeDataManagerSupport.CreateConnectionString(sourcePath);
+      string conString = SqlCeDataManagerSupport.CreateConnectionString(searchParameters.TheBible.SourcePath);
 
       // list for all tuples that are a result for the textToSearch
       var result = new Collection<VerseText>();
@@ -367,11 +366,11 @@ namespace Source.BibleData.Resource
       try
       {
         // open the connection to the database
-        using (SqlCeConnection con = new SqlCeConnection(sourcePath))
+        using (SqlCeConnection con = new SqlCeConnection(conString))
         {
           SqlCeCommand cmd = new SqlCeCommand();
           StringBuilder sb = new StringBuilder("SELECT VerseText, TextType, Sequence, Book, Chapter, Verse FROM BibleVerse WHERE ");
-          int x = 0;
+          int parameterIndex = 0;
           // Each non-blank word adds "VerseText LIKE @n AND ", so a row must contain every word.
           // Two words give "VerseText LIKE @0 AND VerseText LIKE @1 AND ".
           foreach (string word in wordsList)
@@ -382,15 +381,15 @@ namespace Source.BibleData.Resource
                 // Whole-word matching is enforced afterwards by the regex pass.
                 string likeString = word.Contains('%') ? word : string.Format("%{0}%", word.Trim());
               
-                sb.AppendFormat("VerseText LIKE @{0} AND ", x);
-                // Parameter names are the running counter x, which the book bounds below continue,
+                sb.AppendFormat("VerseText LIKE @{0} AND ", parameterIndex);
+                // Parameter names are the running counter parameterIndex, which the book bounds below continue,
                 // so every placeholder in the command stays unique.
-                SqlCeDataManagerSupport.AddSqlParameter(cmd, "@" + x.ToString(), likeString);
-                x++;
+                SqlCeDataManagerSupport.AddSqlParameter(cmd, "@" + parameterIndex.ToString(), likeString);
+                parameterIndex++;
             }
           }
 
-          if (x > 0)
+          if (parameterIndex > 0)
           {
             // Removes the trailing "AND " left by the last word, leaving "... LIKE @1 " for the
             // conditions appended next.
@@ -404,16 +403,16 @@ namespace Source.BibleData.Resource
 
           if (searchParameters.From != null)
           {
-            sb.AppendFormat(" AND Book >= @{0}", x);
-            SqlCeDataManagerSupport.AddSqlParameter(cmd, "@" + x.ToString(), searchParameters.From.Book);
-            x++;
+            sb.AppendFormat(" AND Book >= @{0}", parameterIndex);
+            SqlCeDataManagerSupport.AddSqlParameter(cmd, "@" + parameterIndex.ToString(), searchParameters.From.Book);
+            parameterIndex++;
           }
 
           if (searchParameters.To != null)
           {
-            sb.AppendFormat(" AND Book <= @{0}", x);
-            SqlCeDataManagerSupport.AddSqlParameter(cmd, "@" + x.ToString(), searchParameters.To.Book);
-            x++;
+            sb.AppendFormat(" AND Book <= @{0}", parameterIndex);
+            SqlCeDataManagerSupport.AddSqlParameter(cmd, "@" + parameterIndex.ToString(), searchParameters.To.Book);
+            parameterIndex++;
           }
 
           sb.Append(" ");
@@ -456,13 +455,13 @@ namespace Source.BibleData.Resource
         // alternatives that no word character may touch on either side, and * or % becomes
         // [a-zA-Z0-9]*. For example, "love*" gives (?<!\w)(love[a-zA-Z0-9]*)(?!\w), which matches
         // "loved" but not "glove".
-        string[] wordsList1 = CsvOperation.ParseString(searchParameters.FindWhat).Where(w => !string.IsNullOrEmpty(w.Trim())).Select(w => Regex.Escape(w.Trim())).ToArray();
-        string string1 = string.Join("|", wordsList1);
-        string1 = "(?<!\\w)(" + string1 + ")(?!\\w)";
-        string1 = string1.Replace("\\*", "[a-zA-Z0-9]*");
-        string1 = string1.Replace("%", "[a-zA-Z0-9]*");
+        string[] patternWords = CsvOperation.ParseString(searchParameters.FindWhat).Where(w => !string.IsNullOrEmpty(w.Trim())).Select(w => Regex.Escape(w.Trim())).ToArray();
+        string pattern = string.Join("|", patternWords);
+        pattern = "(?<!\\w)(" + pattern + ")(?!\\w)";
+        pattern = pattern.Replace("\\*", "[a-zA-Z0-9]*");
+        pattern = pattern.Replace("%", "[a-zA-Z0-9]*");
         // The case-sensitivity option applies only to this regex pass.
-        var regEx = new Regex(string1, searchParameters.CaseSensitiveSearch ? RegexOptions.None : RegexOptions.IgnoreCase);
+        var regEx = new Regex(pattern, searchParameters.CaseSensitiveSearch ? RegexOptions.None : RegexOptions.IgnoreCase);
         
         // The match is tested against the verse's whole text (v.Text), so a word may fall in any
         // text part of the verse.
@@ -495,7 +494,7 @@ namespace Source.BibleData.Resource
       Collection<SqlCeParameter> parameters = new Collection<SqlCeParameter>();
       string sqlString = "INSERT INTO BibleVerse (VerseText,TextType,Sequence,Book,Chapter,Verse) VALUES ( @1, @2, @3, @4, @5, @6)";
       parameters.Add(new SqlCeParameter("@1", SqlDbType.NText, text.Length) { Value = text });
-      parameters.Add(new SqlCeParameter("@2", SqlDbType.Int, 4) { Value = 0 });
+      parameters.Add(new SqlCeParameter("@2", SqlDbType.Int, 4) { Value = (int)TextPartType.Text });
       parameters.Add(new SqlCeParameter("@3", SqlDbType.Int, 4) { Value = 0 });
       parameters.Add(new SqlCeParameter("@4", verseNumber.Book) { DbType = DbType.Int32 });
       parameters.Add(new SqlCeParameter("@5", verseNumber.Chapter) { DbType = DbType.Int32 });
@@ -547,7 +546,7 @@ namespace Source.BibleData.Resource
       string sqlString = "INSERT INTO BibleVerse (VerseText,TextType,Sequence,Book,Chapter,Verse) VALUES ( @1, @2, @3, @4, @5, @6)";
       Collection<SqlCeParameter> parameters = new Collection<SqlCeParameter>();
       parameters.Add(new SqlCeParameter("@1", SqlDbType.NText, text.Length) { Value = text });
-      parameters.Add(new SqlCeParameter("@2", SqlDbType.Int, 4) { Value = 0 });
+      parameters.Add(new SqlCeParameter("@2", SqlDbType.Int, 4) { Value = (int)TextPartType.Text });
       parameters.Add(new SqlCeParameter("@3", SqlDbType.Int, 4) { Value = 0 });
       parameters.Add(new SqlCeParameter("@4", verseNumber.Book) { DbType = DbType.Int32 });
       parameters.Add(new SqlCeParameter("@5", verseNumber.Chapter) { DbType = DbType.Int32 });
@@ -707,16 +706,16 @@ namespace Source.BibleData.Resource
             FileInfo[] files = dinfo.GetFiles("*.btx", SearchOption.AllDirectories);
             // Files are read in parallel. ReadBibleInfo may upgrade or delete a file as a side
             // effect and returns null for files it drops.
-            var bibles = from bible in files.AsParallel() select ReadBibleInfo(bible.FullName);
+            var bibles = from file in files.AsParallel() select ReadBibleInfo(file.FullName);
             // Sorting by Language and then Title applies within one search path only. Results are
             // appended path by path, and a file reachable from two paths is listed twice.
-            var bs = from bible in bibles where bible != null orderby bible.Language, bible.Title select bible;
+            var sortedBibles = from bible in bibles where bible != null orderby bible.Language, bible.Title select bible;
             if (availableBibles == null)
             {
               availableBibles = new Collection<BibleInfo>();
             }
 
-            foreach (BibleInfo b in bs)
+            foreach (BibleInfo b in sortedBibles)
             {
               if (b != null)
               {
@@ -795,7 +794,7 @@ namespace Source.BibleData.Resource
           {
             cmd.Parameters.Clear();
             // Code.Book must be set; a null value throws here and the save is rolled back.
-            SqlCeDataManagerSupport.AddSqlParameter(cmd, "@BookCode", (int)bibleBook.Code.Book.Value);
+            SqlCeDataManagerSupport.AddSqlParameter(cmd, "@BookCode", bibleBook.Code.Book.Value);
             SqlCeDataManagerSupport.AddSqlParameter(cmd, "@ShortName", bibleBook.ShortName);
             SqlCeDataManagerSupport.AddSqlParameter(cmd, "@BookInfoText", bibleBook.BookInfoText);
             SqlCeDataManagerSupport.AddSqlParameter(cmd, "@FullName", bibleBook.FullName);
@@ -896,7 +895,7 @@ namespace Source.BibleData.Resource
     private static Collection<BibleBook> ReadBibleBooks(string bibleDbPath, BibleInfo bible)
     {
       string conString = SqlCeDataManagerSupport.CreateConnectionString(bibleDbPath);
-      Collection<BibleBook> bibleBookGroups = new Collection<BibleBook>();
+      Collection<BibleBook> bibleBooks = new Collection<BibleBook>();
       // ChapterCount is the highest chapter number that has verses, for example 50 when the verses
       // run up to chapter 50. Because of the inner join, a book with no verses is left out of the
       // list.
@@ -924,7 +923,7 @@ namespace Source.BibleData.Resource
               bibleBook.Code = new VerseNumber(SqlCeDataManagerSupport.GetInt32(reader, "BookCode"), null, null);
               bibleBook.ChapterCount = SqlCeDataManagerSupport.GetInt32(reader, "ChapterCount");
               bibleBook.Bible = bible;
-              bibleBookGroups.Add(bibleBook);
+              bibleBooks.Add(bibleBook);
             }
           }
 
@@ -936,7 +935,7 @@ namespace Source.BibleData.Resource
         throw new SourceReadingException(Resources.CouldNotReadBibleBooksListError, ex);
       }
 
-      return bibleBookGroups;
+      return bibleBooks;
     }
 
     /// <summary>Reads the book groups.</summary>
