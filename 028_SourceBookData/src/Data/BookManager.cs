@@ -177,8 +177,7 @@ namespace Source.BookData.Data
             }
             catch (SqlCeException ex)
             {
-                int exCode = ex.ErrorCode;
-                if (exCode == 26) //invalid database (SQLite's "file is not a database"), probably corrupted
+                if (ex.ErrorCode == 26) //invalid database (SQLite's "file is not a database"), probably corrupted
                 {
                     File.Delete(filePath);
                     return null;
@@ -446,8 +445,6 @@ namespace Source.BookData.Data
                 string connectionString = SqlCeDataManagerSupport.CreateConnectionString(resource.SourcePath);
                 string[] phrases = CsvOperation.ParseString(searchParam.FindWhat);
 
-                string masterConnString = SqlCeDataManagerSupport.CreateConnectionString(connectionString);
-
                 using (SqlCeConnection cn = new SqlCeConnection(connectionString))
                 {
                     SqlCeCommand command = new SqlCeCommand();
@@ -482,7 +479,7 @@ namespace Source.BookData.Data
 
                     sqlWhere.Append(") ");
                     sqlWhere.AppendFormat("AND CT.Type = {0} ORDER BY BC.SequenceNo ASC, CT.SequenceNo ASC",
-                        (int)Source.BookData.BookTextType.ParagraphText);
+                        (int)BookTextType.ParagraphText);
 
                     command.Connection = cn;
                     command.CommandText = sqlWhere.ToString();
@@ -555,14 +552,14 @@ namespace Source.BookData.Data
                     {
                         while (reader.Read())
                         {
-                            ChapterText text = new ChapterText(SqlCeDataManagerSupport.GetGuid(reader, "Id"));
-                            text.Text = SqlCeDataManagerSupport.GetString(reader, "Text");
-                            text.Data = SqlCeDataManagerSupport.GetData(reader, "Data");
-                            text.DataName = SqlCeDataManagerSupport.GetString(reader, "DataName");
-                            text.Type = (BookTextType)SqlCeDataManagerSupport.GetInt16(reader, "Type");
-                            text.SequenceNo = SqlCeDataManagerSupport.GetInt32(reader, "SequenceNo");
+                            ChapterText section = new ChapterText(SqlCeDataManagerSupport.GetGuid(reader, "Id"));
+                            section.Text = SqlCeDataManagerSupport.GetString(reader, "Text");
+                            section.Data = SqlCeDataManagerSupport.GetData(reader, "Data");
+                            section.DataName = SqlCeDataManagerSupport.GetString(reader, "DataName");
+                            section.Type = (BookTextType)SqlCeDataManagerSupport.GetInt16(reader, "Type");
+                            section.SequenceNo = SqlCeDataManagerSupport.GetInt32(reader, "SequenceNo");
 
-                            sections.Add(text);
+                            sections.Add(section);
                         }
                     }
                     cn.Close();
