@@ -20,9 +20,9 @@ namespace Source.CommentaryData
         /// <summary>
         /// Folder under the application root that holds the .cm files.
         /// </summary>
-        internal const string GLOBALDICTIONARYSFOLDER = "Comm";
-        private string _name;
-        private string _ShortNamee;
+        internal const string GLOBALCOMMENTARIESFOLDER = "Comm";
+        private string _title;
+        private string _code;
 
         public string SourcePath { get; private set; }
         /// <summary>
@@ -30,17 +30,17 @@ namespace Source.CommentaryData
         /// </summary>
         public String Title
         {
-            get { return _name; }
+            get { return _title; }
             set { 
-                _name = value;
+                _title = value;
                 OnPropertyChanged("Title");
             }
         }
 
         public String Code {
-            get { return _ShortNamee; } 
+            get { return _code; } 
             set { 
-                _ShortNamee = value;
+                _code = value;
                 OnPropertyChanged("Code");
             }
         }
@@ -107,7 +107,7 @@ namespace Source.CommentaryData
             if (AvailableCommentaries == null || AvailableCommentaries.Count == 0)
             {
                 Collection<String> folders = new Collection<string>();
-                folders.Add(System.IO.Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALDICTIONARYSFOLDER));
+                folders.Add(System.IO.Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALCOMMENTARIESFOLDER));
 
                 AvailableCommentaries = CommentaryManager.GetAvailalbeCommentaries(folders);
             }
@@ -154,7 +154,7 @@ namespace Source.CommentaryData
                         // Without a cached match, the name is resolved against the Comm folder and
                         // listeners get no affected object.
                         Collection<String> folders = new Collection<string>();
-                        folders.Add(System.IO.Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALDICTIONARYSFOLDER));
+                        folders.Add(System.IO.Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALCOMMENTARIESFOLDER));
                         CommentaryManager.DeleteSourceFile(folders, fileName);
                         NotifyNumberOfAvailableResourcesChanged(ResourceChangeType.Deleted, null);
                     }
@@ -166,15 +166,15 @@ namespace Source.CommentaryData
         public void SaveCommentaryInfo()
         {
 
-            Boolean Insert = false;
+            Boolean isNew = false;
             // An empty SourcePath marks a commentary that has not been saved yet. It gets a path
             // of <root>/Comm/<Code>.cm.
             if (String.IsNullOrEmpty(this.SourcePath))
             {
                 //this commentary is new;
 
-                Insert = true;
-                this.SourcePath = System.IO.Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALDICTIONARYSFOLDER, this.Code + ".cm");
+                isNew = true;
+                this.SourcePath = System.IO.Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALCOMMENTARIESFOLDER, this.Code + ".cm");
 
                 if (System.IO.File.Exists(this.SourcePath))
                 {
@@ -204,12 +204,12 @@ namespace Source.CommentaryData
                 }
             }
             CommentaryManager.SaveCommentaryInfo(this, true);
-            if (Insert)
+            if (isNew)
             {
                 AvailableCommentaries.Add(this);
             }
             // Listeners get New for a first save and Modified for every later save.
-            NotifyNumberOfAvailableResourcesChanged(Insert ? ResourceChangeType.New : ResourceChangeType.Modified, this);
+            NotifyNumberOfAvailableResourcesChanged(isNew ? ResourceChangeType.New : ResourceChangeType.Modified, this);
         }
 
         /// <summary>
@@ -249,12 +249,12 @@ namespace Source.CommentaryData
         /// call rescans the folder. Entries added or removed just before this call do not survive
         /// it.
         /// </summary>
-        internal static void NotifyNumberOfAvailableResourcesChanged(ResourceChangeType changeType, IStudyResource affecteeObject)
+        internal static void NotifyNumberOfAvailableResourcesChanged(ResourceChangeType changeType, IStudyResource affectedResource)
         {
             AvailableCommentaries.Clear();
             if (AvailableResourcesChanged != null)
             {
-                AvailableResourcesChanged(new Bible.Common.Resource.ResourcesChangedEventArgs(changeType, affecteeObject as IStudyResource));
+                AvailableResourcesChanged(new ResourcesChangedEventArgs(changeType, affectedResource));
             }
         }
 

@@ -18,22 +18,20 @@ namespace Source.CommentaryData.Resource
 {
     class CommentaryManager
     {
-        #region constructor
-        #endregion
          
         /// <summary>
         /// generates list of all available commentaries in collection of directories
         /// </summary>
         /// <param name="searchPaths"></param>
         /// <returns></returns>
-        internal static ObservableCollection<CommentaryInfo> GetAvailalbeCommentaries(Collection<String> SearchPaths)
+        internal static ObservableCollection<CommentaryInfo> GetAvailalbeCommentaries(Collection<String> searchPaths)
         {
             // Files from all search paths are merged into one collection. A path that is missing
             // or does not exist is skipped, and an empty or null list gives an empty collection.
             ObservableCollection<CommentaryInfo> result = new ObservableCollection<CommentaryInfo>();
-            if (SearchPaths != null)
+            if (searchPaths != null)
             {
-                foreach (String commentaryPath in SearchPaths)
+                foreach (String commentaryPath in searchPaths)
                 {
                     DirectoryInfo resourceDirectoryInfo = new DirectoryInfo(commentaryPath);
                     if (resourceDirectoryInfo.Exists)
@@ -137,7 +135,7 @@ namespace Source.CommentaryData.Resource
                         
             // Creates the directory and the database when the file is missing, so the delete and
             // insert below always find the tables.
-            DoesDbExist(commentaryInformation.SourcePath);
+            EnsureDatabaseExists(commentaryInformation.SourcePath);
 
             try
             {
@@ -602,7 +600,7 @@ ORDER BY cl.FromBook, cl.FromChapter, cl.FromVerse";
         /// Makes sure the database file exists, creating the folder, the file and the schema if
         /// needed. Returns the connection string. A null or empty path is rejected.
         /// </summary>
-        private static String DoesDbExist(String sourcePath)
+        private static String EnsureDatabaseExists(String sourcePath)
         {
             if (String.IsNullOrEmpty(sourcePath))
                 throw new ArgumentNullException("sourcePath");
@@ -677,7 +675,6 @@ ORDER BY cl.FromBook, cl.FromChapter, cl.FromVerse";
             {
                 throw new SourceReadingException("Commentary source creation error", e);
             }
-            return;
         }
 
         private static void UpgradeResourceVersion(String connectionString, CommentaryInfo resourceInfo)
