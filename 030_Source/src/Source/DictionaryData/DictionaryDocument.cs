@@ -97,17 +97,13 @@ namespace Source.DictionaryData
     /// </returns>
     public override string ToString()
     {
-      //Get the entry only
-      string entry = this.EntryName;
-
       //If it is loaded from a stored state, then, locate and get the disctionary info object from shortname
       if (!string.IsNullOrEmpty(this.DictionaryName) && _disctionary == null)
       {
         // A document restored from stored state carries only the short name, so the dictionary
         // info is looked up by code among the installed dictionaries; the first match wins and
         // none leaves the plain entry name.
-        var dicts = DictionaryInfo.FindAvailableDictionaries().Where(d => d.Code.Equals(this.DictionaryName));
-        _disctionary = dicts.FirstOrDefault();
+        _disctionary = DictionaryInfo.FindAvailableDictionaries().Where(d => d.Code.Equals(this.DictionaryName)).FirstOrDefault();
       }
 
       // With a dictionary found the text becomes "Title Entry", so "Strong" and "G26" give "Strong
@@ -118,7 +114,7 @@ namespace Source.DictionaryData
         return string.Format("{0} {1}", _disctionary.Title, this.EntryName);
       }
       else
-        return entry;
+        return this.EntryName;
     }
   }
 }

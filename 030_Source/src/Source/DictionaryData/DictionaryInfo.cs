@@ -77,18 +77,22 @@ namespace Source.DictionaryData
     /// <summary>
     /// Gets a collection of user-defined properties.
     /// </summary>
-    public Bible.Data.Common.ExtendedPropertyCollection ExtendedProperties { get; private set; }
+    public ExtendedPropertyCollection ExtendedProperties { get; private set; }
 
 
-    /// <summary>    /// Initializes a new instance of the <see cref="DictionaryInfo"/> class.    /// </summary>    
+    /// <summary>
+    /// Initializes a new instance of the <see cref="DictionaryInfo"/> class.
+    /// </summary>
     public DictionaryInfo()
     {
       this.Type = "Dictionary";
       this.Version = new Version(1, 1, 0, 0);
-      this.ExtendedProperties = new Bible.Data.Common.ExtendedPropertyCollection();
+      this.ExtendedProperties = new ExtendedPropertyCollection();
     }
 
-    /// <summary>    /// Initializes a new instance of the <see cref="DictionaryInfo"/> class.    /// </summary>    
+    /// <summary>
+    /// Initializes a new instance of the <see cref="DictionaryInfo"/> class.
+    /// </summary>
     /// <param name="sourcePath">The source path.</param>    
     public DictionaryInfo(string sourcePath)
       : this()
@@ -105,7 +109,7 @@ namespace Source.DictionaryData
     /// <exception cref="Bible.Data.Common.SourceReadingException"></exception>
     public Collection<string> ReadAllEntries(bool sorted = true)
     {
-      return Dictionary.Data.Resource.DictionaryManager.GetAllEntries(this.SourcePath, sorted);
+      return DictionaryManager.GetAllEntries(this.SourcePath, sorted);
     }
 
     /// <summary>
@@ -114,7 +118,7 @@ namespace Source.DictionaryData
     /// <param name="entry">The entry.</param>
     public string ReadEntryExplanation(string entry)
     {
-      return Dictionary.Data.Resource.DictionaryManager.ReadEntryExplanation(this.SourcePath, entry);
+      return DictionaryManager.ReadEntryExplanation(this.SourcePath, entry);
     }
 
     /// <summary>
@@ -125,18 +129,18 @@ namespace Source.DictionaryData
       // A missing source path means this dictionary has never been saved; it is given a path from
       // its code, e.g. code "ABC" becomes "<root>\Dict\ABC.dict", and listeners are told it was
       // added rather than updated.
-      bool newNotedDocument = false;
+      bool isNew = false;
       if (string.IsNullOrEmpty(this.SourcePath))
       {
         this.SourcePath = System.IO.Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALDICTIONARYSFOLDER, this.Code + ".dict");
-        newNotedDocument = true;
+        isNew = true;
       }
 
       // Creates the database file when absent and rewrites its single info row before listeners
       // are notified.
-      Dictionary.Data.Resource.DictionaryManager.SaveDictionaryInfo(this);
+      DictionaryManager.SaveDictionaryInfo(this);
       NotifyNumberOfAvailableResourcesChanged(
-        newNotedDocument ? ResourceChangeType.Added : ResourceChangeType.Updated, this);
+        isNew ? ResourceChangeType.Added : ResourceChangeType.Updated, this);
     }
 
     /// <summary>
@@ -156,7 +160,7 @@ namespace Source.DictionaryData
               b => b.SourcePath.Equals(name, StringComparison.CurrentCultureIgnoreCase)
               );
 
-          Dictionary.Data.Resource.DictionaryManager.DeleteSourceFile(null, name);
+          DictionaryManager.DeleteSourceFile(null, name);
           if (source != null)
           {
             _availableDictionariesCache.Remove(source);
@@ -174,7 +178,7 @@ namespace Source.DictionaryData
 
           if (source != null)
           {
-            Dictionary.Data.Resource.DictionaryManager.DeleteSourceFile(null, source.SourcePath);
+            DictionaryManager.DeleteSourceFile(null, source.SourcePath);
             _availableDictionariesCache.Remove(source);
 
             NotifyNumberOfAvailableResourcesChanged(ResourceChangeType.Deleted, source);
@@ -183,11 +187,11 @@ namespace Source.DictionaryData
           {
             // With no cached match the name is passed on for a search of the dictionary folder,
             // where ".dict" is appended to it.
-            var path = new Collection<string>();
-            path.Add(Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALDICTIONARYSFOLDER));
+            var searchPaths = new Collection<string>();
+            searchPaths.Add(Path.Combine(CommonFunctions.GetApplicationRootFolder(), GLOBALDICTIONARYSFOLDER));
 
             //Could be only the file name
-            Dictionary.Data.Resource.DictionaryManager.DeleteSourceFile(path, name);
+            DictionaryManager.DeleteSourceFile(searchPaths, name);
 
             // The cache is cleared regardless, so the deleted file no longer shows up on the next
             // lookup.
@@ -209,7 +213,7 @@ namespace Source.DictionaryData
     /// <exception cref="Bible.Data.Common.SourceReadingException"></exception>
     public void DeleteDictionaryEntry(string entry)
     {
-      Dictionary.Data.Resource.DictionaryManager.DeleteDictionaryEntry(this.SourcePath, entry);
+      DictionaryManager.DeleteDictionaryEntry(this.SourcePath, entry);
     }
 
     /// <summary>
@@ -227,7 +231,7 @@ namespace Source.DictionaryData
     /// <exception cref="Bible.Data.Common.SourceReadingException"></exception>
     public void AddDictionaryEntry(string entry, string description)
     {
-      Dictionary.Data.Resource.DictionaryManager.AddDictionaryEntry(
+      DictionaryManager.AddDictionaryEntry(
         this.SourcePath,
         entry,
         description);
@@ -245,7 +249,7 @@ namespace Source.DictionaryData
     /// <exception cref="Bible.Data.Common.SourceReadingException"></exception>
     public void AddDictionaryEntries(Collection<DictionaryItem> dictionaryItems)
     {
-      Dictionary.Data.Resource.DictionaryManager.AddDictionaryEntries(
+      DictionaryManager.AddDictionaryEntries(
         this.SourcePath,
         dictionaryItems);
     }
@@ -259,7 +263,7 @@ namespace Source.DictionaryData
     /// <exception cref="System.ArgumentNullException">The description parameter cannot be null or an empty string.</exception>
     public void UpdateDictionaryEntry(string entry, string description)
     {
-      Dictionary.Data.Resource.DictionaryManager.UpdateDictionaryEntry(
+      DictionaryManager.UpdateDictionaryEntry(
         this.SourcePath,
         entry,
         description);
@@ -286,7 +290,7 @@ namespace Source.DictionaryData
     }
 
     internal static void NotifyNumberOfAvailableResourcesChanged(ResourceChangeType changeType,
-      IStudyResource affecteeObject)
+      IStudyResource affectedResource)
     {
       // Clearing rather than nulling keeps the same collection instance that earlier callers may
       // hold, but leaves it empty until they call FindAvailableDictionaries again.
@@ -299,7 +303,7 @@ namespace Source.DictionaryData
       if (AvailableResourcesChanged != null)
       {
         AvailableResourcesChanged(
-          new ResourcesChangedEventArgs(changeType, affecteeObject));
+          new ResourcesChangedEventArgs(changeType, affectedResource));
       }
     }
   }

@@ -17,7 +17,7 @@ namespace Source.DictionaryData
     /// <returns>Resources found</returns>
     public Collection<IStudyResource> FindAvailableResources()
     {
-      Collection<IStudyResource> collections = new Collection<IStudyResource>();
+      Collection<IStudyResource> result = new Collection<IStudyResource>();
 
       Collection<DictionaryInfo> dictionaries = DictionaryInfo.FindAvailableDictionaries();
 
@@ -25,11 +25,11 @@ namespace Source.DictionaryData
       {
         foreach (var item in dictionaries)
         {
-          collections.Add(item);
+          result.Add(item);
         }
       }
 
-      return collections;
+      return result;
     }
 
 

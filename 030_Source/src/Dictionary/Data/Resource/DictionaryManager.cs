@@ -68,24 +68,24 @@ namespace Dictionary.Data.Resource
 
       try
       {
-        using (SqlCeConnection SqlCeConnection = new SqlCeConnection(connectionString))
+        using (SqlCeConnection connection = new SqlCeConnection(connectionString))
         {
-          SqlCeCommand SqlCeCommand = new SqlCeCommand(sql, SqlCeConnection);
-          SqlCeConnection.Open();
-          using (SqlCeDataReader SqlCeDataReader = SqlCeCommand.ExecuteReader())
+          SqlCeCommand command = new SqlCeCommand(sql, connection);
+          connection.Open();
+          using (SqlCeDataReader reader = command.ExecuteReader())
           {
             // Only the first info row is used; a file without one yields null and is left out of
             // the list.
-            if (SqlCeDataReader.Read())
+            if (reader.Read())
             {
               resourceInfo = new DictionaryInfo(filePath);
 
-              resourceInfo.Title = SqlCeDataManagerSupport.GetString(SqlCeDataReader, "Title");
-              resourceInfo.Code = SqlCeDataManagerSupport.GetString(SqlCeDataReader, "Code");
-              resourceInfo.Copyright = SqlCeDataManagerSupport.GetString(SqlCeDataReader, "Copyright");
-              resourceInfo.Language = SqlCeDataManagerSupport.GetString(SqlCeDataReader, "Language");
-              resourceInfo.Version = SqlCeDataManagerSupport.GetVersion(SqlCeDataReader, "Version");
-              resourceInfo.ExtendedProperties.ParsePropertyString(SqlCeDataManagerSupport.GetString(SqlCeDataReader, "ExProperties"));
+              resourceInfo.Title = SqlCeDataManagerSupport.GetString(reader, "Title");
+              resourceInfo.Code = SqlCeDataManagerSupport.GetString(reader, "Code");
+              resourceInfo.Copyright = SqlCeDataManagerSupport.GetString(reader, "Copyright");
+              resourceInfo.Language = SqlCeDataManagerSupport.GetString(reader, "Language");
+              resourceInfo.Version = SqlCeDataManagerSupport.GetVersion(reader, "Version");
+              resourceInfo.ExtendedProperties.ParsePropertyString(SqlCeDataManagerSupport.GetString(reader, "ExProperties"));
 
               // Language is never null after reading, so callers may compare it without a null
               // check.
@@ -95,7 +95,7 @@ namespace Dictionary.Data.Resource
               }
             }
           }
-          SqlCeConnection.Close();
+          connection.Close();
         }
 
         // Runs after the connection is closed and only when an info row was read; it may change
@@ -148,42 +148,42 @@ namespace Dictionary.Data.Resource
 
       // Creates the database with its schema first when the file does not exist; the returned
       // connection string is not used further.
-      var sourcePath = DoesDbExist(dictionaryInformation.SourcePath);
+      EnsureDatabaseExists(dictionaryInformation.SourcePath);
 
       // Delete and insert share one transaction, so a failed insert leaves the old info row in
       // place.
       using (TransactionScope scope = new TransactionScope())
       {
         string connectionString = SqlCeDataManagerSupport.CreateConnectionString(dictionaryInformation.SourcePath);
-        using (SqlCeConnection SqlCeConnection = new SqlCeConnection(connectionString))
+        using (SqlCeConnection connection = new SqlCeConnection(connectionString))
         {
           //Delete all records from table
           string sql = "DELETE ResourceInfo";
-          SqlCeCommand SqlCeCommand = new SqlCeCommand(sql, SqlCeConnection);
-          SqlCeConnection.Open();
-          SqlCeCommand.ExecuteNonQuery();
+          SqlCeCommand command = new SqlCeCommand(sql, connection);
+          connection.Open();
+          command.ExecuteNonQuery();
 
 
           //Insert a new Sinlge row
-          SqlCeCommand.CommandText = "INSERT INTO ResourceInfo (" +
+          command.CommandText = "INSERT INTO ResourceInfo (" +
             "Title,Code, Copyright, Language, Version, ExProperties" +
             ") VALUES ( " +
             "@Title, @Code, @Copyright, @Language, @Version, @ExProperties" +
             ")";
-          SqlCeCommand.Parameters.Clear();
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@Title", dictionaryInformation.Title);
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@Code", dictionaryInformation.Code);
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@Copyright", dictionaryInformation.Copyright);
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@Language", dictionaryInformation.Language);
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@Version", dictionaryInformation.Version);
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@ExProperties", dictionaryInformation.ExtendedProperties);
+          command.Parameters.Clear();
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@Title", dictionaryInformation.Title);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@Code", dictionaryInformation.Code);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@Copyright", dictionaryInformation.Copyright);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@Language", dictionaryInformation.Language);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@Version", dictionaryInformation.Version);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@ExProperties", dictionaryInformation.ExtendedProperties);
 
-          SqlCeCommand.ExecuteNonQuery();
+          command.ExecuteNonQuery();
           // Complete only marks the transaction; it commits when the scope is disposed at the end
           // of the using block.
           scope.Complete();
 
-          SqlCeConnection.Close();
+          connection.Close();
         }
 
         return dictionaryInformation;
@@ -306,28 +306,28 @@ namespace Dictionary.Data.Resource
       // when it did not exist and the delete is rolled back if the insert fails.
       using (TransactionScope scope = new TransactionScope())
       {
-        using (SqlCeConnection SqlCeConnection = new SqlCeConnection(connectionString))
+        using (SqlCeConnection connection = new SqlCeConnection(connectionString))
         {
           string sql = "DELETE DictionaryEntry WHERE Entry=@1";
-          SqlCeCommand SqlCeCommand = new SqlCeCommand(sql, SqlCeConnection);
+          SqlCeCommand command = new SqlCeCommand(sql, connection);
 
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@1", entryName);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@1", entryName);
 
-          SqlCeConnection.Open();
-          SqlCeCommand.ExecuteNonQuery();
+          connection.Open();
+          command.ExecuteNonQuery();
 
-          SqlCeCommand.CommandText = "INSERT INTO DictionaryEntry (Entry, Description) " +
+          command.CommandText = "INSERT INTO DictionaryEntry (Entry, Description) " +
             "VALUES ( @1, @2)";
 
-          SqlCeCommand.Parameters.Clear();
+          command.Parameters.Clear();
 
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@1", entryName);
-          SqlCeDataManagerSupport.AddSqlParameter(SqlCeCommand, "@2", description);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@1", entryName);
+          SqlCeDataManagerSupport.AddSqlParameter(command, "@2", description);
 
-          SqlCeCommand.ExecuteNonQuery();
+          command.ExecuteNonQuery();
 
           scope.Complete();
-          SqlCeConnection.Close();
+          connection.Close();
         }
       }
 
@@ -429,7 +429,7 @@ namespace Dictionary.Data.Resource
     /// Exams the db existences.
     /// </summary>
     /// <param name="sourcePath">The source path.</param>
-    private static string DoesDbExist(string sourcePath)
+    private static string EnsureDatabaseExists(string sourcePath)
     {
       if (string.IsNullOrEmpty(sourcePath))
       {
@@ -440,7 +440,7 @@ namespace Dictionary.Data.Resource
       {
         // The parent folder is created first because creating the database file does not create
         // missing folders.
-        System.IO.Directory.CreateDirectory(Path.GetDirectoryName(sourcePath));
+        Directory.CreateDirectory(Path.GetDirectoryName(sourcePath));
         CreateNewDatabase(SqlCeDataManagerSupport.CreateConnectionString(sourcePath));
       }
 
@@ -453,8 +453,8 @@ namespace Dictionary.Data.Resource
     /// <param name="connectionString">The connection string.</param>
     private static void CreateNewDatabase(string connectionString)
     {
-      SqlCeEngine SqlCeEngine = new SqlCeEngine(connectionString);
-      SqlCeEngine.CreateDatabase();
+      SqlCeEngine engine = new SqlCeEngine(connectionString);
+      engine.CreateDatabase();
 
       Collection<string> statements = new Collection<string>();
       // ResType defaults to Dictionary, so the info insert may leave it out; Title is NOT NULL, so
@@ -497,9 +497,9 @@ namespace Dictionary.Data.Resource
         // is left on disk.
         SqlCeDataManagerSupport.RunNonQuerySQL(connectionString, statements);
       }
-      catch (Exception exce)
+      catch (Exception ex)
       {
-        throw new SourceReadingException("Dictionary source creation error", exce);
+        throw new SourceReadingException("Dictionary source creation error", ex);
       }
     }
 
@@ -543,13 +543,11 @@ namespace Dictionary.Data.Resource
 
 
     /// <summary>
-    /// Upgrades the book database.
+    /// Upgrades the dictionary database.
     /// </summary>
     /// <param name="connectionString">The connection string.</param>
-    private static void UpgradeBookDB(string connectionString)
+    private static void UpgradeDictionaryDB(string connectionString)
     {
-      SqlCeEngine SqlCeEngine = new SqlCeEngine(connectionString);
-
       Collection<string> statements = new Collection<string>();
 
       //Version 1.1.0.0
