@@ -48,8 +48,7 @@ namespace Bible.Common.Data
         /// </summary>
         public static int GetInt32(SqlCeDataReader reader, string columnName)
         {
-            int? value = GetNullableInt32(reader, columnName);
-            return value ?? 0;
+            return GetNullableInt32(reader, columnName) ?? 0;
         }
 
         public static int? GetNullableInt32(SqlCeDataReader reader, string columnName)
