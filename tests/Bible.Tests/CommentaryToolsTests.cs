@@ -14,7 +14,8 @@ using Xunit;
 namespace Bible.Tests
 {
     /// <summary>
-    /// Commentaries made from books (013), imported from a legacy file and edited (019), read back
+    /// Commentaries made from books (Component.BookCommentary.Creator), imported from a legacy file and
+    /// edited (Component.CommentaryTools), read back
     /// through CommentaryInfo. They share the commentary and Bible folders, so they run apart.
     /// </summary>
     [Collection("Commentary")]
